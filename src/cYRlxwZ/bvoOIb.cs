@@ -1,0 +1,455 @@
+using System;
+using System.Text;
+using System.IO;
+using System.Threading;
+using Rebex.TerminalEmulation;
+
+namespace cYRlxwZ
+{
+	internal class bvoOIb
+	{
+		private readonly ASvjUUZ _channel;
+
+		private readonly bEktWr _console;
+
+		private readonly rNDuBZ _decoder;
+
+		private readonly AoOLsMZ _encoder;
+
+		private readonly StringBuilder _builder;
+
+		private readonly StringBuilder _rawData;
+
+		private readonly StringBuilder _strippedData;
+
+		private StringBuilder _appendData;
+
+		// Terminal buffering policy
+		private AQWjGGZ _buffering;
+
+		// Terminal options
+		private TerminalOptions _options;
+
+		// attached recorder
+		private TextWriter _recorder;
+
+		private int _lastCheckpoint;
+
+		private bool _firstCheckpoint;
+
+		private DataReceivedEventHandler DataReceived;
+
+		// gets or sets terminal options
+		public TerminalOptions BztIWu
+		{
+			get
+			{
+				return _options;
+			}
+			set
+			{
+				_options = value;
+				_decoder.cYRlxwZrNDuBZBztIWu = value;
+				_encoder.cYRlxwZAoOLsMZBztIWu = value;
+				_channel.AguntyZ(value);
+			}
+		}
+
+		private bool _scrollbackResetOnDisplayActivity = true;
+
+		public bool BgttrG
+		{
+			get
+			{
+				return _scrollbackResetOnDisplayActivity;
+			}
+			set
+			{
+				_scrollbackResetOnDisplayActivity = value;
+			}
+		}
+
+		// sets the builder that receives the plain text data
+		public void AqsdVr(StringBuilder target)
+		{
+			_appendData = target;
+		}
+
+		// gets or sets terminal recorder
+		public TextWriter ApXIqi
+		{
+			get
+			{
+				return _recorder;
+			}
+			set
+			{
+				if (_recorder != value)
+				{
+					_recorder = value;
+					_firstCheckpoint = true;
+
+					if (value != null)
+					{
+						_recorder.Write(_decoder.cYRlxwZrNDuBZuVauQ);
+					}
+				}
+			}
+		}
+
+		// attaches a channel to the terminal
+		public void hUsHJZ(ShellChannel channel)
+		{
+			_channel.hUsHJZ(channel);
+
+			if (_recorder != null)
+			{
+				_recorder.Flush();
+			}
+		}
+
+		// occurs when data has been received
+		public event DataReceivedEventHandler BcEjoV
+		{
+			add
+			{
+				DataReceived += value;
+			}
+			remove
+			{
+				DataReceived -= value;
+			}
+		}
+
+		/// <exclude/>
+		internal bvoOIb(bEktWr console)
+		{
+			_console = console;
+
+			_channel = new ASvjUUZ();
+			_builder = new StringBuilder();
+			_rawData = new StringBuilder();
+			_strippedData = new StringBuilder();
+			_decoder = new CQhyIi(this, console);
+			_encoder = new CPtUTw();
+
+			_buffering = AQWjGGZ.Auto;
+
+			BztIWu = new TerminalOptions();
+		}
+
+		public void BvBNOD()
+		{
+			_channel.BVzLlIZ(_console.cYRlxwZbEktWrBpXbGj, _console.cYRlxwZbEktWrbyGiNX);
+
+			if (_recorder != null)
+			{
+				_recorder.Write("\x1b[{0}$|\x1b[{1}*|", _console.cYRlxwZbEktWrBpXbGj, _console.cYRlxwZbEktWrbyGiNX);
+			}
+		}
+
+		// waits until a packet is available or the timeout elapses
+		public int bTCxwf(int timeout)
+		{
+			int num = Environment.TickCount;
+
+			while (true)
+			{
+				int available = _channel.NYQdX();
+				if (available != 0 || Environment.TickCount - num >= timeout)
+				{
+					return available;
+				}
+
+				Thread.Sleep(1);
+			}
+		}
+
+		// returns the right buffering policy
+		private AQWjGGZ GetBuffering(int length)
+		{
+			if (_buffering != AQWjGGZ.Auto)
+			{
+				return _buffering;
+			}
+
+			switch (length)
+			{
+				case 0:
+				case 1:
+					return AQWjGGZ.None;
+
+				case 2:
+				case 3:
+				case 4:
+					return AQWjGGZ.Low;
+
+				default:
+					return AQWjGGZ.Normal;
+			}
+		}
+
+		// decodes data from a string
+		public void ByklbC(StringBuilder data)
+		{
+			AQWjGGZ buffering = GetBuffering(data.Length);
+			_console.bNVhrT(buffering);
+
+			_decoder.BQYVja(data);
+
+			_console.biAeXvZ();
+		}
+
+		// decodes data from the channel
+		public bool cDtmAOZ()
+		{
+			bool result = false;
+
+			int tickCount = Environment.TickCount;
+			int num = 0;
+
+			int num2 = _channel.NYQdX();
+			if (num2 > 0)
+			{
+				if (_recorder != null)
+				{
+					if (!_firstCheckpoint)
+					{
+						int ticks = tickCount - _lastCheckpoint;
+
+						if (ticks >= 40 && !_decoder.cYRlxwZrNDuBZBNEWX)
+						{
+							_recorder.Write("\x1b[37;" + ticks + "]");
+							_lastCheckpoint = tickCount;
+						}
+					}
+					else
+					{
+						_firstCheckpoint = false;
+						_lastCheckpoint = tickCount;
+					}
+				}
+
+				if (_scrollbackResetOnDisplayActivity)
+				{
+					_console.cFHaqSZ(0);
+				}
+
+				AQWjGGZ buff = GetBuffering(num2);
+				_console.bNVhrT(buff);
+
+				result = true;
+
+				try
+				{
+					do
+					{
+						if (_channel.BMJzdYZ(_builder) > 0)
+						{
+							if (_recorder != null)
+							{
+								_recorder.Write(_builder.ToString());
+							}
+
+							num += _builder.Length;
+							_decoder.BQYVja(_builder);
+							_builder.Length = 0;
+						}
+					}
+					// set limits in case the bandwidth surpasses our processing capability
+					while (num <= 8192 && Environment.TickCount - tickCount <= 1000 && _channel.NYQdX() > 0);
+				}
+				finally
+				{
+					_console.biAeXvZ();
+
+					if (_rawData.Length > 0)
+					{
+						OnDataReceived();
+
+						_rawData.Length = 0;
+						_strippedData.Length = 0;
+					}
+				}
+			}
+
+			return result;
+		}
+
+		private void OnDataReceived()
+		{
+			if (DataReceived != null)
+			{
+				DataReceived(this, new DataReceivedEventArgs(_rawData.ToString(), _strippedData.ToString()));
+			}
+		}
+
+		// appends data to received raw data
+		public void bufYseZ(string data)
+		{
+			if (DataReceived != null)
+			{
+				_rawData.Append(data);
+			}
+		}
+
+		// appends data to received plaintext data
+		public void AShxyIZ(string data)
+		{
+			if (_appendData != null)
+			{
+				_appendData.Append(data);
+			}
+			if (DataReceived != null)
+			{
+				_strippedData.Append(data);
+			}
+		}
+
+		// gets the current terminal mode
+		public AMPJZe AMPJZe
+		{
+			get
+			{
+				return _decoder.cYRlxwZrNDuBZAMPJZe;
+			}
+		}
+
+		// sends a key
+		public void bHuXPKZ(ConsoleKeyInfo key)
+		{
+			string data = _encoder.BMqcXuZ(key);
+			CGjFew(data, true);
+		}
+
+		// sends a key
+		public void CffYXZ(string key)
+		{
+			string data = _encoder.BMqcXuZ(key);
+			CGjFew(data, true);
+		}
+
+		public void CGjFew(string data, bool local_echo)
+		{
+			// don't accept null and empty strings
+			if (data == null || data.Length == 0)
+			{
+				return;
+			}
+
+			if (local_echo && _options.LocalEcho)
+			{
+				_console.bNVhrT(AQWjGGZ.None);
+				try
+				{
+					_decoder.BQYVja(new StringBuilder(data));
+				}
+				finally
+				{
+					_console.biAeXvZ();
+				}
+			}
+
+			_channel.KsZBuZ(data);
+		}
+
+		// has the last known mouse position
+		private readonly byte[] _mouseData = new byte[6];
+		private int _lastMouseX = -1;
+		private int _lastMouseY = -1;
+
+		public void cNxQE(int column, int row, AEsAAB buttons, AVlSWXZ action, bool shift, bool meta, bool control)
+		{
+			if ((buttons & AEsAAB.All) == 0 ||
+				_decoder.cYRlxwZrNDuBZAMPJZe == 0 ||
+				_decoder.cYRlxwZrNDuBZAMPJZe == AMPJZe.Hilite)
+			{
+				return;
+			}
+
+			if ((action & AVlSWXZ.Motion) > 0)
+			{
+				if ((_decoder.cYRlxwZrNDuBZAMPJZe & (AMPJZe.Hilite | AMPJZe.Motion)) == 0)
+				{
+					return;
+				}
+				if (_lastMouseX == column && _lastMouseY == row)
+				{
+					return;
+				}
+				_lastMouseX = column;
+				_lastMouseY = row;
+			}
+
+			column = Math.Min(255, 33 + column);
+			row = Math.Min(255, 33 + row);
+
+			_mouseData[0] = (byte)27;
+			_mouseData[1] = (byte)'[';
+			_mouseData[2] = (byte)'M';
+			_mouseData[4] = (byte)column;
+			_mouseData[5] = (byte)row;
+
+			int num = 32;
+
+			if (shift)
+			{
+				num |= 4;
+			}
+			if (meta)
+			{
+				num |= 8;
+			}
+			if (control)
+			{
+				num |= 16;
+			}
+
+			if (action == AVlSWXZ.Motion)
+			{
+				num += 32;
+			}
+
+			if (action == AVlSWXZ.Released)
+			{
+				_mouseData[3] = (byte)(num | 3);
+				_channel.KsZBuZ(_mouseData);
+				_pressedButtons = (_pressedButtons & ~buttons);
+				_lastMouseX = _lastMouseY = -1;
+				return;
+			}
+
+			if (IsButtonReported(action, buttons, AEsAAB.Left))
+			{
+				_mouseData[3] = (byte)num;
+				_channel.KsZBuZ(_mouseData);
+			}
+			else if (IsButtonReported(action, buttons, AEsAAB.Middle))
+			{
+				_mouseData[3] = (byte)(num | 1);
+				_channel.KsZBuZ(_mouseData);
+			}
+			else if (IsButtonReported(action, buttons, AEsAAB.Right))
+			{
+				_mouseData[3] = (byte)(num | 2);
+				_channel.KsZBuZ(_mouseData);
+			}
+
+			_pressedButtons |= buttons;
+		}
+
+		private AEsAAB _pressedButtons;
+
+		private bool IsButtonReported(AVlSWXZ action, AEsAAB buttons, AEsAAB button)
+		{
+			if (action == AVlSWXZ.Motion)
+			{
+				return ((buttons & button) > 0);
+			}
+			else
+			{
+				return ((buttons & button) > 0 && (_pressedButtons & button) == 0);
+			}
+		}
+	}
+}

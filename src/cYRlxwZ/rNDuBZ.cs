@@ -1,0 +1,41 @@
+using System.Text;
+using Rebex.TerminalEmulation;
+
+namespace cYRlxwZ
+{
+	/// <summary>
+	/// Interface for parsing escape sequences and exposing the resulting keyboard and mouse state.
+	/// </summary>
+	internal interface rNDuBZ
+	{
+    /// <summary>
+    /// Gets or sets the virtual terminal options.
+    /// </summary>
+    /// <value>The virtual terminal options.</value>
+    Rebex.TerminalEmulation.TerminalOptions cYRlxwZrNDuBZBztIWu { get; set; }
+
+
+		/// <summary>
+		/// Gets the mouse tracking mode.
+		/// </summary>
+		AMPJZe cYRlxwZrNDuBZAMPJZe { get; }
+
+		/// <summary>
+		/// Gets a value indicating whether [the cursor keys are encoded as application keys].
+		/// </summary>
+		/// <value><c>true</c> if [is cursor key application]; otherwise, <c>false</c>.</value>
+		bool cYRlxwZrNDuBZBNEWX { get; }
+
+		/// <summary>
+		/// Gets the keyboard lock.
+		/// </summary>
+		/// <value>The keyboard lock.</value>
+		string cYRlxwZrNDuBZuVauQ { get; }
+
+    /// <summary>
+    /// Parses escape sequence from string buffer.
+    /// </summary>
+    /// <param name="message">The buffer where escape sequence is stored. This buffer is cleared before use.</param>
+    void BQYVja(StringBuilder message);
+	}
+}
