@@ -12,14 +12,14 @@ namespace cYRlxwZ
     /// Gets or sets the virtual terminal options.
     /// </summary>
     /// <value>The virtual terminal options.</value>
-    Rebex.TerminalEmulation.TerminalOptions cYRlxwZAoOLsMZBztIWu { get; set; }
+    Rebex.TerminalEmulation.TerminalOptions Options { get; set; }
 
 		/// <summary>
 		/// Converts given key to escape sequence.
 		/// </summary>
 		/// <param name="key">The key.</param>
     /// <returns>Converted string.</returns>
-    string BMqcXuZ(ConsoleKeyInfo key);
+    string InsertKey(ConsoleKeyInfo key);
 
 
     /// <summary>
@@ -27,6 +27,6 @@ namespace cYRlxwZ
     /// </summary>
     /// <param name="text">The text to convert.</param>
     /// <returns>The converted string.</returns>
-    string BMqcXuZ(string text);
+    string InsertText(string text);
 	}
 }

@@ -29,7 +29,7 @@ namespace cYRlxwZ
 		/// <summary>
 		/// State-machine character analyzer.
 		/// </summary>
-		private readonly Cfhifx _escapeSequenceDetector = new Cfhifx();
+		private readonly Rebex.TerminalEmulation.Decoder _escapeSequenceDetector = new Rebex.TerminalEmulation.Decoder();
 
 
 		private PromptMatcher(string[] prompts)
@@ -55,11 +55,11 @@ namespace cYRlxwZ
 				{
 					// Only the last occurrence of each prompt is tested, and the detector is reset
 					// so no state carries over between candidates.
-					_escapeSequenceDetector.cfDElQ();
+					_escapeSequenceDetector.Reset();
 					bool onlyTrailing = true;
 					for (int j = pos + prompt.Length; j < text.Length; j++)
 					{
-						if (text[j] != '\r' && text[j] != '\n' && !_escapeSequenceDetector.cmhXXsZ(text[j]))
+						if (text[j] != '\r' && text[j] != '\n' && !_escapeSequenceDetector.Eat(text[j]))
 						{
 							onlyTrailing = false;
 							break;

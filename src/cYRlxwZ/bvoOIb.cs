@@ -8,7 +8,7 @@ namespace cYRlxwZ
 {
 	internal class bvoOIb
 	{
-		private readonly ASvjUUZ _channel;
+		private readonly ShellConnection _channel;
 
 		private readonly bEktWr _console;
 
@@ -50,8 +50,8 @@ namespace cYRlxwZ
 			{
 				_options = value;
 				_decoder.cYRlxwZrNDuBZBztIWu = value;
-				_encoder.cYRlxwZAoOLsMZBztIWu = value;
-				_channel.AguntyZ(value);
+				_encoder.Options = value;
+				_channel.SetOptions(value);
 			}
 		}
 
@@ -100,7 +100,7 @@ namespace cYRlxwZ
 		// attaches a channel to the terminal
 		public void hUsHJZ(ShellChannel channel)
 		{
-			_channel.hUsHJZ(channel);
+			_channel.SetChannel(channel);
 
 			if (_recorder != null)
 			{
@@ -126,12 +126,12 @@ namespace cYRlxwZ
 		{
 			_console = console;
 
-			_channel = new ASvjUUZ();
+			_channel = new ShellConnection();
 			_builder = new StringBuilder();
 			_rawData = new StringBuilder();
 			_strippedData = new StringBuilder();
 			_decoder = new CQhyIi(this, console);
-			_encoder = new CPtUTw();
+			_encoder = new ShellInputConverter();
 
 			_buffering = AQWjGGZ.Auto;
 
@@ -140,7 +140,7 @@ namespace cYRlxwZ
 
 		public void BvBNOD()
 		{
-			_channel.BVzLlIZ(_console.cYRlxwZbEktWrBpXbGj, _console.cYRlxwZbEktWrbyGiNX);
+			_channel.ResizeShell(_console.cYRlxwZbEktWrBpXbGj, _console.cYRlxwZbEktWrbyGiNX);
 
 			if (_recorder != null)
 			{
@@ -155,7 +155,7 @@ namespace cYRlxwZ
 
 			while (true)
 			{
-				int available = _channel.NYQdX();
+				int available = _channel.CanReceive();
 				if (available != 0 || Environment.TickCount - num >= timeout)
 				{
 					return available;
@@ -208,7 +208,7 @@ namespace cYRlxwZ
 			int tickCount = Environment.TickCount;
 			int num = 0;
 
-			int num2 = _channel.NYQdX();
+			int num2 = _channel.CanReceive();
 			if (num2 > 0)
 			{
 				if (_recorder != null)
@@ -244,7 +244,7 @@ namespace cYRlxwZ
 				{
 					do
 					{
-						if (_channel.BMJzdYZ(_builder) > 0)
+						if (_channel.ReceiveAndWriteToBuffer(_builder) > 0)
 						{
 							if (_recorder != null)
 							{
@@ -257,7 +257,7 @@ namespace cYRlxwZ
 						}
 					}
 					// set limits in case the bandwidth surpasses our processing capability
-					while (num <= 8192 && Environment.TickCount - tickCount <= 1000 && _channel.NYQdX() > 0);
+					while (num <= 8192 && Environment.TickCount - tickCount <= 1000 && _channel.CanReceive() > 0);
 				}
 				finally
 				{
@@ -318,14 +318,14 @@ namespace cYRlxwZ
 		// sends a key
 		public void bHuXPKZ(ConsoleKeyInfo key)
 		{
-			string data = _encoder.BMqcXuZ(key);
+			string data = _encoder.InsertKey(key);
 			CGjFew(data, true);
 		}
 
 		// sends a key
 		public void CffYXZ(string key)
 		{
-			string data = _encoder.BMqcXuZ(key);
+			string data = _encoder.InsertText(key);
 			CGjFew(data, true);
 		}
 
@@ -350,7 +350,7 @@ namespace cYRlxwZ
 				}
 			}
 
-			_channel.KsZBuZ(data);
+			_channel.Send(data);
 		}
 
 		// has the last known mouse position
@@ -369,7 +369,7 @@ namespace cYRlxwZ
 
 			if ((action & AVlSWXZ.Motion) > 0)
 			{
-				if ((_decoder.cYRlxwZrNDuBZAMPJZe & (AMPJZe.Hilite | AMPJZe.Motion)) == 0)
+				if ((_decoder.cYRlxwZrNDuBZAMPJZe & (AMPJZe.Hilite | AMPJZe.ButtonEvent | AMPJZe.AnyEvent)) == 0)
 				{
 					return;
 				}
@@ -413,7 +413,7 @@ namespace cYRlxwZ
 			if (action == AVlSWXZ.Released)
 			{
 				_mouseData[3] = (byte)(num | 3);
-				_channel.KsZBuZ(_mouseData);
+				_channel.Send(_mouseData);
 				_pressedButtons = (_pressedButtons & ~buttons);
 				_lastMouseX = _lastMouseY = -1;
 				return;
@@ -422,17 +422,17 @@ namespace cYRlxwZ
 			if (IsButtonReported(action, buttons, AEsAAB.Left))
 			{
 				_mouseData[3] = (byte)num;
-				_channel.KsZBuZ(_mouseData);
+				_channel.Send(_mouseData);
 			}
 			else if (IsButtonReported(action, buttons, AEsAAB.Middle))
 			{
 				_mouseData[3] = (byte)(num | 1);
-				_channel.KsZBuZ(_mouseData);
+				_channel.Send(_mouseData);
 			}
 			else if (IsButtonReported(action, buttons, AEsAAB.Right))
 			{
 				_mouseData[3] = (byte)(num | 2);
-				_channel.KsZBuZ(_mouseData);
+				_channel.Send(_mouseData);
 			}
 
 			_pressedButtons |= buttons;

@@ -109,14 +109,14 @@ namespace Rebex.TerminalEmulation
 				yTo *= _cellHeight;
 				Rectangle rectFrom = new Rectangle(xFrom, yFrom, width, height);
 				Rectangle rectTo = new Rectangle(xTo, yTo, width, height);
-				cYRlxwZ.bkdGQFZ.bbdNOc rectangle;
+				cYRlxwZ.NativeMethods.RECT rectangle;
 				if ((xFrom == xTo || yFrom == yTo) && rectFrom.IntersectsWith(rectTo)) {
-					rectangle = new cYRlxwZ.bkdGQFZ.bbdNOc(Rectangle.Union(rectTo, rectFrom));
+					rectangle = new cYRlxwZ.NativeMethods.RECT(Rectangle.Union(rectTo, rectFrom));
 				} else {
-					rectangle = new cYRlxwZ.bkdGQFZ.bbdNOc(rectTo);
+					rectangle = new cYRlxwZ.NativeMethods.RECT(rectTo);
 				}
 				IntPtr updateRegion = _window.UpdateRegion;
-				cYRlxwZ.bkdGQFZ.AlOJizZ(_window.Handle, xTo - xFrom, yTo - yFrom, IntPtr.Zero, ref rectangle, updateRegion, IntPtr.Zero, 0);
+				cYRlxwZ.NativeMethods.ScrollWindowEx(_window.Handle, xTo - xFrom, yTo - yFrom, IntPtr.Zero, ref rectangle, updateRegion, IntPtr.Zero, 0);
 				// scrolled areas
 				Region scrolled = new Region(rectFrom);
 				scrolled.Exclude(rectTo);
@@ -326,7 +326,7 @@ namespace Rebex.TerminalEmulation
 			UpdateScrollBar();
 			Controls.Add(_scrollBar);
 			// window painting properties
-			_hrgn = cYRlxwZ.bkdGQFZ.TALsZ(0, 0, 0, 0);
+			_hrgn = cYRlxwZ.NativeMethods.CreateRectRgn(0, 0, 0, 0);
 			DoubleBuffered = false;
 			SetStyle(ControlStyles.UserPaint, true);
 			SetStyle(ControlStyles.AllPaintingInWmPaint, false);
@@ -439,7 +439,7 @@ namespace Rebex.TerminalEmulation
 			switch (m.Msg) {
 				case WM_PAINT: {
 					// cache current update region
-					if (cYRlxwZ.bkdGQFZ.BYRltf(_handle, _hrgn, false) == COMPLEXREGION) {
+					if (cYRlxwZ.NativeMethods.GetUpdateRgn(_handle, _hrgn, false) == COMPLEXREGION) {
 						_region = Region.FromHrgn(_hrgn);
 					} else {
 						_region = null;
@@ -464,8 +464,8 @@ namespace Rebex.TerminalEmulation
 						ErrorEventArgs event_args = new ErrorEventArgs(tex);
 						OnProcessingError(event_args);
 						// disconnect
-						if (_channel != null && _channel.GetConnectionState() == cVEVTNZ.BYmBsL.Disconnected) {
-							cYRlxwZ.bkdGQFZ.BHcXnQZ(_handle, WM_USER_DISCONNECTED, IntPtr.Zero, IntPtr.Zero);
+						if (_channel != null && _channel.GetConnectionState() == ShellChannelState.NotConnected) {
+							cYRlxwZ.NativeMethods.PostMessage(_handle, WM_USER_DISCONNECTED, IntPtr.Zero, IntPtr.Zero);
 						}
 						// re-throw unless handled
 						if (!event_args.Handled) {
@@ -664,7 +664,7 @@ namespace Rebex.TerminalEmulation
 					_selectionStart = new Point(x, y);
 					_console.BztwJsZ(_selectionStart, _selectionStart, _selectionModeNow == TextSelectionMode.Block);
 					_selecting = true;
-					_selectionModeNow = (_control ^ _selectionMode == TextSelectionMode.Block) ? TextSelectionMode.Block : TextSelectionMode.Line;
+					_selectionModeNow = (_control ^ _selectionMode == TextSelectionMode.Block) ? TextSelectionMode.Block : TextSelectionMode.Standard;
 					_selectingTimer = new System.Windows.Forms.Timer();
 					_selectingTimer.Interval = 50;
 					_selectingTimer.Tick += OnSelectingTimerTick;
@@ -912,14 +912,14 @@ namespace Rebex.TerminalEmulation
 					}
 					else if (r < 0)
 					{
-						cYRlxwZ.bkdGQFZ.BHcXnQZ(_handle
+						cYRlxwZ.NativeMethods.PostMessage(_handle
 							, WM_USER_DISCONNECTED, IntPtr.Zero, IntPtr.Zero);
 						break;
 					}
 					else if (r > 0)
 					{
 						_receiveSignal.Reset();
-						cYRlxwZ.bkdGQFZ.BHcXnQZ(_handle
+						cYRlxwZ.NativeMethods.PostMessage(_handle
 							, WM_USER_RECEIVE, IntPtr.Zero, IntPtr.Zero);
 						while (!_receiveSignal.WaitOne(100, true))
 						{
@@ -934,7 +934,7 @@ namespace Rebex.TerminalEmulation
 			catch (Exception e)
 			{
 				_error = e;
-				cYRlxwZ.bkdGQFZ.BHcXnQZ(_handle, WM_USER_ERROR, IntPtr.Zero, IntPtr.Zero);
+				cYRlxwZ.NativeMethods.PostMessage(_handle, WM_USER_ERROR, IntPtr.Zero, IntPtr.Zero);
 			}
 			_receiver = null;
 		}
@@ -1105,11 +1105,11 @@ namespace Rebex.TerminalEmulation
 		{
 			if (columns <= 0 || columns >= 1024)
 			{
-				throw wWGvS.CFNjYx.CqgYAsZ("columns", columns, "Argument is out of range of valid values.");
+				throw new ArgumentOutOfRangeException("columns", columns, "Argument is out of range of valid values.");
 			}
 			if (rows <= 0 || rows >= 1024)
 			{
-				throw wWGvS.CFNjYx.CqgYAsZ("rows", rows, "Argument is out of range of valid values.");
+				throw new ArgumentOutOfRangeException("rows", rows, "Argument is out of range of valid values.");
 			}
 			CheckDisposed();
 			Size = GetControlSize(columns, rows);

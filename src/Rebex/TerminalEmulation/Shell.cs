@@ -3,6 +3,7 @@ using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using cYRlxwZ;
 
 namespace Rebex.TerminalEmulation
 {
@@ -19,7 +20,7 @@ namespace Rebex.TerminalEmulation
 	/// </remarks>
 	public abstract class Shell
 	{
-		private readonly ShellChannelAdapter	_channel;
+		private readonly ShellConnection	_channel;
 		private	readonly TerminalOptions		_options;
 
 		// Shell mode. 
@@ -72,10 +73,10 @@ namespace Rebex.TerminalEmulation
 
 		// Whether to strip escape sequences.
 		private bool					_stripEscapeSequences;
-		private readonly EscapeSequenceDetector _escapeSequenceDetector = new EscapeSequenceDetector();
+		private readonly Decoder _escapeSequenceDetector = new Decoder();
 
 		// Whether to hide some of the escape sequences that could have been used to edit command line.
-		private readonly EscapeSequenceDetector _sendCommandEscapeSequenceDetector = new EscapeSequenceDetector();
+		private readonly Decoder _sendCommandDecoder = new Decoder();
 		private readonly StringBuilder	_sendCommandBuilder = new StringBuilder();
 
 		// Buffered CR character used to distinguish CR, CRLF and LF line endings.
@@ -108,8 +109,8 @@ namespace Rebex.TerminalEmulation
 			_sync = new object();
 			// initialize the communication
 			_connected = true;
-			_channel = new ShellChannelAdapter();
-			_channel.Attach(channel);
+			_channel = new ShellConnection();
+			_channel.SetChannel(channel);
 
 			_options = new TerminalOptions();
 			_channel.SetOptions(_options);
@@ -243,7 +244,7 @@ namespace Rebex.TerminalEmulation
 		/// </remarks>
 		public void Close()
 		{
-			_channel.Detach();
+			_channel.Disconnect();
 			_connected = false;
 		}
 
@@ -302,13 +303,13 @@ namespace Rebex.TerminalEmulation
 			}
 
 			// detect shell type & exit code support
-			_channel.RemoteExecute = true;
+			_channel.TreatExtendedDataAsNormal = true;
 			SendCommand("echo $? ; echo " + magic + ":0");
 			str = Input(false, "Illegal variable name.", "Variable syntax");
 			if (str == "$? ; echo ")
 			{
 				// DOS-like input echo
-				_channel.RemoteExecute = false;
+				_channel.TreatExtendedDataAsNormal = false;
 				SendCommand("set PROMPT=" + _magic);
 				_dos = true;
 				str = Input(false, null);
@@ -336,7 +337,7 @@ namespace Rebex.TerminalEmulation
 					lastStatus = "status";
 					break;
 				default:
-					_channel.RemoteExecute = false;
+					_channel.TreatExtendedDataAsNormal = false;
 					if (str == "\n")
 					{
 						SendCommand("echo $status ; echo " + magic + ":0");
@@ -430,7 +431,7 @@ namespace Rebex.TerminalEmulation
 			{
 				if (value < -1)
 				{
-					throw ExceptionTemplates.ValueOutOfRange("value", value, "Timeout is out of range of valid values.");
+					throw new ArgumentOutOfRangeException("value", value, "Timeout is out of range of valid values.");
 				}
 				else if (value < 1)
 				{
@@ -628,7 +629,7 @@ namespace Rebex.TerminalEmulation
 			try
 			{
 				_exitCode = 0;
-				if (_mode != ShellMode.Unknown)
+				if (_mode != ShellMode.Prompt)
 				{
 					if (_promptPosition != 0)
 						throw new TerminalException(TerminalExceptionStatus.OperationFailure, "Cannot send command while running.");
@@ -678,7 +679,7 @@ namespace Rebex.TerminalEmulation
 						Input(false, null);
 						if (_promptPosition != 0)
 						{
-							if (_channel.Test() >= 0)
+							if (_channel.CanReceive() >= 0)
 							{
 								throw new TerminalException(TerminalExceptionStatus.ProcessingError, "Unable to process command.");
 							}
@@ -716,7 +717,7 @@ namespace Rebex.TerminalEmulation
 						break;
 					if (sent != string.Empty)
 					{
-						ProcessString(_sendCommandEscapeSequenceDetector, _sendCommandBuilder, sent);
+						ProcessString(_sendCommandDecoder, _sendCommandBuilder, sent);
 						if (_sendCommandBuilder.Length > 0 && command.StartsWith(_sendCommandBuilder.ToString()))
 						{
 							command = command.Substring(_sendCommandBuilder.Length);
@@ -745,7 +746,7 @@ namespace Rebex.TerminalEmulation
 		}
 
 		// Process keyboard escape sequences to get on-screen command.
-		private void ProcessString(EscapeSequenceDetector p, StringBuilder sb, string s)
+		private void ProcessString(Decoder p, StringBuilder sb, string s)
 		{
 			p.Reset();
 			sb.Length = 0;
@@ -771,23 +772,23 @@ namespace Rebex.TerminalEmulation
 					}
 				}
 
-				if (p.ReadOne(s[i]))
+				if (p.Eat(s[i]))
 				{
-					if (p.RemovesInput)
+					if (p.IsCUU)
 					{
-						immediateRemove = _channel.Timeout * p.TimeoutMultiplier;
+						immediateRemove = _channel.Width * p.CUUValue;
 						if (i + 1 < s.Length && (s[i + 1] == '\r' || s[i + 1] == '\b'))
 						{
 							i++;
 						}
 					}
-					else if (p.AddsChar)
+					else if (p.IsCUF)
 					{
-						sb.Append(' ', p.CharsAdded);
+						sb.Append(' ', p.CUFValue);
 					}
-					else if (p.RemovesChar)
+					else if (p.IsCUB)
 					{
-						int RemoveCount = p.CharsRemoved;
+						int RemoveCount = p.CUBValue;
 						if (RemoveCount > sb.Length)
 						{
 							sb.Length = 0;
@@ -811,17 +812,17 @@ namespace Rebex.TerminalEmulation
 
 		private void SendChars(string command)
 		{
-			_channel.SendString(command);
+			_channel.Send(command);
 			ReceiveData();
 		}
 
 		private int ReceiveData()
 		{
 			// retrieve all the data from the channel
-			int n = _channel.Test();
+			int n = _channel.CanReceive();
 			if (n > 0)
 			{
-				n = _channel.ReceiveChars(_received);
+				n = _channel.ReceiveAndWriteToBuffer(_received);
 				_lastReceived = Environment.TickCount;
 				_ending = null;
 				if (_promptPosition < 0)
@@ -839,7 +840,7 @@ namespace Rebex.TerminalEmulation
 			}
 		}
 
-		private bool DetectPrompt(PromptDetector espaceSequencesDetector)
+		private bool DetectPrompt(PromptMatcher espaceSequencesDetector)
 		{
 			// already found
 			if (_promptPosition >= 0)
@@ -947,7 +948,7 @@ namespace Rebex.TerminalEmulation
 				_ending = _received.ToString(Math.Max(length - FindBlockLength, 0), Math.Min(length, FindBlockLength));
 			}
 
-			if (_mode == ShellMode.Unknown && _regex != null)
+			if (_mode == ShellMode.Prompt && _regex != null)
 			{
 				Match lastMatch = null;
 				Match match = _regex.Match(_ending);
@@ -969,7 +970,7 @@ namespace Rebex.TerminalEmulation
 			_ending = _ending.Replace("\r", "");
 			_ending = _ending.Replace("\n", "");
 
-			if (espaceSequencesDetector != null && espaceSequencesDetector.EndsWithEscapeChar(_ending))
+			if (espaceSequencesDetector != null && espaceSequencesDetector.EndsWithPrompt(_ending))
 			{
 				// known place for a superimposed prompt
 				_promptPosition = _received.Length;
@@ -1078,7 +1079,7 @@ namespace Rebex.TerminalEmulation
 				result = ReadCharEx();
 				if (result == EndOfResponse)
 					return result;
-			} while (_escapeSequenceDetector.ReadOne(result));
+			} while (_escapeSequenceDetector.Eat(result));
 			return result;
 		}
 
@@ -1114,7 +1115,7 @@ namespace Rebex.TerminalEmulation
 					if (_received.Length > 0)
 					{
 						int ch;
-						if (_mode != ShellMode.Unknown)
+						if (_mode != ShellMode.Prompt)
 						{
 							ch = ProcessOneChar(Environment.TickCount - _lastReceived > ReadCharPromptDelay);
 							if (ch == -3)
@@ -1188,7 +1189,7 @@ namespace Rebex.TerminalEmulation
 
 		private string InputInner(bool eol, bool isLocked, params string[] questionPrompt)
 		{
-			if (_mode == ShellMode.Unknown && _prompt == null)
+			if (_mode == ShellMode.Prompt && _prompt == null)
 			{
 				throw new InvalidOperationException("Cannot perform operation, please specify the Prompt property first.");
 			}
@@ -1202,7 +1203,7 @@ namespace Rebex.TerminalEmulation
 					return null;
 				}
 
-				PromptDetector escapeSequences = PromptDetector.Create(questionPrompt);
+				PromptMatcher escapeSequences = PromptMatcher.Create(questionPrompt);
 
 				// used for reading of data
 				_lastReceived = Environment.TickCount;
@@ -1226,7 +1227,7 @@ namespace Rebex.TerminalEmulation
 					{
 						// avoid false detection of escape sequences - maybe there will be a real prompt in a little while
 						Thread.Sleep(FindPromptDelay);
-						if (_channel.Test() != 0)
+						if (_channel.CanReceive() != 0)
 						{
 							_promptPosition = -2;
 							continue;
@@ -1376,7 +1377,7 @@ namespace Rebex.TerminalEmulation
 		/// </param>
 		public void SendBreak(int breakLength)
 		{
-			_channel.SendBreak(breakLength);
+			_channel.SendBreakSignal(breakLength);
 		}
 
 		private string ProcessResult(string result, bool eol)
@@ -1411,7 +1412,7 @@ namespace Rebex.TerminalEmulation
 			{
 				if (expectCommand)
 				{
-					result = _escapeSequenceDetector.ProcessCommand(result);
+					result = _escapeSequenceDetector.Parse(result);
 				}
 			}
 			return result;

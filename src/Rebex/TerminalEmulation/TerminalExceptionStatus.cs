@@ -24,6 +24,10 @@ namespace Rebex.TerminalEmulation
     /// <summary>
     /// A timeout occurred while waiting for the remote response.
     /// </summary>
-		Timeout
+		Timeout,
+    /// <summary>
+    /// An internal error occurred.
+    /// </summary>
+		InternalError
 	}
 }

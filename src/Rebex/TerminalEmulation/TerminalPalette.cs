@@ -1,0 +1,127 @@
+using System;
+using System.Drawing;
+
+namespace Rebex.TerminalEmulation
+{
+	/// <summary>
+	/// The colors of a terminal: the 16 ANSI colors and the colors of a <see cref="ColorScheme" />.
+	/// </summary>
+	public class TerminalPalette
+	{
+		private static readonly Color[] AnsiColors = new Color[]
+		{
+			Color.FromArgb(0, 0, 0), Color.FromArgb(170, 0, 0), Color.FromArgb(0, 170, 0), Color.FromArgb(170, 85, 0),
+			Color.FromArgb(0, 0, 170), Color.FromArgb(170, 0, 170), Color.FromArgb(0, 170, 170), Color.FromArgb(170, 170, 170),
+			Color.FromArgb(85, 85, 85), Color.FromArgb(255, 85, 85), Color.FromArgb(85, 255, 85), Color.FromArgb(255, 255, 85),
+			Color.FromArgb(85, 85, 255), Color.FromArgb(255, 85, 255), Color.FromArgb(85, 255, 255), Color.FromArgb(255, 255, 255)
+		};
+
+		private readonly Color[] _colors = (Color[])AnsiColors.Clone();
+		private readonly Color[] _schemeColors = new Color[7];
+		private ColorScheme _scheme;
+
+		/// <summary>
+		/// Initializes a new palette with the <see cref="Rebex.TerminalEmulation.ColorScheme.Color" /> scheme.
+		/// </summary>
+		public TerminalPalette() : this(ColorScheme.Color)
+		{
+		}
+
+		/// <summary>
+		/// Initializes a new palette with the given scheme.
+		/// </summary>
+		/// <param name="scheme">The color scheme.</param>
+		public TerminalPalette(ColorScheme scheme)
+		{
+			ColorScheme = scheme;
+		}
+
+		/// <summary>
+		/// Gets or sets the color scheme. Setting <see cref="Rebex.TerminalEmulation.ColorScheme.Color" /> or
+		/// <see cref="Rebex.TerminalEmulation.ColorScheme.Monochrome" /> loads the scheme colors;
+		/// <see cref="Rebex.TerminalEmulation.ColorScheme.Custom" /> keeps the current ones.
+		/// </summary>
+		public ColorScheme ColorScheme
+		{
+			get { return _scheme; }
+			set
+			{
+				switch (value)
+				{
+					case ColorScheme.Color:
+						SetScheme(Color.White, Color.Navy, Color.Cyan, Color.Yellow);
+						break;
+					case ColorScheme.Monochrome:
+						SetScheme(Color.White, Color.Black, Color.Black, Color.Gray);
+						break;
+					case ColorScheme.Custom:
+						break;
+					default:
+						throw new ArgumentOutOfRangeException("value", value, "Argument is out of range of valid values.");
+				}
+				_scheme = value;
+			}
+		}
+
+		private void SetScheme(Color foreground, Color background, Color bold, Color faint)
+		{
+			_schemeColors[(int)SchemeColorName.Background] = background;
+			_schemeColors[(int)SchemeColorName.Foreground] = foreground;
+			_schemeColors[(int)SchemeColorName.Bold] = bold;
+			_schemeColors[(int)SchemeColorName.Faint] = faint;
+			_schemeColors[(int)SchemeColorName.Italic] = foreground;
+			_schemeColors[(int)SchemeColorName.SingleUnderline] = foreground;
+			_schemeColors[(int)SchemeColorName.DoubleUnderline] = foreground;
+		}
+
+		/// <summary>
+		/// Gets or sets one of the 16 ANSI colors (0 to 7 normal, 8 to 15 bright).
+		/// </summary>
+		/// <param name="index">The color index, 0 to 15.</param>
+		public Color this[int index]
+		{
+			get
+			{
+				CheckIndex(index);
+				return _colors[index];
+			}
+			set
+			{
+				CheckIndex(index);
+				_colors[index] = value;
+			}
+		}
+
+		/// <summary>
+		/// Gets or sets a color of the color scheme. Setting one makes the scheme
+		/// <see cref="Rebex.TerminalEmulation.ColorScheme.Custom" />.
+		/// </summary>
+		/// <param name="name">The scheme color name.</param>
+		public Color this[SchemeColorName name]
+		{
+			get
+			{
+				CheckName(name);
+				return _schemeColors[(int)name];
+			}
+			set
+			{
+				CheckName(name);
+				_schemeColors[(int)name] = value;
+				_scheme = ColorScheme.Custom;
+			}
+		}
+
+		private static void CheckIndex(int index)
+		{
+			if (index < 0 || index >= 16)
+				throw new ArgumentOutOfRangeException("index", index, "Argument is out of range of valid values.");
+		}
+
+		private static void CheckName(SchemeColorName name)
+		{
+			if (name < SchemeColorName.Background || name > SchemeColorName.DoubleUnderline)
+				throw new ArgumentOutOfRangeException("name", name, "Argument is out of range of valid values.");
+		}
+	}
+}
