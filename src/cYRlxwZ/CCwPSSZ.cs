@@ -3,6 +3,9 @@
  * and the alternate buffer, the history of lines scrolled off the top, the view scrolled back into
  * that history, and the selection. Rows of the view count from its top; with the view scrolled back
  * n lines, view row r shows history line Count - n + r while r < n, and screen row r - n after.
+ * Selection points are screen cells, a negative row lying in the history; the end cell is not part
+ * of the selection. Cell rectangles given as left, top, right, bottom include right and bottom; all
+ * coordinates count from 0. ToString gives the screen's rows without trailing spaces, joined by CR LF.
  */
 using System;
 using System.Collections.Generic;
@@ -77,68 +80,707 @@ namespace cYRlxwZ
 		private int _updateDepth;
 		private bool _disposed;
 
+		// cells waiting to be repainted at the end of an update (screen cells)
+		private Rectangle _dirty = Rectangle.Empty;
+		private bool _historyChanged;
+
 		public CCwPSSZ(int width, int height)
 		{
-			throw new NotImplementedException();
+			_columns = width;
+			_rows = height;
+			_attribute = Blank(new Cell { Background = -1 });
+			_normal = NewLines(height, width);
+			_alternate = NewLines(height, width);
+			_screen = _normal;
+			_regionBottom = height - 1;
 		}
 
-		public int BpXbGj { get { return _columns; } }
-		public int byGiNX { get { return _rows; } }
-		public int birdcm { get { return _historyMax; } set { throw new NotImplementedException(); } }
-		public int TXSAf { get { return _history.Count; } }
-		public int CapZRRZ { get { return _scrollBack; } }
-		public void cFHaqSZ(int count) { throw new NotImplementedException(); }
-		public void cENdMd(int columns, int rows) { throw new NotImplementedException(); }
-		public void AguntyZ(TerminalOptions options) { _options = options; }
-		public TerminalPalette nsVZRZ { get { return _palette; } set { throw new NotImplementedException(); } }
-		public Color cxvPAA { get { throw new NotImplementedException(); } }
-		public void BztwJsZ(Point start, Point end, bool block) { throw new NotImplementedException(); }
-		public void BztwJsZ(Point at, bool block) { throw new NotImplementedException(); }
-		public string bYrwAwZ() { throw new NotImplementedException(); }
-		public void czwXoOZ() { _disposed = true; }
-		internal virtual void bQTvceZ() { }
-		internal virtual void BjeZCe(int left, int top, int width, int height) { }
-		internal virtual void cNTTMY() { }
-		internal virtual void AdlkelZ(int xFrom, int yFrom, int width, int height, int xTo, int yTo) { }
-		internal virtual void AAjYIz(int xFrom, int yFrom, int width, int height) { }
-		public virtual void cfYITP(int columns, int rows) { }
-		public override string ToString() { throw new NotImplementedException(); }
+		#region sizes, history and view
 
-		public int cYRlxwZbEktWrcrWEavZ { get { return _cursorColumn; } set { throw new NotImplementedException(); } }
-		public int cYRlxwZbEktWrChsVEL { get { return _cursorRow; } set { throw new NotImplementedException(); } }
-		public ConsoleUnderline cYRlxwZbEktWrcxVSkt { get { throw new NotImplementedException(); } set { throw new NotImplementedException(); } }
-		public CbfEIqZ cYRlxwZbEktWrBEvWUUZ { get { throw new NotImplementedException(); } set { throw new NotImplementedException(); } }
-		public BHHTRVZ cYRlxwZbEktWrbnGJBwZ { get { throw new NotImplementedException(); } set { throw new NotImplementedException(); } }
-		public bool cYRlxwZbEktWrcQKssf { get { throw new NotImplementedException(); } set { throw new NotImplementedException(); } }
-		public bool cYRlxwZbEktWrlCvNnZ { get { throw new NotImplementedException(); } set { throw new NotImplementedException(); } }
-		public int cYRlxwZbEktWrBpXbGj { get { return _columns; } }
-		public int cYRlxwZbEktWrbyGiNX { get { return _rows; } }
-		public int cYRlxwZbEktWrbLWsjDZ { get { return _attribute.Foreground; } }
-		public int cYRlxwZbEktWrAAnerBZ { get { return _attribute.Background; } }
-		public int cYRlxwZbEktWrCqJPZM { get { return _regionTop; } }
-		public int cYRlxwZbEktWrbPYaKY { get { return _regionBottom; } }
-		public void lOKzt(int column, int row) { throw new NotImplementedException(); }
-		public void bfwNkVZ(int column, int row) { throw new NotImplementedException(); }
-		public void ByklbC(string text) { throw new NotImplementedException(); }
-		public void AydqFdZ(int left, int top, int right, int bottom) { throw new NotImplementedException(); }
-		public void luCsnZ(int left, int top, int right, int bottom, int targetLeft, int targetTop) { throw new NotImplementedException(); }
-		public void APypHG(bool enabled) { throw new NotImplementedException(); }
-		public void NgllG(AkrgKKZ mode, bool clear) { throw new NotImplementedException(); }
-		public void bNVhrT(AQWjGGZ level) { throw new NotImplementedException(); }
-		public void biAeXvZ() { throw new NotImplementedException(); }
-		public void bQTEOi(int first, int second) { throw new NotImplementedException(); }
+		// number of columns
+		public int BpXbGj
+		{
+			get { return _columns; }
+		}
+
+		// number of rows
+		public int byGiNX
+		{
+			get { return _rows; }
+		}
+
+		// history capacity in lines
+		public int birdcm
+		{
+			get { return _historyMax; }
+			set
+			{
+				_historyMax = Math.Max(0, value);
+				if (_history.Count > _historyMax)
+				{
+					_history.RemoveRange(0, _history.Count - _historyMax);
+					_scrollBack = Math.Min(_scrollBack, _history.Count);
+					HistoryChanged();
+				}
+			}
+		}
+
+		// lines held in history
+		public int TXSAf
+		{
+			get { return _history.Count; }
+		}
+
+		// lines the view is scrolled back
+		public int CapZRRZ
+		{
+			get { return _scrollBack; }
+		}
+
+		// scrolls the view back the given number of lines
+		public void cFHaqSZ(int count)
+		{
+			count = Math.Min(Math.Max(count, 0), _history.Count);
+			if (count == _scrollBack)
+				return;
+
+			_scrollBack = count;
+			if (!_disposed)
+			{
+				bQTvceZ();
+				AAjYIz(0, 0, _columns, _rows);
+			}
+		}
+
+		// resizes the console, keeping what fits
+		public void cENdMd(int columns, int rows)
+		{
+			// keep the cursor's line on the screen: the lines above it go to the history
+			int shift = Math.Max(0, _cursorRow - rows + 1);
+			if (_bufferMode == AkrgKKZ.Normal)
+			{
+				for (int i = 0; i < shift; i++)
+					AddHistory(_normal[i]);
+			}
+
+			_normal = Resize(_normal, shift, rows, columns);
+			_alternate = Resize(_alternate, _bufferMode == AkrgKKZ.Alternate ? shift : 0, rows, columns);
+			_screen = _bufferMode == AkrgKKZ.Normal ? _normal : _alternate;
+			for (int i = 0; i < _history.Count; i++)
+				_history[i] = ResizeLine(_history[i], columns);
+
+			_columns = columns;
+			_rows = rows;
+			_regionTop = 0;
+			_regionBottom = rows - 1;
+			_cursorColumn = Math.Min(_cursorColumn, columns - 1);
+			_cursorRow = Math.Min(_cursorRow - shift, rows - 1);
+			_wrapPending = false;
+			_selectionStart = _selectionEnd = Point.Empty;
+
+			if (!_disposed)
+			{
+				bQTvceZ();
+				AAjYIz(0, 0, _columns, _rows);
+			}
+		}
+
+		private Cell[][] Resize(Cell[][] lines, int shift, int rows, int columns)
+		{
+			Cell[][] result = new Cell[rows][];
+			for (int i = 0; i < rows; i++)
+			{
+				int from = i + shift;
+				result[i] = from < lines.Length ? ResizeLine(lines[from], columns) : NewLine(columns);
+			}
+			return result;
+		}
+
+		private Cell[] ResizeLine(Cell[] line, int columns)
+		{
+			if (line.Length == columns)
+				return line;
+
+			Cell[] result = NewLine(columns);
+			Array.Copy(line, result, Math.Min(columns, line.Length));
+			return result;
+		}
+
+		private void AddHistory(Cell[] line)
+		{
+			if (_historyMax == 0)
+				return;
+
+			if (_history.Count >= _historyMax)
+				_history.RemoveAt(0);
+			_history.Add((Cell[])line.Clone());
+			HistoryChanged();
+		}
+
+		private void HistoryChanged()
+		{
+			if (_updateDepth > 0)
+				_historyChanged = true;
+			else if (!_disposed)
+				bQTvceZ();
+		}
+
+		// takes the options
+		public void AguntyZ(TerminalOptions options)
+		{
+			_options = options;
+		}
+
+		// the palette; setting it repaints
+		public TerminalPalette nsVZRZ
+		{
+			get { return _palette; }
+			set
+			{
+				_palette = value;
+				if (!_disposed)
+				{
+					AAjYIz(0, 0, _columns, _rows);
+					cNTTMY();
+				}
+			}
+		}
+
+		// background colour of the current attribute
+		public Color cxvPAA
+		{
+			get { return _attribute.Background < 0 ? _palette[SchemeColorName.Background] : _palette[_attribute.Background]; }
+		}
+
+		// releases the console; no hook is called after it
+		public void czwXoOZ()
+		{
+			_disposed = true;
+		}
+
+		#endregion
+
+		#region hooks
+
+		// the history or the scroll position changed
+		internal virtual void bQTvceZ()
+		{
+		}
+
+		// cells were cleared (view cells)
+		internal virtual void BjeZCe(int left, int top, int width, int height)
+		{
+		}
+
+		// flush
+		internal virtual void cNTTMY()
+		{
+		}
+
+		// cells were moved (view cells)
+		internal virtual void AdlkelZ(int xFrom, int yFrom, int width, int height, int xTo, int yTo)
+		{
+		}
+
+		// cells were changed (view cells)
+		internal virtual void AAjYIz(int xFrom, int yFrom, int width, int height)
+		{
+		}
+
+		// the remote asks for a new size
+		public virtual void cfYITP(int columns, int rows)
+		{
+		}
+
+		// repaints screen cells now or at the end of the update
+		private void Changed(int left, int top, int width, int height)
+		{
+			if (_disposed || width <= 0 || height <= 0)
+				return;
+
+			Rectangle r = new Rectangle(left, top, width, height);
+			if (_updateDepth > 0 && _updateLevel != AQWjGGZ.None)
+				_dirty = _dirty.IsEmpty ? r : Rectangle.Union(_dirty, r);
+			else
+				AAjYIz(left, top + _scrollBack, width, height);
+		}
+
+		#endregion
+
+		#region selection
+
+		// sets the selection (start == end is no selection)
+		public void BztwJsZ(Point start, Point end, bool block)
+		{
+			_selectionStart = start;
+			_selectionEnd = end;
+			_selectionBlock = block;
+			if (!_disposed)
+			{
+				AAjYIz(0, 0, _columns, _rows);
+				cNTTMY();
+			}
+		}
+
+		// selects the word at a cell
+		public void BztwJsZ(Point at, bool block)
+		{
+			Cell[] line = GetLine(at.Y);
+			if (line == null || at.X < 0 || at.X >= line.Length || line[at.X].Char == ' ')
+			{
+				BztwJsZ(at, at, block);
+				return;
+			}
+
+			int left = at.X;
+			int right = at.X;
+			while (left > 0 && line[left - 1].Char != ' ')
+				left--;
+			while (right < line.Length - 1 && line[right + 1].Char != ' ')
+				right++;
+			BztwJsZ(new Point(left, at.Y), new Point(right + 1, at.Y), block);
+		}
+
+		// the selected text, or null
+		public string bYrwAwZ()
+		{
+			if (_selectionStart == _selectionEnd)
+				return null;
+
+			StringBuilder sb = new StringBuilder();
+			int top = Math.Min(_selectionStart.Y, _selectionEnd.Y);
+			int bottom = Math.Max(_selectionStart.Y, _selectionEnd.Y);
+			for (int row = top; row <= bottom; row++)
+			{
+				Cell[] line = GetLine(row);
+				if (line == null)
+					continue;
+
+				StringBuilder text = new StringBuilder();
+				for (int column = 0; column < line.Length; column++)
+				{
+					if (IsSelectedCell(column, row))
+						text.Append(line[column].Char);
+				}
+				if (row > top)
+					sb.Append("\r\n");
+				sb.Append(text.ToString().TrimEnd(' '));
+			}
+			return sb.ToString();
+		}
+
+		// whether a cell of the view is selected
+		internal bool IsSelected(int column, int row)
+		{
+			return IsSelectedCell(column, row - _scrollBack);
+		}
+
+		// whether a screen cell (a negative row is in the history) is selected
+		private bool IsSelectedCell(int column, int row)
+		{
+			Point s = _selectionStart;
+			Point e = _selectionEnd;
+			if (s == e)
+				return false;
+
+			if (_selectionBlock)
+			{
+				return row >= Math.Min(s.Y, e.Y) && row <= Math.Max(s.Y, e.Y) &&
+					column >= Math.Min(s.X, e.X) && column < Math.Max(s.X, e.X);
+			}
+
+			if (e.Y < s.Y || (e.Y == s.Y && e.X < s.X))
+			{
+				s = _selectionEnd;
+				e = _selectionStart;
+			}
+			if (row < s.Y || row > e.Y)
+				return false;
+			if (row == s.Y && column < s.X)
+				return false;
+			if (row == e.Y && column >= e.X)
+				return false;
+			return true;
+		}
+
+		// a screen line; a negative row is in the history
+		private Cell[] GetLine(int row)
+		{
+			if (row >= 0)
+				return row < _rows ? _screen[row] : null;
+			int index = _history.Count + row;
+			return index >= 0 ? _history[index] : null;
+		}
+
+		#endregion
+
+		#region bEktWr
+
+		// cursor column
+		public int cYRlxwZbEktWrcrWEavZ
+		{
+			get { return _cursorColumn; }
+			set { lOKzt(value, _cursorRow); }
+		}
+
+		// cursor row
+		public int cYRlxwZbEktWrChsVEL
+		{
+			get { return _cursorRow; }
+			set { lOKzt(_cursorColumn, value); }
+		}
+
+		// underline of the current attribute
+		public ConsoleUnderline cYRlxwZbEktWrcxVSkt
+		{
+			get
+			{
+				if ((_attribute.Attributes & CellAttributes.DoubleUnderline) != 0)
+					return ConsoleUnderline.Double;
+				if ((_attribute.Attributes & CellAttributes.Underline) != 0)
+					return ConsoleUnderline.Single;
+				return ConsoleUnderline.None;
+			}
+			set
+			{
+				SetAttribute(CellAttributes.Underline, value == ConsoleUnderline.Single);
+				SetAttribute(CellAttributes.DoubleUnderline, value == ConsoleUnderline.Double);
+			}
+		}
+
+		// intensity of the current attribute
+		public CbfEIqZ cYRlxwZbEktWrBEvWUUZ
+		{
+			get
+			{
+				if ((_attribute.Attributes & CellAttributes.Bold) != 0)
+					return CbfEIqZ.Bold;
+				if ((_attribute.Attributes & CellAttributes.Faint) != 0)
+					return CbfEIqZ.Faint;
+				return CbfEIqZ.Normal;
+			}
+			set
+			{
+				SetAttribute(CellAttributes.Bold, value == CbfEIqZ.Bold);
+				SetAttribute(CellAttributes.Faint, value == CbfEIqZ.Faint);
+			}
+		}
+
+		// blinking of the current attribute
+		public BHHTRVZ cYRlxwZbEktWrbnGJBwZ
+		{
+			get { return (_attribute.Attributes & CellAttributes.Blink) != 0 ? BHHTRVZ.Slow : BHHTRVZ.None; }
+			set { SetAttribute(CellAttributes.Blink, value != BHHTRVZ.None); }
+		}
+
+		// inverse of the current attribute
+		public bool cYRlxwZbEktWrcQKssf
+		{
+			get { return (_attribute.Attributes & CellAttributes.Inverse) != 0; }
+			set { SetAttribute(CellAttributes.Inverse, value); }
+		}
+
+		// italic of the current attribute
+		public bool cYRlxwZbEktWrlCvNnZ
+		{
+			get { return (_attribute.Attributes & CellAttributes.Italic) != 0; }
+			set { SetAttribute(CellAttributes.Italic, value); }
+		}
+
+		private void SetAttribute(CellAttributes flag, bool on)
+		{
+			if (on)
+				_attribute.Attributes |= flag;
+			else
+				_attribute.Attributes &= ~flag;
+		}
+
+		public int cYRlxwZbEktWrBpXbGj
+		{
+			get { return _columns; }
+		}
+
+		public int cYRlxwZbEktWrbyGiNX
+		{
+			get { return _rows; }
+		}
+
+		// current foreground colour index (-1 = scheme default)
+		public int cYRlxwZbEktWrbLWsjDZ
+		{
+			get { return _attribute.Foreground; }
+		}
+
+		// current background colour index (-1 = scheme default)
+		public int cYRlxwZbEktWrAAnerBZ
+		{
+			get { return _attribute.Background; }
+		}
+
+		// scroll region top row
+		public int cYRlxwZbEktWrCqJPZM
+		{
+			get { return _regionTop; }
+		}
+
+		// scroll region bottom row
+		public int cYRlxwZbEktWrbPYaKY
+		{
+			get { return _regionBottom; }
+		}
+
+		// sets the current foreground and background colour indexes
+		public void bQTEOi(int first, int second)
+		{
+			_attribute.Foreground = (sbyte)first;
+			_attribute.Background = (sbyte)second;
+		}
+
+		// sets the scroll region: column = top row, row = bottom row
+		public void bfwNkVZ(int column, int row)
+		{
+			int top = Math.Min(Math.Max(column, 0), _rows - 1);
+			int bottom = Math.Min(Math.Max(row, 0), _rows - 1);
+			if (top >= bottom)
+			{
+				top = 0;
+				bottom = _rows - 1;
+			}
+			_regionTop = top;
+			_regionBottom = bottom;
+		}
+
+		// moves the cursor to a cell (clamped)
+		public void lOKzt(int column, int row)
+		{
+			CursorChanged();
+			_cursorColumn = Math.Min(Math.Max(column, 0), _columns - 1);
+			_cursorRow = Math.Min(Math.Max(row, 0), _rows - 1);
+			_wrapPending = false;
+			CursorChanged();
+		}
+
+		private void CursorChanged()
+		{
+			if (_cursorVisible)
+				Changed(_cursorColumn, _cursorRow, 1, 1);
+		}
+
+		// writes text at the cursor, wrapping per the AutoWrapMode
+		public void ByklbC(string text)
+		{
+			AutoWrapMode wrap = _options != null ? _options.AutoWrapMode : AutoWrapMode.On;
+			int start = _cursorColumn;
+			for (int i = 0; i < text.Length; i++)
+			{
+				if (_wrapPending)
+				{
+					Changed(start, _cursorRow, _cursorColumn + 1 - start, 1);
+					NextLine();
+					start = 0;
+				}
+
+				Cell c = _attribute;
+				c.Char = text[i];
+				_screen[_cursorRow][_cursorColumn] = c;
+
+				if (_cursorColumn < _columns - 1)
+				{
+					_cursorColumn++;
+				}
+				else if (wrap == AutoWrapMode.On)
+				{
+					_wrapPending = true;
+				}
+				else if (wrap == AutoWrapMode.Dos)
+				{
+					Changed(start, _cursorRow, _columns - start, 1);
+					NextLine();
+					start = 0;
+				}
+			}
+			Changed(start, _cursorRow, Math.Min(_cursorColumn + 1, _columns) - start, 1);
+		}
+
+		// moves the cursor to the start of the next line, scrolling the region at its bottom
+		private void NextLine()
+		{
+			_wrapPending = false;
+			_cursorColumn = 0;
+			if (_cursorRow == _regionBottom)
+			{
+				luCsnZ(0, _regionTop + 1, _columns - 1, _regionBottom, 0, _regionTop);
+				AydqFdZ(0, _regionBottom, _columns - 1, _regionBottom);
+			}
+			else if (_cursorRow < _rows - 1)
+			{
+				_cursorRow++;
+			}
+		}
+
+		// erases cells (inclusive) to the current background
+		public void AydqFdZ(int left, int top, int right, int bottom)
+		{
+			left = Math.Max(left, 0);
+			top = Math.Max(top, 0);
+			right = Math.Min(right, _columns - 1);
+			bottom = Math.Min(bottom, _rows - 1);
+			if (left > right || top > bottom)
+				return;
+
+			Cell blank = Blank(_attribute);
+			for (int row = top; row <= bottom; row++)
+			{
+				for (int column = left; column <= right; column++)
+					_screen[row][column] = blank;
+			}
+
+			if (_updateDepth > 0 && _updateLevel != AQWjGGZ.None)
+				Changed(left, top, right - left + 1, bottom - top + 1);
+			else if (!_disposed && _scrollBack == 0)
+				BjeZCe(left, top, right - left + 1, bottom - top + 1);
+			else
+				Changed(left, top, right - left + 1, bottom - top + 1);
+		}
+
+		// moves a block of cells (inclusive) so that its top left cell lands at the target
+		public void luCsnZ(int left, int top, int right, int bottom, int targetLeft, int targetTop)
+		{
+			left = Math.Max(left, 0);
+			top = Math.Max(top, 0);
+			right = Math.Min(right, _columns - 1);
+			bottom = Math.Min(bottom, _rows - 1);
+			int width = Math.Min(right - left + 1, _columns - targetLeft);
+			int height = Math.Min(bottom - top + 1, _rows - targetTop);
+			if (width <= 0 || height <= 0 || targetLeft < 0 || targetTop < 0)
+				return;
+
+			// a whole-width scroll up from the top row of the normal buffer feeds the history
+			if (_screen == _normal && left == 0 && width == _columns && targetLeft == 0 && targetTop == 0 && top > 0)
+			{
+				for (int row = 0; row < top; row++)
+					AddHistory(_normal[row]);
+			}
+
+			Cell[][] copy = new Cell[height][];
+			for (int row = 0; row < height; row++)
+			{
+				copy[row] = new Cell[width];
+				Array.Copy(_screen[top + row], left, copy[row], 0, width);
+			}
+			for (int row = 0; row < height; row++)
+				Array.Copy(copy[row], 0, _screen[targetTop + row], targetLeft, width);
+
+			if (_updateDepth > 0 && _updateLevel != AQWjGGZ.None || _scrollBack != 0)
+			{
+				Rectangle r = Rectangle.Union(new Rectangle(left, top, width, height), new Rectangle(targetLeft, targetTop, width, height));
+				Changed(r.X, r.Y, r.Width, r.Height);
+			}
+			else if (!_disposed)
+			{
+				AdlkelZ(left, top, width, height, targetLeft, targetTop);
+			}
+		}
+
+		// shows or hides the cursor
+		public void APypHG(bool enabled)
+		{
+			if (_cursorVisible == enabled)
+				return;
+
+			_cursorVisible = true;
+			CursorChanged();
+			_cursorVisible = enabled;
+		}
+
+		// switches between the normal and the alternate buffer
+		public void NgllG(AkrgKKZ mode, bool clear)
+		{
+			_bufferMode = mode;
+			_screen = mode == AkrgKKZ.Normal ? _normal : _alternate;
+			_wrapPending = false;
+			if (clear)
+				AydqFdZ(0, 0, _columns - 1, _rows - 1);
+			Changed(0, 0, _columns, _rows);
+		}
+
+		// begins an update
+		public void bNVhrT(AQWjGGZ level)
+		{
+			if (_updateDepth == 0)
+				_updateLevel = level;
+			_updateDepth++;
+		}
+
+		// ends an update and paints what it changed
+		public void biAeXvZ()
+		{
+			if (_updateDepth > 0)
+				_updateDepth--;
+			if (_updateDepth > 0 || _disposed)
+				return;
+
+			if (_historyChanged)
+			{
+				_historyChanged = false;
+				bQTvceZ();
+			}
+			if (!_dirty.IsEmpty)
+			{
+				Rectangle r = _dirty;
+				_dirty = Rectangle.Empty;
+				AAjYIz(r.X, r.Y + _scrollBack, r.Width, r.Height);
+			}
+			cNTTMY();
+		}
+
+		#endregion
+
+		// the visible screen as text, one line a row
+		public override string ToString()
+		{
+			StringBuilder sb = new StringBuilder();
+			for (int row = 0; row < _rows; row++)
+			{
+				if (row > 0)
+					sb.Append("\r\n");
+				sb.Append(LineText(_screen[row]));
+			}
+			return sb.ToString();
+		}
+
+		// the text of a line without trailing spaces
+		internal static string LineText(Cell[] line)
+		{
+			char[] chars = new char[line.Length];
+			for (int i = 0; i < line.Length; i++)
+				chars[i] = line[i].Char == '\0' ? ' ' : line[i].Char;
+			return new string(chars).TrimEnd(' ');
+		}
+
+		private static Cell[][] NewLines(int rows, int columns)
+		{
+			Cell[][] lines = new Cell[rows][];
+			for (int i = 0; i < rows; i++)
+				lines[i] = NewLine(columns);
+			return lines;
+		}
+
+		private static Cell[] NewLine(int columns)
+		{
+			Cell[] line = new Cell[columns];
+			Cell blank = Blank(new Cell { Background = -1 });
+			for (int i = 0; i < columns; i++)
+				line[i] = blank;
+			return line;
+		}
+
 
 		// returns the cell shown at a cell of the view
 		internal Cell GetViewCell(int column, int row)
 		{
 			Cell[] line = row < _scrollBack ? _history[_history.Count - _scrollBack + row] : _screen[row - _scrollBack];
 			return column < line.Length ? line[column] : Blank(_attribute);
-		}
-
-		// whether a cell of the view is selected
-		internal bool IsSelected(int column, int row)
-		{
-			throw new NotImplementedException();
 		}
 
 		// a blank cell with the background of the given attribute

@@ -306,6 +306,7 @@ namespace Rebex.TerminalEmulation
 
 			this.ThrowIfDisposed();
 			_console.cENdMd(columns, rows);
+			_processor.BvBNOD();
 		}
 
 
