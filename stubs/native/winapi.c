@@ -14,6 +14,7 @@ extern int GdipCombineRegionRectI(void *region, const GpRect *rect, int mode);
 
 /* The embedding API, exported by the running mono executable. */
 extern void *mono_get_root_domain(void);
+extern void *mono_domain_get(void);
 extern void *mono_thread_attach(void *domain);
 extern void *mono_image_loaded(const char *name);
 extern void *mono_class_from_name(void *image, const char *name_space, const char *name);
@@ -48,13 +49,17 @@ int ScrollWindowEx(void *window, int dx, int dy, void *scroll, const int *clip, 
 	return NULLREGION;
 }
 
-/* Queues the message with System.Windows.Forms.XplatUI.PostMessage, so WndProc gets it on the UI thread. */
+/*
+ * Queues the message with System.Windows.Forms.XplatUI.PostMessage, so WndProc gets it on the UI
+ * thread; it runs in the caller's application domain, whose Windows Forms state holds the window.
+ */
 int PostMessage(void *window, int message, void *wParam, void *lParam)
 {
 	static void *method;
 	void *exception = NULL;
 	void *args[] = { &window, &message, &wParam, &lParam };
-	mono_thread_attach(mono_get_root_domain());
+	void *domain = mono_domain_get();
+	mono_thread_attach(domain != NULL ? domain : mono_get_root_domain());
 	if (method == NULL) {
 		void *image = mono_image_loaded("System.Windows.Forms");
 		void *klass = image == NULL ? NULL : mono_class_from_name(image, "System.Windows.Forms", "XplatUI");
