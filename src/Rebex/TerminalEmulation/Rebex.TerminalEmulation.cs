@@ -172,9 +172,10 @@ namespace Rebex.TerminalEmulation
 		private volatile ShellChannel _channel;
 		private bool _clipboard;
 		private bool _scrollbackResetOnDisplayActivity;
-		private const int WM_USER_DISCONNECTED = 0x0400 + 1;
-		private const int WM_USER_RECEIVE = 0x0400 + 2;
-		private const int WM_USER_ERROR = 0x0400 + 3;
+		// private messages start at WM_APP: Mono's window system takes WM_USER + 1 and WM_USER + 3 for its own
+		private const int WM_USER_DISCONNECTED = 0x8000 + 1;
+		private const int WM_USER_RECEIVE = 0x8000 + 2;
+		private const int WM_USER_ERROR = 0x8000 + 3;
 		private const int WM_PAINT = 0x000F;
 		private const int WM_ERASEBKGND = 0x0014;
 		private const int COMPLEXREGION = 3;
