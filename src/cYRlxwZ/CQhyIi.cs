@@ -1,8 +1,9 @@
 /*
  * The decoder: reads received text and drives the console with it, for ANSI/VT100/xterm, VT52 and
- * Wyse60 terminals.
+ * Wyse60 terminals. The parser state is kept between calls, so a sequence may arrive in pieces.
  */
 using System;
+using System.Globalization;
 using System.Text;
 using Rebex.TerminalEmulation;
 
@@ -10,14 +11,69 @@ namespace cYRlxwZ
 {
 	internal class CQhyIi : rNDuBZ
 	{
+		// parser states
+		private enum State
+		{
+			Ground,
+			Escape,
+			Csi,
+			Arguments,
+			String
+		}
+
+		// a saved cursor: position and attribute
+		private struct SavedCursor
+		{
+			public int Column, Row, Foreground, Background;
+			public ConsoleUnderline Underline;
+			public CbfEIqZ Intensity;
+			public BHHTRVZ Blink;
+			public bool Inverse, Italic;
+		}
+
+		private const char ESC = '\x1b';
+
 		private readonly bvoOIb _processor;
 		private readonly bEktWr _console;
 		private TerminalOptions _options;
+
+		private State _state;
+
+		// text waiting to be written, and the stripped text of the current call
+		private readonly StringBuilder _text = new StringBuilder();
+		private readonly StringBuilder _stripped = new StringBuilder();
+		private char _lastChar = ' ';
+
+		// control sequence: private prefix, parameters (-1 = default), intermediate character
+		private char _prefix;
+		private char _intermediate;
+		private readonly int[] _params = new int[16];
+		private int _paramCount;
+
+		// a command collecting its argument characters
+		private char _command;
+		private int _argumentsNeeded;
+		private readonly StringBuilder _arguments = new StringBuilder();
+
+		// tab stops (columns are fewer than 1024)
+		private readonly bool[] _tabs = new bool[1024];
+
+		private SavedCursor _saved;
+		private SavedCursor _savedAlternate;
+		private bool _insert;
+		private AMPJZe _mouse;
+
+		// the wrap mode given back when the remote turns wrapping on again
+		private AutoWrapMode _wrap = AutoWrapMode.On;
+
+		// columns asked for by CSI n $ |, applied with the rows of CSI n * |
+		private int _columns;
 
 		public CQhyIi(bvoOIb processor, bEktWr console)
 		{
 			_processor = processor;
 			_console = console;
+			ResetTabs();
 		}
 
 		public TerminalOptions cYRlxwZrNDuBZBztIWu
@@ -28,22 +84,851 @@ namespace cYRlxwZ
 
 		public AMPJZe cYRlxwZrNDuBZAMPJZe
 		{
-			get { throw new NotImplementedException(); }
+			get { return _mouse; }
 		}
 
 		public bool cYRlxwZrNDuBZBNEWX
 		{
-			get { throw new NotImplementedException(); }
+			get { return _state != State.Ground; }
 		}
 
 		public string cYRlxwZrNDuBZuVauQ
 		{
-			get { throw new NotImplementedException(); }
+			get { return string.Format(CultureInfo.InvariantCulture, "\x1b[{0}$|\x1b[{1}*|", Columns, Rows); }
 		}
 
+		private int Columns { get { return _console.cYRlxwZbEktWrBpXbGj; } }
+		private int Rows { get { return _console.cYRlxwZbEktWrbyGiNX; } }
+		private int Column { get { return _console.cYRlxwZbEktWrcrWEavZ; } }
+		private int Row { get { return _console.cYRlxwZbEktWrChsVEL; } }
+		private bool Wyse { get { return _options.TerminalType == TerminalType.Wyse60; } }
+
+		/// <summary>
+		/// Decodes received text onto the console.
+		/// </summary>
+		/// <param name="message">The received text.</param>
 		public void BQYVja(StringBuilder message)
 		{
-			throw new NotImplementedException();
+			string data = message.ToString();
+			_processor.bufYseZ(data);
+
+			for (int i = 0; i < data.Length; i++)
+			{
+				char c = data[i];
+				if (_state == State.Ground && IsPrintable(c))
+				{
+					_text.Append(c);
+					_stripped.Append(c);
+					continue;
+				}
+
+				Flush();
+				Eat(c);
+			}
+
+			Flush();
+			if (_stripped.Length > 0)
+			{
+				_processor.AShxyIZ(_stripped.ToString());
+				_stripped.Length = 0;
+			}
+		}
+
+		private static bool IsPrintable(char c)
+		{
+			return c >= ' ' && (c < '\x7f' || c >= '\xa0');
+		}
+
+		// writes the waiting text at the cursor
+		private void Flush()
+		{
+			if (_text.Length == 0)
+				return;
+
+			if (_insert)
+				InsertChars(_text.Length);
+
+			_lastChar = _text[_text.Length - 1];
+			_console.ByklbC(_text.ToString());
+			_text.Length = 0;
+		}
+
+		private void Eat(char c)
+		{
+			switch (_state)
+			{
+				case State.Ground:
+					Control(c);
+					break;
+
+				case State.Escape:
+					_state = State.Ground;
+					if (c < ' ')
+						Control(c);
+					else if (Wyse)
+						WyseEscape(c);
+					else if (_options.bmnuQGZ)
+						Vt52Escape(c);
+					else
+						AnsiEscape(c);
+					break;
+
+				case State.Csi:
+					if (c < ' ')
+						Control(c);
+					else if (c >= '0' && c <= '9')
+						_params[_paramCount - 1] = Math.Min(Math.Max(0, _params[_paramCount - 1]) * 10 + c - '0', 65535);
+					else if (c == ';' || c == ':')
+					{
+						if (_paramCount < _params.Length)
+							_params[_paramCount++] = -1;
+					}
+					else if (c >= '<' && c <= '?')
+						_prefix = c;
+					else if (c < '0')
+						_intermediate = c;
+					else
+					{
+						_state = State.Ground;
+						Csi(c);
+					}
+					break;
+
+				case State.Arguments:
+					_arguments.Append(c);
+					if (_arguments.Length == _argumentsNeeded)
+					{
+						_state = State.Ground;
+						Command(_command, _arguments.ToString());
+					}
+					break;
+
+				case State.String:
+					if (c == '\x07' || c == '\x18' || c == '\x1a')
+						_state = State.Ground;
+					else if (c == ESC)
+						_state = State.Escape;
+					break;
+			}
+		}
+
+		// C0 controls
+		private void Control(char c)
+		{
+			switch (c)
+			{
+				case ESC:
+					_state = State.Escape;
+					return;
+
+				case '\x18':
+				case '\x1a':
+					_state = State.Ground;
+					if (c == '\x1a' && Wyse)
+						ClearScreen();
+					return;
+
+				case '\b':
+					MoveTo(Column - 1, Row);
+					return;
+
+				case '\t':
+					_stripped.Append(c);
+					Tab(1);
+					return;
+
+				case '\r':
+					_stripped.Append(c);
+					MoveTo(0, Row);
+					return;
+
+				case '\n':
+					_stripped.Append(c);
+					LineFeed();
+					return;
+
+				case '\v':
+				case '\f':
+					if (!Wyse)
+						LineFeed();
+					else if (c == '\v')
+						MoveTo(Column, Row - 1);
+					else
+						MoveTo(Column + 1, Row);
+					return;
+
+				case '\x1e':
+					if (Wyse)
+						MoveTo(0, 0);
+					return;
+			}
+		}
+
+		// starts collecting the argument characters of a command
+		private void Collect(char command, int count)
+		{
+			_command = command;
+			_argumentsNeeded = count;
+			_arguments.Length = 0;
+			_state = State.Arguments;
+		}
+
+		// ESC sequences of ANSI/VT100/xterm
+		private void AnsiEscape(char c)
+		{
+			if (c < '0')
+			{
+				// charset designations and other sequences with an intermediate character
+				Collect('\0', 1);
+				return;
+			}
+
+			switch (c)
+			{
+				case '[':
+					_prefix = '\0';
+					_intermediate = '\0';
+					_params[0] = -1;
+					_paramCount = 1;
+					_state = State.Csi;
+					break;
+				case ']':
+				case 'P':
+				case 'X':
+				case '^':
+				case '_':
+					_state = State.String;
+					break;
+				case '7':
+					Save(ref _saved);
+					break;
+				case '8':
+					Restore(_saved);
+					break;
+				case 'D':
+					LineFeed();
+					break;
+				case 'E':
+					MoveTo(0, Row);
+					LineFeed();
+					break;
+				case 'M':
+					ReverseIndex();
+					break;
+				case 'H':
+					_tabs[Column] = true;
+					break;
+				case 'Z':
+					Answer("\x1b[?1;2c");
+					break;
+				case 'c':
+					Reset();
+					break;
+			}
+		}
+
+		// ESC sequences of VT52 mode
+		private void Vt52Escape(char c)
+		{
+			switch (c)
+			{
+				case 'A':
+					MoveTo(Column, Row - 1);
+					break;
+				case 'B':
+					MoveTo(Column, Row + 1);
+					break;
+				case 'C':
+					MoveTo(Column + 1, Row);
+					break;
+				case 'D':
+					MoveTo(Column - 1, Row);
+					break;
+				case 'H':
+					MoveTo(0, 0);
+					break;
+				case 'I':
+					ReverseIndex();
+					break;
+				case 'J':
+					EraseDisplay(0);
+					break;
+				case 'K':
+					EraseLine(0);
+					break;
+				case 'Y':
+					Collect('Y', 2);
+					break;
+				case 'Z':
+					Answer("\x1b/Z");
+					break;
+				case '<':
+					_options.bmnuQGZ = false;
+					break;
+			}
+		}
+
+		// ESC sequences of Wyse60
+		private void WyseEscape(char c)
+		{
+			switch (c)
+			{
+				case '=':
+				case 'A':
+					Collect(c, 2);
+					break;
+				case 'G':
+				case '`':
+				case 'H':
+				case 'c':
+				case 'd':
+				case 'e':
+				case 'w':
+				case '~':
+					Collect(c, 1);
+					break;
+				case '*':
+				case '+':
+				case ':':
+				case ';':
+					ClearScreen();
+					break;
+				case 'T':
+				case 't':
+					EraseLine(0);
+					break;
+				case 'Y':
+				case 'y':
+					EraseDisplay(0);
+					break;
+				case 'E':
+					ScrollDown(Row, _console.cYRlxwZbEktWrbPYaKY, 1);
+					break;
+				case 'R':
+					ScrollUp(Row, _console.cYRlxwZbEktWrbPYaKY, 1);
+					break;
+				case 'Q':
+					InsertChars(1);
+					break;
+				case 'W':
+					DeleteChars(1);
+					break;
+				case 'j':
+					ReverseIndex();
+					break;
+				case '{':
+					MoveTo(0, 0);
+					break;
+				case 'q':
+				case 'r':
+					_insert = c == 'q';
+					break;
+			}
+		}
+
+		// commands with argument characters
+		private void Command(char command, string arguments)
+		{
+			switch (command)
+			{
+				case 'Y':
+				case '=':
+					MoveTo(arguments[1] - ' ', arguments[0] - ' ');
+					break;
+
+				case 'G':
+					// Wyse attribute: 2 blink, 4 reverse, 8 underline, 0x40 dim
+					int a = arguments[0];
+					_console.cYRlxwZbEktWrbnGJBwZ = (a & 2) != 0 ? BHHTRVZ.Slow : BHHTRVZ.None;
+					_console.cYRlxwZbEktWrcQKssf = (a & 4) != 0;
+					_console.cYRlxwZbEktWrcxVSkt = (a & 8) != 0 ? ConsoleUnderline.Single : ConsoleUnderline.None;
+					_console.cYRlxwZbEktWrBEvWUUZ = (a & 0x40) != 0 ? CbfEIqZ.Faint : CbfEIqZ.Normal;
+					break;
+
+				case '`':
+					if (arguments[0] == '0' || arguments[0] == '1')
+						_console.APypHG(arguments[0] == '1');
+					break;
+			}
+		}
+
+		// returns a parameter of the control sequence, or the default when it is missing or zero
+		private int Arg(int index, int defaultValue)
+		{
+			return index < _paramCount && _params[index] > 0 ? _params[index] : defaultValue;
+		}
+
+		// control sequences
+		private void Csi(char c)
+		{
+			int n = Arg(0, 1);
+			int column = Column;
+			int row = Row;
+			int top = _console.cYRlxwZbEktWrCqJPZM;
+			int bottom = _console.cYRlxwZbEktWrbPYaKY;
+
+			if (c == '|' && _intermediate == '$')
+			{
+				_columns = Arg(0, Columns);
+				return;
+			}
+
+			if (c == '|' && _intermediate == '*')
+			{
+				_console.cfYITP(_columns > 0 ? _columns : Columns, Arg(0, Rows));
+				_columns = 0;
+				return;
+			}
+
+			if (_intermediate != '\0')
+				return;
+
+			if (_prefix == '?')
+			{
+				if (c == 'h' || c == 'l')
+				{
+					for (int i = 0; i < _paramCount; i++)
+						Mode(_params[i], c == 'h');
+				}
+				return;
+			}
+
+			if (_prefix != '\0')
+				return;
+
+			switch (c)
+			{
+				case 'A':
+					MoveTo(column, Math.Max(row - n, row >= top ? top : 0));
+					break;
+				case 'B':
+					MoveTo(column, Math.Min(row + n, row <= bottom ? bottom : Rows - 1));
+					break;
+				case 'C':
+					MoveTo(column + n, row);
+					break;
+				case 'D':
+					MoveTo(column - n, row);
+					break;
+				case 'E':
+					MoveTo(0, Math.Min(row + n, row <= bottom ? bottom : Rows - 1));
+					break;
+				case 'F':
+					MoveTo(0, Math.Max(row - n, row >= top ? top : 0));
+					break;
+				case 'G':
+				case '`':
+					MoveTo(n - 1, row);
+					break;
+				case 'd':
+					MoveTo(column, n - 1);
+					break;
+				case 'H':
+				case 'f':
+					MoveTo(Arg(1, 1) - 1, n - 1);
+					break;
+				case 'I':
+					Tab(n);
+					break;
+				case 'Z':
+					BackTab(n);
+					break;
+				case 'J':
+					EraseDisplay(Arg(0, 0));
+					break;
+				case 'K':
+					EraseLine(Arg(0, 0));
+					break;
+				case 'X':
+					Erase(column, row, Math.Min(column + n, Columns) - 1, row);
+					break;
+				case '@':
+					InsertChars(n);
+					break;
+				case 'P':
+					DeleteChars(n);
+					break;
+				case 'L':
+					if (row >= top && row <= bottom)
+						ScrollDown(row, bottom, n);
+					break;
+				case 'M':
+					if (row >= top && row <= bottom)
+						ScrollUp(row, bottom, n);
+					break;
+				case 'S':
+					ScrollUp(top, bottom, n);
+					break;
+				case 'T':
+					if (_paramCount == 1)
+						ScrollDown(top, bottom, n);
+					break;
+				case 'b':
+					_text.Append(_lastChar, Math.Min(n, Columns * Rows));
+					_stripped.Append(_lastChar, Math.Min(n, Columns * Rows));
+					Flush();
+					break;
+				case 'm':
+					for (int i = 0; i < _paramCount; i++)
+						i = Sgr(i);
+					break;
+				case 'r':
+					top = n - 1;
+					bottom = Math.Min(Arg(1, Rows), Rows) - 1;
+					if (top < bottom)
+					{
+						_console.bfwNkVZ(top, bottom);
+						MoveTo(0, 0);
+					}
+					break;
+				case 's':
+					Save(ref _saved);
+					break;
+				case 'u':
+					Restore(_saved);
+					break;
+				case 'n':
+					if (n == 5)
+						Answer("\x1b[0n");
+					else if (n == 6)
+						Answer(string.Format(CultureInfo.InvariantCulture, "\x1b[{0};{1}R", row + 1, column + 1));
+					break;
+				case 'c':
+					if (Arg(0, 0) == 0)
+						Answer("\x1b[?1;2c");
+					break;
+				case 'g':
+					if (Arg(0, 0) == 3)
+						Array.Clear(_tabs, 0, _tabs.Length);
+					else if (Arg(0, 0) == 0)
+						_tabs[column] = false;
+					break;
+				case 'h':
+				case 'l':
+					if (Arg(0, 0) == 4)
+						_insert = c == 'h';
+					break;
+				case 't':
+					if (Arg(0, 0) == 8)
+						_console.cfYITP(Arg(2, Columns), Arg(1, Rows));
+					break;
+			}
+		}
+
+		// applies the SGR parameter at an index; returns the index of the last parameter it used
+		private int Sgr(int index)
+		{
+			int p = Arg(index, 0);
+			switch (p)
+			{
+				case 0:
+					ResetAttribute();
+					break;
+				case 1:
+				case 2:
+				case 22:
+					_console.cYRlxwZbEktWrBEvWUUZ = p == 22 ? CbfEIqZ.Normal : (CbfEIqZ)p;
+					break;
+				case 3:
+				case 23:
+					_console.cYRlxwZbEktWrlCvNnZ = p == 3;
+					break;
+				case 4:
+				case 21:
+				case 24:
+					_console.cYRlxwZbEktWrcxVSkt = p == 4 ? ConsoleUnderline.Single : p == 21 ? ConsoleUnderline.Double : ConsoleUnderline.None;
+					break;
+				case 5:
+				case 6:
+				case 25:
+					_console.cYRlxwZbEktWrbnGJBwZ = p == 5 ? BHHTRVZ.Slow : p == 6 ? BHHTRVZ.Rapid : BHHTRVZ.None;
+					break;
+				case 7:
+				case 27:
+					_console.cYRlxwZbEktWrcQKssf = p == 7;
+					break;
+				case 38:
+				case 48:
+					// extended colours: their arguments are consumed
+					return index + (Arg(index + 1, 0) == 5 ? 2 : Arg(index + 1, 0) == 2 ? 4 : 1);
+				case 39:
+					_console.bQTEOi(-1, _console.cYRlxwZbEktWrAAnerBZ);
+					break;
+				case 49:
+					_console.bQTEOi(_console.cYRlxwZbEktWrbLWsjDZ, -1);
+					break;
+				default:
+					if (p >= 30 && p <= 37)
+						_console.bQTEOi(p - 30, _console.cYRlxwZbEktWrAAnerBZ);
+					else if (p >= 90 && p <= 97)
+						_console.bQTEOi(p - 82, _console.cYRlxwZbEktWrAAnerBZ);
+					else if (p >= 40 && p <= 47)
+						_console.bQTEOi(_console.cYRlxwZbEktWrbLWsjDZ, p - 40);
+					else if (p >= 100 && p <= 107)
+						_console.bQTEOi(_console.cYRlxwZbEktWrbLWsjDZ, p - 92);
+					break;
+			}
+			return index;
+		}
+
+		// DEC private modes
+		private void Mode(int mode, bool set)
+		{
+			switch (mode)
+			{
+				case 1:
+					_options.CIQyEW = set;
+					break;
+				case 2:
+					if (!set)
+						_options.bmnuQGZ = true;
+					break;
+				case 7:
+					// the remote turns wrapping off and back on; the user's choice of On or Dos is kept
+					if (set && _options.AutoWrapMode == AutoWrapMode.Off)
+					{
+						_options.AutoWrapMode = _wrap;
+					}
+					else if (!set && _options.AutoWrapMode != AutoWrapMode.Off)
+					{
+						_wrap = _options.AutoWrapMode;
+						_options.AutoWrapMode = AutoWrapMode.Off;
+					}
+					break;
+				case 25:
+					_console.APypHG(set);
+					break;
+				case 47:
+				case 1047:
+					_console.NgllG(set ? AkrgKKZ.Alternate : AkrgKKZ.Normal, set && mode == 1047);
+					break;
+				case 1048:
+					if (set)
+						Save(ref _saved);
+					else
+						Restore(_saved);
+					break;
+				case 1049:
+					if (set)
+					{
+						Save(ref _savedAlternate);
+						_console.NgllG(AkrgKKZ.Alternate, true);
+					}
+					else
+					{
+						_console.NgllG(AkrgKKZ.Normal, false);
+						Restore(_savedAlternate);
+					}
+					break;
+				case 1000:
+				case 1001:
+				case 1002:
+				case 1003:
+					AMPJZe flag = (AMPJZe)(1 << (mode - 1000));
+					_mouse = set ? _mouse | flag : _mouse & ~flag;
+					break;
+			}
+		}
+
+		// full reset
+		private void Reset()
+		{
+			_options.CIQyEW = false;
+			_options.bmnuQGZ = false;
+			Mode(7, true);
+			_console.NgllG(AkrgKKZ.Normal, false);
+			_console.APypHG(true);
+			_console.bfwNkVZ(0, Rows - 1);
+			ResetAttribute();
+			_insert = false;
+			_mouse = 0;
+			ResetTabs();
+			ClearScreen();
+		}
+
+		private void ResetAttribute()
+		{
+			_console.cYRlxwZbEktWrcxVSkt = ConsoleUnderline.None;
+			_console.cYRlxwZbEktWrBEvWUUZ = CbfEIqZ.Normal;
+			_console.cYRlxwZbEktWrbnGJBwZ = BHHTRVZ.None;
+			_console.cYRlxwZbEktWrcQKssf = false;
+			_console.cYRlxwZbEktWrlCvNnZ = false;
+			_console.bQTEOi(-1, -1);
+		}
+
+		private void ResetTabs()
+		{
+			for (int i = 0; i < _tabs.Length; i++)
+				_tabs[i] = i > 0 && i % 8 == 0;
+		}
+
+		private void Answer(string answer)
+		{
+			_processor.CGjFew(answer, false);
+		}
+
+		private void Save(ref SavedCursor saved)
+		{
+			saved.Column = Column;
+			saved.Row = Row;
+			saved.Foreground = _console.cYRlxwZbEktWrbLWsjDZ;
+			saved.Background = _console.cYRlxwZbEktWrAAnerBZ;
+			saved.Underline = _console.cYRlxwZbEktWrcxVSkt;
+			saved.Intensity = _console.cYRlxwZbEktWrBEvWUUZ;
+			saved.Blink = _console.cYRlxwZbEktWrbnGJBwZ;
+			saved.Inverse = _console.cYRlxwZbEktWrcQKssf;
+			saved.Italic = _console.cYRlxwZbEktWrlCvNnZ;
+		}
+
+		private void Restore(SavedCursor saved)
+		{
+			_console.bQTEOi(saved.Foreground, saved.Background);
+			_console.cYRlxwZbEktWrcxVSkt = saved.Underline;
+			_console.cYRlxwZbEktWrBEvWUUZ = saved.Intensity;
+			_console.cYRlxwZbEktWrbnGJBwZ = saved.Blink;
+			_console.cYRlxwZbEktWrcQKssf = saved.Inverse;
+			_console.cYRlxwZbEktWrlCvNnZ = saved.Italic;
+			MoveTo(saved.Column, saved.Row);
+		}
+
+		private void MoveTo(int column, int row)
+		{
+			_console.lOKzt(column, row);
+		}
+
+		private void Tab(int count)
+		{
+			int column = Column;
+			while (count > 0 && column < Columns - 1)
+			{
+				column++;
+				if (_tabs[column])
+					count--;
+			}
+			MoveTo(column, Row);
+		}
+
+		private void BackTab(int count)
+		{
+			int column = Column;
+			while (count > 0 && column > 0)
+			{
+				column--;
+				if (_tabs[column])
+					count--;
+			}
+			MoveTo(column, Row);
+		}
+
+		private void LineFeed()
+		{
+			int row = Row;
+			if (row == _console.cYRlxwZbEktWrbPYaKY)
+				ScrollUp(_console.cYRlxwZbEktWrCqJPZM, row, 1);
+			else
+				MoveTo(Column, row + 1);
+		}
+
+		private void ReverseIndex()
+		{
+			int row = Row;
+			if (row == _console.cYRlxwZbEktWrCqJPZM)
+				ScrollDown(row, _console.cYRlxwZbEktWrbPYaKY, 1);
+			else
+				MoveTo(Column, row - 1);
+		}
+
+		private void ClearScreen()
+		{
+			EraseDisplay(2);
+			MoveTo(0, 0);
+		}
+
+		private void EraseDisplay(int mode)
+		{
+			int column = Column;
+			int row = Row;
+			int last = Columns - 1;
+			switch (mode)
+			{
+				case 0:
+					Erase(column, row, last, row);
+					Erase(0, row + 1, last, Rows - 1);
+					break;
+				case 1:
+					Erase(0, 0, last, row - 1);
+					Erase(0, row, column, row);
+					break;
+				case 2:
+					Erase(0, 0, last, Rows - 1);
+					break;
+			}
+		}
+
+		private void EraseLine(int mode)
+		{
+			int column = Column;
+			int row = Row;
+			switch (mode)
+			{
+				case 0:
+					Erase(column, row, Columns - 1, row);
+					break;
+				case 1:
+					Erase(0, row, column, row);
+					break;
+				case 2:
+					Erase(0, row, Columns - 1, row);
+					break;
+			}
+		}
+
+		private void InsertChars(int count)
+		{
+			int column = Column;
+			int row = Row;
+			count = Math.Min(count, Columns - column);
+			Move(column, row, Columns - 1 - count, row, column + count, row);
+			Erase(column, row, column + count - 1, row);
+		}
+
+		private void DeleteChars(int count)
+		{
+			int column = Column;
+			int row = Row;
+			count = Math.Min(count, Columns - column);
+			Move(column + count, row, Columns - 1, row, column, row);
+			Erase(Columns - count, row, Columns - 1, row);
+		}
+
+		// scrolls rows top..bottom up by count lines
+		private void ScrollUp(int top, int bottom, int count)
+		{
+			count = Math.Min(count, bottom - top + 1);
+			Move(0, top + count, Columns - 1, bottom, 0, top);
+			Erase(0, bottom - count + 1, Columns - 1, bottom);
+		}
+
+		// scrolls rows top..bottom down by count lines
+		private void ScrollDown(int top, int bottom, int count)
+		{
+			count = Math.Min(count, bottom - top + 1);
+			Move(0, top, Columns - 1, bottom - count, 0, top + count);
+			Erase(0, top, Columns - 1, top + count - 1);
+		}
+
+		// moves a block of cells, corners inclusive
+		private void Move(int left, int top, int right, int bottom, int x, int y)
+		{
+			if (left <= right && top <= bottom)
+				_console.luCsnZ(left, top, right, bottom, x, y);
+		}
+
+		// erases a block of cells, corners inclusive
+		private void Erase(int left, int top, int right, int bottom)
+		{
+			if (left <= right && top <= bottom)
+				_console.AydqFdZ(left, top, right, bottom);
 		}
 	}
 }

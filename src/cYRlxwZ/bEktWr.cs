@@ -51,5 +51,7 @@ namespace cYRlxwZ
 		void bQTEOi(int first, int second);
 
 		void cFHaqSZ(int count);
+
+		void cfYITP(int columns, int rows);
 	}
 }

@@ -21,15 +21,15 @@ namespace cYRlxwZ
 		AMPJZe cYRlxwZrNDuBZAMPJZe { get; }
 
 		/// <summary>
-		/// Gets a value indicating whether [the cursor keys are encoded as application keys].
+		/// Gets a value indicating whether the decoder is inside an unfinished escape sequence.
 		/// </summary>
-		/// <value><c>true</c> if [is cursor key application]; otherwise, <c>false</c>.</value>
+		/// <value><c>true</c> if an escape sequence has begun and not ended; otherwise, <c>false</c>.</value>
 		bool cYRlxwZrNDuBZBNEWX { get; }
 
 		/// <summary>
-		/// Gets the keyboard lock.
+		/// Gets the sequences that bring a replaying terminal to the current screen size.
 		/// </summary>
-		/// <value>The keyboard lock.</value>
+		/// <value>The columns and rows sequences, as recorded on a resize.</value>
 		string cYRlxwZrNDuBZuVauQ { get; }
 
     /// <summary>
