@@ -61,6 +61,7 @@ namespace cYRlxwZ
 		private SavedCursor _saved;
 		private SavedCursor _savedAlternate;
 		private bool _insert;
+		private bool _vt52;
 		private AMPJZe _mouse;
 
 		// the wrap mode given back when the remote turns wrapping on again
@@ -167,7 +168,7 @@ namespace cYRlxwZ
 						Control(c);
 					else if (Wyse)
 						WyseEscape(c);
-					else if (_options.bmnuQGZ)
+					else if (_vt52)
 						Vt52Escape(c);
 					else
 						AnsiEscape(c);
@@ -363,7 +364,7 @@ namespace cYRlxwZ
 					Answer("\x1b/Z");
 					break;
 				case '<':
-					_options.bmnuQGZ = false;
+					Vt52(false);
 					break;
 			}
 		}
@@ -681,7 +682,7 @@ namespace cYRlxwZ
 					break;
 				case 2:
 					if (!set)
-						_options.bmnuQGZ = true;
+						Vt52(true);
 					break;
 				case 7:
 					// the remote turns wrapping off and back on; the user's choice of On or Dos is kept
@@ -734,7 +735,7 @@ namespace cYRlxwZ
 		private void Reset()
 		{
 			_options.CIQyEW = false;
-			_options.bmnuQGZ = false;
+			Vt52(false);
 			Mode(7, true);
 			_console.NgllG(AkrgKKZ.Normal, false);
 			_console.APypHG(true);
@@ -744,6 +745,13 @@ namespace cYRlxwZ
 			_mouse = 0;
 			ResetTabs();
 			ClearScreen();
+		}
+
+		// VT52 mode, which the remote sets for the encoder too
+		private void Vt52(bool on)
+		{
+			_vt52 = on;
+			_options.bmnuQGZ = on;
 		}
 
 		private void ResetAttribute()
