@@ -73,6 +73,10 @@ namespace Tests
 		[InlineData(P + "\u001b[H\u001bM", "|abcde|fghij|klmno")]
 		[InlineData(P + "\u001b[1;3H\u001bDX", "abcde|fgXij|klmno|")]
 		[InlineData(P + "\u001b[1;3H\u001bEX", "abcde|Xghij|klmno|")]
+		// alternate buffer
+		[InlineData("ab\u001b[?1049hXY\u001b[?1049lc", "abc|||")]
+		[InlineData("ab\u001b[?47hX\u001b[2J\u001b[?47lc", "ab c|||")]
+		[InlineData("ab\u001b[?47hX\u001b[?47l\u001b[?1047h", "|||")]
 		// save and restore the cursor
 		[InlineData("\u001b[2;3H\u001b7\u001b[HA\u001b8B", "A|  B||")]
 		[InlineData("\u001b[2;3H\u001b[s\u001b[HA\u001b[uB", "A|  B||")]
