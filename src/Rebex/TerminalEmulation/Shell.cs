@@ -210,7 +210,7 @@ namespace Rebex.TerminalEmulation
 		private static int ParseInt32(string value)
 		{
 			int result;
-			int.TryParse(value, NumberStyles.None, CultureInfo.InvariantCulture, out result);
+			int.TryParse(value, NumberStyles.AllowTrailingWhite, CultureInfo.InvariantCulture, out result);
 			return result;
 		}
 
@@ -391,7 +391,7 @@ namespace Rebex.TerminalEmulation
 			}
 			else
 			{
-				_prepend = "echo " + _magic + ":$" + lastStatus + " ; ";
+				_prepend = "echo " + magic + ":$" + lastStatus + " ; ";
 			}
 
 			SendCommand("unset TERM");
