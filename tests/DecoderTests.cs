@@ -151,6 +151,19 @@ namespace Tests
 		}
 
 		[Theory]
+		[InlineData(0)]
+		[InlineData(2)]
+		public void HistoryKeepsLinesScrolledOff(int capacity)
+		{
+			CCwPSSZ console = new CCwPSSZ(10, 2);
+			console.birdcm = capacity;
+			new bvoOIb(console).ByklbC(new StringBuilder("1\r\n2\r\n3\r\n4\r\n5"));
+			Assert.Equal(capacity, console.TXSAf);
+			console.cFHaqSZ(capacity);
+			Assert.Equal((char)('4' - capacity), console.GetViewCell(0, 0).Char);
+		}
+
+		[Theory]
 		[InlineData("\u001b[?1000h", (int)AMPJZe.Normal)]
 		[InlineData("\u001b[?1001h", (int)AMPJZe.Hilite)]
 		[InlineData("\u001b[?1000;1002h", (int)(AMPJZe.Normal | AMPJZe.ButtonEvent))]
