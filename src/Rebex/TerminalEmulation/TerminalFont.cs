@@ -29,7 +29,7 @@ namespace Rebex.TerminalEmulation
 			using (Graphics g = Graphics.FromImage(bitmap))
 			{
 				SizeF size = g.MeasureString("MMMMMMMMMM", font, PointF.Empty, StringFormat.GenericTypographic);
-				_width = Math.Max(1, (int)Math.Ceiling(size.Width / 10));
+				_width = Math.Max(1, (int)Math.Round(size.Width / 10));
 			}
 			_height = Math.Max(1, font.Height);
 		}
