@@ -143,7 +143,7 @@ namespace cYRlxwZ
 			CellAttributes a = cell.Attributes;
 			bool bold = (a & CellAttributes.Bold) != 0;
 			bool faint = !bold && (a & CellAttributes.Faint) != 0;
-			back = Colour(cell.Background, SchemeColorName.Background);
+			back = cell.Background < 0 ? _palette[SchemeColorName.Background] : _palette[cell.Background];
 			if (cell.Foreground < 0)
 			{
 				SchemeColorName name = bold ? SchemeColorName.Bold : faint ? SchemeColorName.Faint
@@ -167,12 +167,6 @@ namespace cYRlxwZ
 				fore = back;
 				back = c;
 			}
-		}
-
-		// a palette colour; -1 is the given colour of the scheme
-		private Color Colour(int index, SchemeColorName scheme)
-		{
-			return index < 0 ? _palette[scheme] : _palette[index];
 		}
 
 		// the number of cells of a view row up to its last one that is not a default blank
