@@ -120,15 +120,19 @@ public class SaveTests
 	{
 		using (VirtualTerminal vt = new VirtualTerminal(10, 3))
 		{
-			vt.Screen.WriteToTerminal("ab");
+			vt.Screen.WriteToTerminal("ab\r\n");
 			using (Bitmap image = Image(vt, TerminalCaptureOptions.None))
 			{
 				Assert.Equal(new Size(2 * vt.CellSize.Width, vt.CellSize.Height), image.Size);
 			}
-			using (Bitmap image = Image(vt, TerminalCaptureOptions.DoNotHideCursor | TerminalCaptureOptions.SaveTerminalResolution))
+			using (Bitmap image = Image(vt, TerminalCaptureOptions.DoNotHideCursor))
+			{
+				Assert.Equal(new Size(2 * vt.CellSize.Width, 2 * vt.CellSize.Height), image.Size);
+				Assert.Equal(Color.White.ToArgb(), Pixel(vt, image, 0, 1).ToArgb());
+			}
+			using (Bitmap image = Image(vt, TerminalCaptureOptions.SaveTerminalResolution))
 			{
 				Assert.Equal(new Size(10 * vt.CellSize.Width, 3 * vt.CellSize.Height), image.Size);
-				Assert.Equal(Color.White.ToArgb(), Pixel(vt, image, 2, 0).ToArgb());
 			}
 		}
 	}

@@ -16,9 +16,6 @@ namespace cYRlxwZ
 {
 	internal partial class CCwPSSZ
 	{
-		// attributes drawn other than by colour
-		private const CellAttributes FontAttributes = CellAttributes.Italic | CellAttributes.Underline | CellAttributes.DoubleUnderline;
-
 		// paints the given cells of the view
 		public void DaDvz(Graphics g, TerminalFont font, int x, int y, int width, int height)
 		{
@@ -57,7 +54,7 @@ namespace cYRlxwZ
 				{
 					int used = UsedLength(_scrollBack + row);
 					if (used > 0)
-						rows = row + 1;
+						rows = Math.Max(rows, row + 1);
 					columns = Math.Max(columns, used);
 				}
 				columns = Math.Min(columns, _columns);
