@@ -12,10 +12,7 @@ typedef struct { int x, y, width, height; } GpRect;
 extern int GdipCreateRegionRectI(const GpRect *rect, void **region);
 extern int GdipCombineRegionRectI(void *region, const GpRect *rect, int mode);
 
-/* The embedding API, exported by the running mono executable. */
-extern void *mono_get_root_domain(void);
-extern void *mono_domain_get(void);
-extern void *mono_thread_attach(void *domain);
+/* The embedding API, exported by the running mono executable; callers are managed threads. */
 extern void *mono_image_loaded(const char *name);
 extern void *mono_class_from_name(void *image, const char *name_space, const char *name);
 extern void *mono_class_get_method_from_name(void *klass, const char *name, int param_count);
@@ -51,15 +48,14 @@ int ScrollWindowEx(void *window, int dx, int dy, void *scroll, const int *clip, 
 
 /*
  * Queues the message with System.Windows.Forms.XplatUI.PostMessage, so WndProc gets it on the UI
- * thread; it runs in the caller's application domain, whose Windows Forms state holds the window.
+ * thread; it runs in the caller's application domain, whose Windows Forms state holds the window
+ * (a managed thread calling in here is attached to the runtime already).
  */
 int PostMessage(void *window, int message, void *wParam, void *lParam)
 {
 	static void *method;
 	void *exception = NULL;
 	void *args[] = { &window, &message, &wParam, &lParam };
-	void *domain = mono_domain_get();
-	mono_thread_attach(domain != NULL ? domain : mono_get_root_domain());
 	if (method == NULL) {
 		void *image = mono_image_loaded("System.Windows.Forms");
 		void *klass = image == NULL ? NULL : mono_class_from_name(image, "System.Windows.Forms", "XplatUI");
