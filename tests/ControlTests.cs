@@ -9,6 +9,13 @@ using Rebex.TerminalEmulation;
 using ErrorEventArgs = Rebex.TerminalEmulation.ErrorEventArgs;
 using Xunit;
 
+// windows are shown and painted while no other test draws: libgdiplus drawing on two threads at once may go wrong
+[CollectionDefinition("Windows", DisableParallelization = true)]
+public class WindowsCollection
+{
+}
+
+[Collection("Windows")]
 public class ControlTests : IDisposable
 {
 	private readonly Form _form = new Form();
