@@ -222,11 +222,17 @@ namespace Stubs
 		{
 			if (_master < 0)
 				return 0;
+			// like a network channel, what the command writes in one burst (its output and the next
+			// prompt) arrives together: what follows within 20 ms is gathered
 			byte[] data = new byte[count];
-			int n = (int)read(_master, data, new UIntPtr((uint)count));
-			if (n <= 0)
-				return 0;
-			Array.Copy(data, 0, buffer, offset, n);
+			int n = 0, m;
+			do
+			{
+				m = (int)read(_master, data, new UIntPtr((uint)(count - n)));
+				if (m > 0)
+					Array.Copy(data, 0, buffer, offset + n, m);
+				n += Math.Max(m, 0);
+			} while (m > 0 && n < count && Poll(20000) == PollResult.DataAvailable);
 			return n;
 		}
 

@@ -1,5 +1,5 @@
 /*
- * Decides whether received text ends in one of a fixed set of prompts followed only by CR, LF or
+ * Decides whether received text ends in one of a fixed set of prompts followed only by whitespace or
  * characters the Cfhifx detector accepts. Create returns null for a null or empty list, so callers
  * must handle a missing matcher.
  */
@@ -59,7 +59,7 @@ namespace cYRlxwZ
 					bool onlyTrailing = true;
 					for (int j = pos + prompt.Length; j < text.Length; j++)
 					{
-						if (text[j] != '\r' && text[j] != '\n' && !_escapeSequenceDetector.Eat(text[j]))
+						if (!char.IsWhiteSpace(text[j]) && !_escapeSequenceDetector.Eat(text[j]))
 						{
 							onlyTrailing = false;
 							break;
