@@ -65,8 +65,10 @@ public class ShellTests : IDisposable
 	[InlineData("string:[sh]$ ")]
 	[InlineData("mask:[s?]$ ")]
 	[InlineData("mask:[*]$ ")]
+	[InlineData("mask:*$ ")]
 	[InlineData(@"regex:\[s.\]\$ ")]
 	[InlineData(@"regex:\[s.\]\$ $")]
+	[InlineData(@"regex:.+\$ ")]
 	public void PromptFormsFindThePrompt(string prompt)
 	{
 		LocalShell shell = StartSh(prompt, ShellChannelOptions.Shell);

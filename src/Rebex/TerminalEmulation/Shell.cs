@@ -955,7 +955,7 @@ namespace Rebex.TerminalEmulation
 				while (match.Success)
 				{
 					lastMatch = match;
-					match = _regex.Match(_ending, match.Index + 1);
+					match = _regex.Match(_ending, match.Index + Math.Max(match.Length, 1));
 				}
 
 				if (lastMatch != null)
