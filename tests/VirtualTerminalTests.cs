@@ -106,7 +106,7 @@ namespace Tests
 		public void RecorderGetsSizeThenDataWithCheckpointsOutsideSequences()
 		{
 			StringWriter recorder = new StringWriter();
-			Run("printf 'a\\033['; sleep 0.2; printf '1mb'; sleep 0.2; printf c", 10, 4, recorder);
+			Run("printf 'a\\033['; sleep 0.4; printf '1mb'; sleep 0.4; printf c", 10, 4, recorder);
 			Assert.Matches("^\x1b\\[10\\$\\|\x1b\\[4\\*\\|a\x1b\\[1mb\x1b\\[37;[0-9]+\\]c$", recorder.ToString());
 		}
 

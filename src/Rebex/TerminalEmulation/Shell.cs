@@ -76,7 +76,7 @@ namespace Rebex.TerminalEmulation
 		private readonly Decoder _escapeSequenceDetector = new Decoder();
 
 		// Whether to hide some of the escape sequences that could have been used to edit command line.
-		private readonly Decoder _sendCommandDecoder = new Decoder();
+		private readonly Decoder _sendCommandEscapeSequenceDetector = new Decoder();
 		private readonly StringBuilder	_sendCommandBuilder = new StringBuilder();
 
 		// Buffered CR character used to distinguish CR, CRLF and LF line endings.
@@ -717,7 +717,7 @@ namespace Rebex.TerminalEmulation
 						break;
 					if (sent != string.Empty)
 					{
-						ProcessString(_sendCommandDecoder, _sendCommandBuilder, sent);
+						ProcessString(_sendCommandEscapeSequenceDetector, _sendCommandBuilder, sent);
 						if (_sendCommandBuilder.Length > 0 && command.StartsWith(_sendCommandBuilder.ToString()))
 						{
 							command = command.Substring(_sendCommandBuilder.Length);

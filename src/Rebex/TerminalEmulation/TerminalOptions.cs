@@ -12,7 +12,7 @@ namespace Rebex.TerminalEmulation
 		private bool _localEcho;
 		private TerminalType _terminalType = TerminalType.Ansi;
 		private FunctionKeysMode _functionKeysMode = FunctionKeysMode.CommonExtended;
-		private BackspaceSequence _backspaceSequence = BackspaceSequence.Backspace;
+		private BackspaceSequence _backspaceSequence = BackspaceSequence.Del;
 		private bool _forceNondestructiveBackspace;
 		private NewLineSequence _newLineSequence = NewLineSequence.CR;
 		private CursorKeyMode _cursorKeyMode = CursorKeyMode.Normal;
