@@ -172,7 +172,7 @@ public class ControlTests : IDisposable
 		terminal.Key(Keys.None, '\0');
 		terminal.UserInputEnabled = false;
 		terminal.Key(Keys.X, 'x');
-		Assert.Equal("l\r\b\x1b[A\x1b[11~\x03", remote.Sent.ToString());
+		Assert.Equal("l\r\x7f\x1b[A\x1b[11~\x03", remote.Sent.ToString());
 	}
 
 	[Fact]
