@@ -121,6 +121,18 @@ namespace Tests
 			}
 		}
 
+		[Fact]
+		public void SetScreenSizeKeepsWhatFitsAndTheCursorLine()
+		{
+			VirtualTerminal vt = new VirtualTerminal(6, 4, 10);
+			vt.Screen.WriteToTerminal("abcdef\r\n12\r\nxyz");
+			vt.SetScreenSize(4, 2);
+			Assert.Equal("12\r\nxyz", vt.Screen.ToString());
+			vt.Screen.WriteToTerminal("\x1b[Hw");
+			vt.SetScreenSize(8, 3);
+			Assert.Equal("w2\r\nxyz\r\n", vt.Screen.ToString());
+		}
+
 		[Theory]
 		[InlineData("\x1b[8;30;100t")]
 		[InlineData("\x1b[100$|\x1b[30*|")]
