@@ -21,7 +21,7 @@ namespace Rebex.TerminalEmulation
 		private ColorScheme _scheme;
 
 		/// <summary>
-		/// Initializes a new palette with the <see cref="Rebex.TerminalEmulation.ColorScheme.Color" /> scheme.
+		/// Initializes a new palette with the <c>ColorScheme.Color</c> scheme.
 		/// </summary>
 		public TerminalPalette() : this(ColorScheme.Color)
 		{
@@ -37,9 +37,9 @@ namespace Rebex.TerminalEmulation
 		}
 
 		/// <summary>
-		/// Gets or sets the color scheme. Setting <see cref="Rebex.TerminalEmulation.ColorScheme.Color" /> or
-		/// <see cref="Rebex.TerminalEmulation.ColorScheme.Monochrome" /> loads the scheme colors;
-		/// <see cref="Rebex.TerminalEmulation.ColorScheme.Custom" /> keeps the current ones.
+		/// Gets or sets the color scheme. Setting <c>ColorScheme.Color</c> or
+		/// <c>ColorScheme.Monochrome</c> loads the scheme colors;
+		/// <c>ColorScheme.Custom</c> keeps the current ones.
 		/// </summary>
 		public ColorScheme ColorScheme
 		{
@@ -94,7 +94,7 @@ namespace Rebex.TerminalEmulation
 
 		/// <summary>
 		/// Gets or sets a color of the color scheme. Setting one makes the scheme
-		/// <see cref="Rebex.TerminalEmulation.ColorScheme.Custom" />.
+		/// <c>ColorScheme.Custom</c>.
 		/// </summary>
 		/// <param name="name">The scheme color name.</param>
 		public Color this[SchemeColorName name]
