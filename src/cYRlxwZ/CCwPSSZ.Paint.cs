@@ -195,15 +195,13 @@ namespace cYRlxwZ
 			{
 				if (row > first)
 					s.Append("\r\n");
-				int length = UsedLength(row);
 				if (format == TerminalCaptureFormat.Text)
 				{
-					run.Length = 0;
-					for (int column = 0; column < length; column++)
-						run.Append(GetViewCell(column, row).Char);
-					s.Append(run.ToString().TrimEnd(' '));
+					s.Append(LineText(GetLine(row - _scrollBack)));
 					continue;
 				}
+
+				int length = UsedLength(row);
 
 				for (int column = 0; column < length; )
 				{

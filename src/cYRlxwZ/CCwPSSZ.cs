@@ -292,6 +292,12 @@ namespace cYRlxwZ
 		{
 		}
 
+		// whether an update paints only at its end
+		private bool Batching
+		{
+			get { return _updateDepth > 0 && _updateLevel != AQWjGGZ.None; }
+		}
+
 		// repaints screen cells now or at the end of the update
 		private void Changed(int left, int top, int width, int height)
 		{
@@ -299,7 +305,7 @@ namespace cYRlxwZ
 				return;
 
 			Rectangle r = new Rectangle(left, top, width, height);
-			if (_updateDepth > 0 && _updateLevel != AQWjGGZ.None)
+			if (Batching)
 				_dirty = _dirty.IsEmpty ? r : Rectangle.Union(_dirty, r);
 			else
 				AAjYIz(left, top + _scrollBack, width, height);
@@ -635,9 +641,7 @@ namespace cYRlxwZ
 					_screen[row][column] = blank;
 			}
 
-			if (_updateDepth > 0 && _updateLevel != AQWjGGZ.None)
-				Changed(left, top, right - left + 1, bottom - top + 1);
-			else if (!_disposed && _scrollBack == 0)
+			if (!Batching && !_disposed && _scrollBack == 0)
 				BjeZCe(left, top, right - left + 1, bottom - top + 1);
 			else
 				Changed(left, top, right - left + 1, bottom - top + 1);
@@ -671,7 +675,7 @@ namespace cYRlxwZ
 			for (int row = 0; row < height; row++)
 				Array.Copy(copy[row], 0, _screen[targetTop + row], targetLeft, width);
 
-			if (_updateDepth > 0 && _updateLevel != AQWjGGZ.None || _scrollBack != 0)
+			if (Batching || _scrollBack != 0)
 			{
 				Rectangle r = Rectangle.Union(new Rectangle(left, top, width, height), new Rectangle(targetLeft, targetTop, width, height));
 				Changed(r.X, r.Y, r.Width, r.Height);
@@ -688,9 +692,8 @@ namespace cYRlxwZ
 			if (_cursorVisible == enabled)
 				return;
 
-			_cursorVisible = true;
-			CursorChanged();
 			_cursorVisible = enabled;
+			Changed(_cursorColumn, _cursorRow, 1, 1);
 		}
 
 		// switches between the normal and the alternate buffer
@@ -780,7 +783,7 @@ namespace cYRlxwZ
 		internal Cell GetViewCell(int column, int row)
 		{
 			Cell[] line = row < _scrollBack ? _history[_history.Count - _scrollBack + row] : _screen[row - _scrollBack];
-			return column < line.Length ? line[column] : Blank(_attribute);
+			return line[column];
 		}
 
 		// a blank cell with the background of the given attribute
