@@ -282,6 +282,10 @@ namespace Stubs
 				catch (InvalidOperationException)
 				{
 				}
+				catch (System.ComponentModel.Win32Exception)
+				{
+					// it exited meanwhile
+				}
 				_process.WaitForExit();
 			}
 			close(_master);

@@ -9,13 +9,7 @@ using Rebex.TerminalEmulation;
 using ErrorEventArgs = Rebex.TerminalEmulation.ErrorEventArgs;
 using Xunit;
 
-// windows are shown and painted while no other test draws: libgdiplus drawing on two threads at once may go wrong
-[CollectionDefinition("Windows", DisableParallelization = true)]
-public class WindowsCollection
-{
-}
-
-[Collection("Windows")]
+// libgdiplus measuring or drawing text on two threads at once may crash, so xunit.runner.json runs the test classes one after another
 public class ControlTests : IDisposable
 {
 	private readonly Form _form = new Form();
