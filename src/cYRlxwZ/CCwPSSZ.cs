@@ -778,7 +778,6 @@ namespace cYRlxwZ
 			return line;
 		}
 
-
 		// returns the cell shown at a cell of the view
 		internal Cell GetViewCell(int column, int row)
 		{

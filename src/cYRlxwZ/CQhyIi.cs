@@ -925,18 +925,16 @@ namespace cYRlxwZ
 			Erase(0, top, Columns - 1, top + count - 1);
 		}
 
-		// moves a block of cells, corners inclusive
+		// moves a block of cells, corners inclusive; the console skips an empty block
 		private void Move(int left, int top, int right, int bottom, int x, int y)
 		{
-			if (left <= right && top <= bottom)
-				_console.luCsnZ(left, top, right, bottom, x, y);
+			_console.luCsnZ(left, top, right, bottom, x, y);
 		}
 
-		// erases a block of cells, corners inclusive
+		// erases a block of cells, corners inclusive; the console skips an empty block
 		private void Erase(int left, int top, int right, int bottom)
 		{
-			if (left <= right && top <= bottom)
-				_console.AydqFdZ(left, top, right, bottom);
+			_console.AydqFdZ(left, top, right, bottom);
 		}
 	}
 }
