@@ -278,7 +278,7 @@ public class ControlTests : IDisposable
 		terminal.Options = options;
 		terminal.Key(Keys.Enter, '\r');
 		Assert.Equal("\r\n", remote.Sent.ToString());
-		terminal.Palette = new TerminalPalette(ColorScheme.Monochrome);
+		terminal.Palette = new TerminalPalette { ColorScheme = ColorScheme.Monochrome };
 		using (Bitmap bitmap = Snapshot(terminal))
 			Assert.Equal(Color.Black.ToArgb(), bitmap.GetPixel(1, bitmap.Height - 2).ToArgb());
 	}

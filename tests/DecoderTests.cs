@@ -129,7 +129,9 @@ namespace Tests
 		public void SetsCellAttributes(string input, int attributes, int foreground, int background)
 		{
 			CCwPSSZ console = new CCwPSSZ(10, 4);
-			new bvoOIb(console).ByklbC(new StringBuilder(input));
+			bvoOIb processor = new bvoOIb(console);
+			console.AguntyZ(processor.BztIWu);
+			processor.ByklbC(new StringBuilder(input));
 			Cell cell = console.GetViewCell(0, 0);
 			Assert.Equal((CellAttributes)attributes, cell.Attributes);
 			Assert.Equal(foreground, cell.Foreground);
@@ -145,6 +147,7 @@ namespace Tests
 		{
 			CCwPSSZ console = new CCwPSSZ(10, 4);
 			bvoOIb processor = new bvoOIb(console);
+			console.AguntyZ(processor.BztIWu);
 			processor.BztIWu.TerminalType = TerminalType.Wyse60;
 			processor.ByklbC(new StringBuilder(input));
 			Assert.Equal((CellAttributes)attributes, console.GetViewCell(0, 0).Attributes);
@@ -157,7 +160,9 @@ namespace Tests
 		{
 			CCwPSSZ console = new CCwPSSZ(10, 2);
 			console.birdcm = capacity;
-			new bvoOIb(console).ByklbC(new StringBuilder("1\r\n2\r\n3\r\n4\r\n5"));
+			bvoOIb processor = new bvoOIb(console);
+			console.AguntyZ(processor.BztIWu);
+			processor.ByklbC(new StringBuilder("1\r\n2\r\n3\r\n4\r\n5"));
 			Assert.Equal(capacity, console.TXSAf);
 			console.cFHaqSZ(capacity);
 			Assert.Equal((char)('4' - capacity), console.GetViewCell(0, 0).Char);

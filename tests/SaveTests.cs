@@ -24,7 +24,7 @@ public class SaveTests
 		return new Bitmap(s);
 	}
 
-	// the colour in the middle of a cell
+	// the color in the middle of a cell
 	private static Color Pixel(VirtualTerminal vt, Bitmap image, int column, int row)
 	{
 		return image.GetPixel(column * vt.CellSize.Width + vt.CellSize.Width / 2, row * vt.CellSize.Height + vt.CellSize.Height / 2);
@@ -142,13 +142,13 @@ public class SaveTests
 	{
 		using (VirtualTerminal vt = new VirtualTerminal(10, 1))
 		{
-			vt.Palette = new TerminalPalette(ColorScheme.Monochrome);
+			vt.Palette = new TerminalPalette { ColorScheme = ColorScheme.Monochrome };
 			vt.Screen.WriteToTerminal("\x1b[1m \x1b[0m \x1b[2;33m\u2588");
 			using (Bitmap image = Image(vt, TerminalCaptureOptions.None))
 			{
 				Assert.Equal(Color.White.ToArgb(), Pixel(vt, image, 0, 0).ToArgb());
 				Assert.Equal(Color.Black.ToArgb(), Pixel(vt, image, 1, 0).ToArgb());
-				// faint colours are halfway to the background
+				// faint colors are halfway to the background
 				Assert.Equal(Color.FromArgb(85, 42, 0).ToArgb(), Pixel(vt, image, 2, 0).ToArgb());
 			}
 		}

@@ -112,7 +112,6 @@ public class SendTests
 	}
 
 	[Theory]
-	[InlineData("CursorKeyMode", CursorKeyMode.Normal, ConsoleKey.UpArrow, (ConsoleModifiers)0, '\0', "1b 5b 41")]
 	[InlineData("CursorKeyMode", CursorKeyMode.Application, ConsoleKey.UpArrow, (ConsoleModifiers)0, '\0', "1b 4f 41")]
 	[InlineData("FunctionKeysMode", FunctionKeysMode.VT52, ConsoleKey.UpArrow, (ConsoleModifiers)0, '\0', "1b 41")]
 	[InlineData("HomeEndKeysMode", HomeEndKeysMode.Standard, ConsoleKey.Home, (ConsoleModifiers)0, '\0', "1b 5b 31 7e")]

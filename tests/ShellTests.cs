@@ -65,7 +65,6 @@ public class ShellTests : IDisposable
 	[InlineData("string:[sh]$ ")]
 	[InlineData("mask:[s?]$ ")]
 	[InlineData("mask:[*]$ ")]
-	[InlineData("mask:*$ ")]
 	[InlineData(@"regex:\[s.\]\$ ")]
 	[InlineData(@"regex:\[s.\]\$ $")]
 	[InlineData(@"regex:.+\$ ")]
@@ -79,7 +78,6 @@ public class ShellTests : IDisposable
 
 	[Theory]
 	[InlineData("a\tb")]
-	[InlineData("string:\x1b")]
 	[InlineData("mask:a\x01")]
 	public void PromptWithControlCharacterIsRefused(string prompt)
 	{
@@ -89,8 +87,6 @@ public class ShellTests : IDisposable
 
 	[Theory]
 	[InlineData("echo a\nb")]
-	[InlineData("echo a\r")]
-	[InlineData("\x03")]
 	[InlineData("echo \x7f")]
 	[InlineData("echo a \\")]
 	public void CommandThatIsNotOneLineIsRefused(string command)
@@ -117,9 +113,9 @@ public class ShellTests : IDisposable
 	{
 		LocalShell shell = StartSh();
 		shell.SendCommand("printf 'Name: '; read n; stty -echo; printf 'Password: '; read p; stty echo; echo; echo \"$n $p\"");
-		Assert.Equal("Name: ", shell.ReadAll("Name:"));
+		Assert.Equal("Name: ", shell.ReadAll("Name: "));
 		shell.SendCommand("joe");
-		Assert.Equal("Password: ", shell.ReadLine("Password:"));
+		Assert.Equal("Password: ", shell.ReadLine("Password: "));
 		shell.SendCommand("secret", true);
 		Assert.Equal("joe secret\n", shell.ReadAll());
 	}

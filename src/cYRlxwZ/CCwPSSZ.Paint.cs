@@ -1,5 +1,5 @@
 /*
- * Painting and saving of the console: cells drawn with System.Drawing in the palette's colours,
+ * Painting and saving of the console: cells drawn with System.Drawing in the palette's colors,
  * and the screen written as text, ANSI, HTML or an image. Rows here are rows of the view (see
  * CCwPSSZ.cs): the screen is view rows _scrollBack to _scrollBack + _rows - 1, and the whole
  * history lies above it from view row _scrollBack - _history.Count on.
@@ -134,7 +134,7 @@ namespace cYRlxwZ
 				italic.Dispose();
 		}
 
-		// the colours a cell is drawn in
+		// the colors a cell is drawn in
 		private void CellColors(Cell cell, bool inverse, out Color fore, out Color back)
 		{
 			CellAttributes a = cell.Attributes;
@@ -244,7 +244,7 @@ namespace cYRlxwZ
 			output.Write(data, 0, data.Length);
 		}
 
-		// the SGR sequence that sets the colours and attributes of a cell
+		// the SGR sequence that sets the colors and attributes of a cell
 		private static string Sgr(Cell cell)
 		{
 			StringBuilder s = new StringBuilder("\x1b[0");
@@ -262,7 +262,7 @@ namespace cYRlxwZ
 			return s.Append('m').ToString();
 		}
 
-		// an HTML colour
+		// an HTML color
 		private static string Html(Color c)
 		{
 			return string.Format("#{0:X6}", c.ToArgb() & 0xFFFFFF);

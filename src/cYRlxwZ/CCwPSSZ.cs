@@ -1,5 +1,5 @@
 /*
- * The screen model of a terminal: a grid of cells with their colours and attributes, the normal
+ * The screen model of a terminal: a grid of cells with their colors and attributes, the normal
  * and the alternate buffer, the history of lines scrolled off the top, the view scrolled back into
  * that history, and the selection. Rows of the view count from its top; with the view scrolled back
  * n lines, view row r shows history line Count - n + r while r < n, and screen row r - n after.
@@ -29,7 +29,7 @@ namespace cYRlxwZ
 		Blink = 64
 	}
 
-	// one character cell; a colour index of -1 is the scheme's default colour
+	// one character cell; a color index of -1 is the scheme's default color
 	internal struct Cell
 	{
 		public char Char;
@@ -113,16 +113,7 @@ namespace cYRlxwZ
 		public int birdcm
 		{
 			get { return _historyMax; }
-			set
-			{
-				_historyMax = Math.Max(0, value);
-				if (_history.Count > _historyMax)
-				{
-					_history.RemoveRange(0, _history.Count - _historyMax);
-					_scrollBack = Math.Min(_scrollBack, _history.Count);
-					HistoryChanged();
-				}
-			}
+			set { _historyMax = Math.Max(0, value); }
 		}
 
 		// lines held in history
@@ -246,7 +237,7 @@ namespace cYRlxwZ
 			}
 		}
 
-		// background colour of the current attribute
+		// background color of the current attribute
 		public Color cxvPAA
 		{
 			get { return _attribute.Background < 0 ? _palette[SchemeColorName.Background] : _palette[_attribute.Background]; }
@@ -511,13 +502,13 @@ namespace cYRlxwZ
 			get { return _rows; }
 		}
 
-		// current foreground colour index (-1 = scheme default)
+		// current foreground color index (-1 = scheme default)
 		public int cYRlxwZbEktWrbLWsjDZ
 		{
 			get { return _attribute.Foreground; }
 		}
 
-		// current background colour index (-1 = scheme default)
+		// current background color index (-1 = scheme default)
 		public int cYRlxwZbEktWrAAnerBZ
 		{
 			get { return _attribute.Background; }
@@ -535,7 +526,7 @@ namespace cYRlxwZ
 			get { return _regionBottom; }
 		}
 
-		// sets the current foreground and background colour indexes
+		// sets the current foreground and background color indexes
 		public void bQTEOi(int first, int second)
 		{
 			_attribute.Foreground = (sbyte)first;
@@ -575,7 +566,7 @@ namespace cYRlxwZ
 		// writes text at the cursor, wrapping per the AutoWrapMode
 		public void ByklbC(string text)
 		{
-			AutoWrapMode wrap = _options != null ? _options.AutoWrapMode : AutoWrapMode.On;
+			AutoWrapMode wrap = _options.AutoWrapMode;
 			int start = _cursorColumn;
 			for (int i = 0; i < text.Length; i++)
 			{
@@ -757,7 +748,7 @@ namespace cYRlxwZ
 		{
 			char[] chars = new char[line.Length];
 			for (int i = 0; i < line.Length; i++)
-				chars[i] = line[i].Char == '\0' ? ' ' : line[i].Char;
+				chars[i] = line[i].Char;
 			return new string(chars).TrimEnd(' ');
 		}
 

@@ -650,7 +650,7 @@ namespace cYRlxwZ
 					break;
 				case 38:
 				case 48:
-					// extended colours: their arguments are consumed
+					// extended colors: their arguments are consumed
 					return index + (Arg(index + 1, 0) == 5 ? 2 : Arg(index + 1, 0) == 2 ? 4 : 1);
 				case 39:
 					_console.bQTEOi(-1, _console.cYRlxwZbEktWrAAnerBZ);

@@ -1,6 +1,6 @@
 /*
- * Decides whether received text ends in one of a fixed set of prompts followed only by whitespace or
- * characters the Cfhifx detector accepts. Create returns null for a null or empty list, so callers
+ * Decides whether received text ends in one of a fixed set of prompts followed only by CR, LF or
+ * characters the Decoder accepts. Create returns null for a null or empty list, so callers
  * must handle a missing matcher.
  */
 using System;
@@ -59,7 +59,7 @@ namespace cYRlxwZ
 					bool onlyTrailing = true;
 					for (int j = pos + prompt.Length; j < text.Length; j++)
 					{
-						if (!char.IsWhiteSpace(text[j]) && !_escapeSequenceDetector.Eat(text[j]))
+						if (text[j] != '\r' && text[j] != '\n' && !_escapeSequenceDetector.Eat(text[j]))
 						{
 							onlyTrailing = false;
 							break;

@@ -18,12 +18,8 @@ namespace Rebex.TerminalEmulation
 		/// Initializes a new instance of the <see cref="TerminalFont" /> class.
 		/// </summary>
 		/// <param name="font">A monospaced font.</param>
-		/// <exception cref="ArgumentNullException">The <paramref name="font" /> is <c>null</c>.</exception>
 		public TerminalFont(Font font)
 		{
-			if (font == null)
-				throw new ArgumentNullException("font");
-
 			_font = font;
 			using (Bitmap bitmap = new Bitmap(1, 1))
 			using (Graphics g = Graphics.FromImage(bitmap))

@@ -27,16 +27,10 @@ namespace Rebex.TerminalEmulation
 		/// <summary>
 		/// Gets or sets the character encoding used to send and receive text.
 		/// </summary>
-		/// <exception cref="ArgumentNullException">The <paramref name="value" /> is <c>null</c>.</exception>
 		public Encoding Encoding
 		{
 			get { return _encoding; }
-			set
-			{
-				if (value == null)
-					throw new ArgumentNullException("value");
-				_encoding = value;
-			}
+			set { _encoding = value; }
 		}
 
 		/// <summary>

@@ -1,4 +1,3 @@
-using System;
 using System.Drawing;
 
 namespace Rebex.TerminalEmulation
@@ -23,17 +22,9 @@ namespace Rebex.TerminalEmulation
 		/// <summary>
 		/// Initializes a new palette with the <c>ColorScheme.Color</c> scheme.
 		/// </summary>
-		public TerminalPalette() : this(ColorScheme.Color)
+		public TerminalPalette()
 		{
-		}
-
-		/// <summary>
-		/// Initializes a new palette with the given scheme.
-		/// </summary>
-		/// <param name="scheme">The color scheme.</param>
-		public TerminalPalette(ColorScheme scheme)
-		{
-			ColorScheme = scheme;
+			ColorScheme = ColorScheme.Color;
 		}
 
 		/// <summary>
@@ -54,10 +45,6 @@ namespace Rebex.TerminalEmulation
 					case ColorScheme.Monochrome:
 						SetScheme(Color.White, Color.Black, Color.Black, Color.Gray);
 						break;
-					case ColorScheme.Custom:
-						break;
-					default:
-						throw new ArgumentOutOfRangeException("value", value, "Argument is out of range of valid values.");
 				}
 				_scheme = value;
 			}
@@ -80,16 +67,8 @@ namespace Rebex.TerminalEmulation
 		/// <param name="index">The color index, 0 to 15.</param>
 		public Color this[int index]
 		{
-			get
-			{
-				CheckIndex(index);
-				return _colors[index];
-			}
-			set
-			{
-				CheckIndex(index);
-				_colors[index] = value;
-			}
+			get { return _colors[index]; }
+			set { _colors[index] = value; }
 		}
 
 		/// <summary>
@@ -99,29 +78,12 @@ namespace Rebex.TerminalEmulation
 		/// <param name="name">The scheme color name.</param>
 		public Color this[SchemeColorName name]
 		{
-			get
-			{
-				CheckName(name);
-				return _schemeColors[(int)name];
-			}
+			get { return _schemeColors[(int)name]; }
 			set
 			{
-				CheckName(name);
 				_schemeColors[(int)name] = value;
 				_scheme = ColorScheme.Custom;
 			}
-		}
-
-		private static void CheckIndex(int index)
-		{
-			if (index < 0 || index >= 16)
-				throw new ArgumentOutOfRangeException("index", index, "Argument is out of range of valid values.");
-		}
-
-		private static void CheckName(SchemeColorName name)
-		{
-			if (name < SchemeColorName.Background || name > SchemeColorName.DoubleUnderline)
-				throw new ArgumentOutOfRangeException("name", name, "Argument is out of range of valid values.");
 		}
 	}
 }

@@ -1,4 +1,3 @@
-using System;
 using System.Text;
 
 namespace Rebex.TerminalEmulation
@@ -22,12 +21,8 @@ namespace Rebex.TerminalEmulation
 		/// were received from the remote side.
 		/// </summary>
 		/// <param name="text">The text to write.</param>
-		/// <exception cref="ArgumentNullException">The <paramref name="text" /> is <c>null</c>.</exception>
 		public void WriteToTerminal(string text)
 		{
-			if (text == null)
-				throw new ArgumentNullException("text");
-
 			_processor.ByklbC(new StringBuilder(text));
 		}
 
