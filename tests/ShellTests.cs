@@ -8,6 +8,19 @@ public class ShellTests : IDisposable
 {
 	private LocalShell _shell;
 
+	// a channel that hands on the output one byte at a time, as a slow connection may
+	private class ByteByByteChannel : LocalShellChannel
+	{
+		public ByteByByteChannel(string command) : base(command, ShellChannelOptions.Shell, new TerminalOptions(), 200, 24)
+		{
+		}
+
+		public override int Receive(byte[] buffer, int offset, int count)
+		{
+			return base.Receive(buffer, offset, 1);
+		}
+	}
+
 	// a shell over a local pseudo-terminal; Ctrl+C is the break
 	private LocalShell Start(string command, ShellMode mode, ShellChannelOptions options)
 	{
@@ -121,13 +134,14 @@ public class ShellTests : IDisposable
 	}
 
 	[Theory]
-	[InlineData(true, "B\n")]
-	[InlineData(false, "\x1b[1mB\x1b[0m\n")]
-	public void StripEscapeSequences(bool strip, string expected)
+	[InlineData(true, "\\033[1mB\\033[0m", "B\n")]
+	[InlineData(false, "\\033[1mB\\033[0m", "\x1b[1mB\x1b[0m\n")]
+	[InlineData(true, "\\033[11m\\016\\033[10m\\016", "\x0e\n")]
+	public void StripEscapeSequences(bool strip, string printed, string expected)
 	{
 		LocalShell shell = StartSh();
 		shell.StripEscapeSequences = strip;
-		shell.SendCommand("printf '\\033[1mB\\033[0m\\n'");
+		shell.SendCommand("printf '" + printed + "\\n'");
 		Assert.Equal(expected, shell.ReadAll());
 	}
 
@@ -142,11 +156,14 @@ public class ShellTests : IDisposable
 	}
 
 	[Theory]
-	[InlineData("/bin/sh")]
-	[InlineData("env TERM=dumb bash --norc --noprofile")]
-	public void WellKnownShellGivesExitCodes(string command)
+	[InlineData("/bin/sh", false)]
+	[InlineData("env TERM=dumb bash --norc --noprofile", false)]
+	[InlineData("/bin/sh", true)]
+	public void WellKnownShellGivesExitCodes(string command, bool byteByByte)
 	{
-		LocalShell shell = Start(command, ShellMode.WellKnownShell, ShellChannelOptions.Shell);
+		LocalShell shell = byteByByte ? new LocalShell(new ByteByByteChannel(command), ShellMode.WellKnownShell)
+			: Start(command, ShellMode.WellKnownShell, ShellChannelOptions.Shell);
+		_shell = shell;
 		Assert.Equal(ShellMode.WellKnownShell, shell.Mode);
 		shell.SendCommand("false");
 		Assert.Equal("", shell.ReadAll());
@@ -157,6 +174,10 @@ public class ShellTests : IDisposable
 		shell.SendCommand("ls /nonexistent");
 		Assert.Contains("/nonexistent", shell.ReadAll());
 		Assert.NotEqual(0, shell.GetExitCode());
+		shell.SendCommand("printf 'Name: '; read n; echo \"$n\"");
+		Assert.Equal("Name: ", shell.ReadAll("Name: "));
+		shell.SendCommand("joe");
+		Assert.Equal("joe\n", shell.ReadAll());
 	}
 
 	[Fact]
@@ -179,13 +200,14 @@ public class ShellTests : IDisposable
 	}
 
 	[Theory]
-	[InlineData("utf-8", "\u00fc\n")]
-	[InlineData("iso-8859-1", "\u00c3\u00bc\n")]
-	public void EncodingDecodesTheResponse(string encoding, string expected)
+	[InlineData("utf-8", "\\303\\274", "\u00fc\n")]
+	[InlineData("iso-8859-1", "\\303\\274", "\u00c3\u00bc\n")]
+	[InlineData("utf-8", "\\360\\237\\230\\200", "\U0001F600\n")]
+	public void EncodingDecodesTheResponse(string encoding, string printed, string expected)
 	{
 		LocalShell shell = StartSh();
 		shell.Encoding = Encoding.GetEncoding(encoding);
-		shell.SendCommand("printf '\\303\\274\\n'");
+		shell.SendCommand("printf '" + printed + "\\n'");
 		Assert.Equal(expected, shell.ReadAll());
 	}
 

@@ -1,7 +1,8 @@
 /*
  * Declares the user32 and gdi32 calls and constants used to scroll, paint, fill and draw text on a
  * window directly, plus a RECT layout passed by reference. GDI objects these calls create stay
- * allocated until DeleteObject releases them, which the brush classes do on disposal.
+ * allocated until DeleteObject releases them, which the brush classes and the control's update
+ * region do on disposal.
  */
 using System;
 using System.Runtime.InteropServices;
@@ -71,7 +72,7 @@ namespace cYRlxwZ
 		public static extern IntPtr SelectObject(IntPtr hdc, IntPtr hgdiobj);
 
 		/// <summary>
-		/// Accepts any GDI object handle; GdiBrush passes brushes and bitmaps here.
+		/// Accepts any GDI object handle; GdiBrush passes brushes and bitmaps here, TerminalControl its update region.
 		/// </summary>
 		[DllImport("gdi32.dll")]
 		public static extern int DeleteObject(IntPtr hdc);

@@ -32,7 +32,7 @@ namespace cYRlxwZ {
         private readonly byte[] _buffer = new byte[16384];
         /// <summary>
         /// In single-byte mode this is the full byte-to-character table; in UTF-8 mode it is reused
-        /// as scratch space for decoding one sequence, of which only index 0 is read.
+        /// as scratch space for decoding one sequence, which may give more than one character.
         /// </summary>
         private readonly char[] _byteToChar = new char[256];
         private int _bufferCount;
@@ -191,8 +191,12 @@ namespace cYRlxwZ {
                                     return chars;
                                 }
 
-                                _options._encoding.GetChars(_buffer, i, n, _byteToChar, 0);
-                                c = _byteToChar[0];
+                                // a character beyond the basic plane decodes to a surrogate pair;
+                                // all but the last character are appended here
+                                int decoded = _options._encoding.GetChars(_buffer, i, n, _byteToChar, 0);
+                                buff.Append(_byteToChar, 0, decoded - 1);
+                                chars += decoded - 1;
+                                c = _byteToChar[decoded - 1];
                                 i += n;
                             } else {
                                 c = '\0'; // only to suppress compiler warning
@@ -252,7 +256,7 @@ namespace cYRlxwZ {
                 _hasExitCode = true;
             }
 
-            c = null;
+            _channel = null;
         }
 
         public void ResizeShell(int width, int height)
@@ -265,6 +269,8 @@ namespace cYRlxwZ {
 
         public void SendBreakSignal(int breakLength)
         {
+            if (_channel == null) return;
+
             _channel.SendBreak(breakLength);
         }
 

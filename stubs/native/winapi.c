@@ -1,6 +1,6 @@
 /*
- * Stands in for the four calls of Windows' user32.dll and gdi32.dll that TerminalControl makes
- * (CreateRectRgn, GetUpdateRgn, ScrollWindowEx, PostMessage) when it runs under Mono on Linux,
+ * Stands in for the five calls of Windows' user32.dll and gdi32.dll that TerminalControl makes
+ * (CreateRectRgn, DeleteObject, GetUpdateRgn, ScrollWindowEx, PostMessage) when it runs under Mono on Linux,
  * where the assembly's .config maps both DLL names to this library. A region handle is a
  * libgdiplus region, as Mono's Region.FromHrgn expects; no pixels are moved, so a scrolled
  * rectangle is simply repainted; a posted message goes to Mono's own Windows Forms queue.
@@ -11,6 +11,7 @@ typedef struct { int x, y, width, height; } GpRect;
 
 extern int GdipCreateRegionRectI(const GpRect *rect, void **region);
 extern int GdipCombineRegionRectI(void *region, const GpRect *rect, int mode);
+extern int GdipDeleteRegion(void *region);
 
 /* The embedding API, exported by the running mono executable; callers are managed threads. */
 extern void *mono_image_loaded(const char *name);
@@ -28,6 +29,12 @@ void *CreateRectRgn(int left, int top, int right, int bottom)
 	void *region = NULL;
 	GdipCreateRegionRectI(&rect, &region);
 	return region;
+}
+
+/* The only objects made here are regions; nonzero when the region is released. */
+int DeleteObject(void *object)
+{
+	return GdipDeleteRegion(object) == 0;
 }
 
 /* The window system keeps no update region here: the paint event's clip rectangle tells it. */

@@ -283,7 +283,7 @@ namespace Rebex.TerminalEmulation
 			{
 				length--;
 			}
-			if (_lastCsiSequence[0] < '0' || _lastCsiSequence[0] > '9')
+			if (length > 0 && (_lastCsiSequence[0] < '0' || _lastCsiSequence[0] > '9'))
 			{
 				start = 1;
 				length--;
@@ -391,7 +391,7 @@ namespace Rebex.TerminalEmulation
 					{
 						if (c == 'm')
 						{
-							string[] values = _lastCsiSequence.ToString().Split(';');
+							string[] values = _lastCsiSequence.ToString(0, _lastCsiSequence.Length - 1).Split(';');
 							for (int i = 0; i < values.Length; i++)
 							{
 								if (values[i] == "10")

@@ -123,6 +123,8 @@ namespace Rebex.TerminalEmulation
 				Region rview = Region.FromHrgn(updateRegion);
 				rview.Exclude(scrolled);
 				_window.Invalidate(rview);
+				scrolled.Dispose();
+				rview.Dispose();
 				_window.Update();
 			}
 			
@@ -401,6 +403,7 @@ namespace Rebex.TerminalEmulation
 			base.Dispose(disposing);
 			if (disposing) {
 				_handle = IntPtr.Zero;
+				_timer.Dispose();
 				_console.Dispose();
 				_receiveSignal.Close();
 				if (_channel != null) {
@@ -408,6 +411,10 @@ namespace Rebex.TerminalEmulation
 					_channel.Close();
 					_channel = null;
 				}
+			}
+			if (_hrgn != IntPtr.Zero) {
+				cYRlxwZ.NativeMethods.DeleteObject(_hrgn);
+				_hrgn = IntPtr.Zero;
 			}
 		}
 		// window procedure overrides
@@ -663,9 +670,9 @@ namespace Rebex.TerminalEmulation
 					int x, y;
 					GetCellPosition(e, out x, out y);
 					_selectionStart = new Point(x, y);
+					_selectionModeNow = (_control ^ _selectionMode == TextSelectionMode.Block) ? TextSelectionMode.Block : TextSelectionMode.Standard;
 					_console.BztwJsZ(_selectionStart, _selectionStart, _selectionModeNow == TextSelectionMode.Block);
 					_selecting = true;
-					_selectionModeNow = (_control ^ _selectionMode == TextSelectionMode.Block) ? TextSelectionMode.Block : TextSelectionMode.Standard;
 					_selectingTimer = new System.Windows.Forms.Timer();
 					_selectingTimer.Interval = 50;
 					_selectingTimer.Tick += OnSelectingTimerTick;

@@ -641,7 +641,7 @@ namespace Rebex.TerminalEmulation
 						SendChars(command + "\n");
 						if (_echo)
 						{
-							ReadLine();
+							Input(true, null);
 						}
 						return;
 					}
@@ -890,7 +890,7 @@ namespace Rebex.TerminalEmulation
 
 						if (pos >= 0)
 						{
-							if (_echo && !_dos && adjust == 0 && _received[pos + _magic.Length] == '$')
+							if (_echo && !_dos && adjust == 0 && pos + _magic.Length < _received.Length && _received[pos + _magic.Length] == '$')
 							{
 								pos = -1;
 								continue;

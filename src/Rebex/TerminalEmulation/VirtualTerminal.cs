@@ -632,6 +632,11 @@ namespace Rebex.TerminalEmulation
 #pragma warning disable 1591
 		public void SendBreak(int breakLength)
 		{
+			this.ThrowIfDisposed();
+
+			if (_channel == null)
+				throw new TerminalException(TerminalExceptionStatus.OperationFailure, "Cannot send data because the terminal is not bound to a channel.");
+
 			_channel.SendBreak(breakLength);
 		}
 
