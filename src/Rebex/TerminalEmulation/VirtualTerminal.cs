@@ -468,7 +468,7 @@ namespace Rebex.TerminalEmulation
 
 
 		/// <summary>
-		/// Blocks until either connection is closed or data are available.
+		/// Processes the data that are already available, without waiting for more.
 		/// </summary>
 		/// <returns>The terminal state.</returns>
 		public TerminalState Process()
