@@ -128,8 +128,8 @@ namespace Tests
 		[InlineData("\u001b[7;31m\u001b7\u001b[0m\u001b8X", (int)CellAttributes.Inverse, 1, -1)]
 		public void SetsCellAttributes(string input, int attributes, int foreground, int background)
 		{
-			CCwPSSZ console = new CCwPSSZ(10, 4);
-			bvoOIb processor = new bvoOIb(console);
+			TerminalConsole console = new TerminalConsole(10, 4);
+			TerminalProcessor processor = new TerminalProcessor(console);
 			console.AguntyZ(processor.BztIWu);
 			processor.ByklbC(new StringBuilder(input));
 			Cell cell = console.GetViewCell(0, 0);
@@ -145,8 +145,8 @@ namespace Tests
 		[InlineData("\u001bG4\u001bG0X", (int)CellAttributes.None)]
 		public void SetsWyse60Attributes(string input, int attributes)
 		{
-			CCwPSSZ console = new CCwPSSZ(10, 4);
-			bvoOIb processor = new bvoOIb(console);
+			TerminalConsole console = new TerminalConsole(10, 4);
+			TerminalProcessor processor = new TerminalProcessor(console);
 			console.AguntyZ(processor.BztIWu);
 			processor.BztIWu.TerminalType = TerminalType.Wyse60;
 			processor.ByklbC(new StringBuilder(input));
@@ -158,9 +158,9 @@ namespace Tests
 		[InlineData(2)]
 		public void HistoryKeepsLinesScrolledOff(int capacity)
 		{
-			CCwPSSZ console = new CCwPSSZ(10, 2);
+			TerminalConsole console = new TerminalConsole(10, 2);
 			console.birdcm = capacity;
-			bvoOIb processor = new bvoOIb(console);
+			TerminalProcessor processor = new TerminalProcessor(console);
 			console.AguntyZ(processor.BztIWu);
 			processor.ByklbC(new StringBuilder("1\r\n2\r\n3\r\n4\r\n5"));
 			Assert.Equal(capacity, console.TXSAf);
@@ -169,15 +169,15 @@ namespace Tests
 		}
 
 		[Theory]
-		[InlineData("\u001b[?1000h", (int)AMPJZe.Normal)]
-		[InlineData("\u001b[?1001h", (int)AMPJZe.Hilite)]
-		[InlineData("\u001b[?1000;1002h", (int)(AMPJZe.Normal | AMPJZe.ButtonEvent))]
+		[InlineData("\u001b[?1000h", (int)MouseMode.Normal)]
+		[InlineData("\u001b[?1001h", (int)MouseMode.Hilite)]
+		[InlineData("\u001b[?1000;1002h", (int)(MouseMode.Normal | MouseMode.ButtonEvent))]
 		[InlineData("\u001b[?1003h\u001b[?1003l", 0)]
 		public void SetsMouseMode(string input, int mode)
 		{
-			bvoOIb processor = new bvoOIb(new CCwPSSZ(10, 4));
+			TerminalProcessor processor = new TerminalProcessor(new TerminalConsole(10, 4));
 			processor.ByklbC(new StringBuilder(input));
-			Assert.Equal((AMPJZe)mode, processor.AMPJZe);
+			Assert.Equal((MouseMode)mode, processor.MouseMode);
 		}
 
 		[Theory]

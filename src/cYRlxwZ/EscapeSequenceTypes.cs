@@ -4,7 +4,7 @@ namespace cYRlxwZ
 {
 
 	[Flags]
-	internal enum AMwTiKZ
+	internal enum TerminalModes
 	{
 		AutoWrap              = 1,
 		DosWrap               = 2,
@@ -15,28 +15,28 @@ namespace cYRlxwZ
 	}
 
 
-	internal enum CbfEIqZ
+	internal enum ConsoleIntensity
 	{
 		Normal = 0,
 		Bold   = 1,
 		Faint  = 2
 	}
 
-	internal enum BHHTRVZ
+	internal enum ConsoleBlink
 	{
 		None   = 0,
 		Slow   = 1,
 		Rapid  = 2
 	}
 
-	internal enum AkrgKKZ
+	internal enum BufferMode
 	{
 		Normal       = 0,
 		Alternate    = 1
 	}
 
 
-	internal enum AMPJZe
+	internal enum MouseMode
 	{
 		Normal      = 1,
 		Hilite      = 2,
@@ -44,13 +44,13 @@ namespace cYRlxwZ
 		AnyEvent    = 8
 	}
 
-	internal enum bikZfWZ
+	internal enum EncodingType
 	{
 		EightBit    = 0,
 		UTF8        = 1
 	}
 
-	internal enum AQWjGGZ
+	internal enum BufferingLevel
 	{
 		None     = 0,
 		Low      = 1,
@@ -58,13 +58,13 @@ namespace cYRlxwZ
 		Auto     = 3
 	}
 
-	internal enum bBvoEXZ
+	internal enum CaptureBuffer
 	{
 		Buffer = 0,
 		BackBuffer = 1
 	}
 
-	internal enum AVlSWXZ
+	internal enum MouseAction
 	{
 		Pressed = 0,
 		Released = 1,
@@ -72,7 +72,7 @@ namespace cYRlxwZ
 	}
 
 	[Flags]
-	internal enum AEsAAB
+	internal enum MouseButtons
 	{
 		None        = 0,
 		Left        = 1,

@@ -23,7 +23,7 @@ namespace cYRlxwZ {
 
         private TerminalOptions _options;
         private Encoding _encoding;
-        internal bikZfWZ _encodingType;
+        internal EncodingType _encodingType;
 
         /// <summary>
         /// Raw received bytes; the first _bufferCount bytes are an incomplete UTF-8 sequence held
@@ -124,10 +124,10 @@ namespace cYRlxwZ {
 
 			    _encoding.GetChars(allBytes, 0, 256, _byteToChar, 0);
 
-				_encodingType = bikZfWZ.EightBit;
+				_encodingType = EncodingType.EightBit;
             }
 			else
-				_encodingType = bikZfWZ.UTF8;
+				_encodingType = EncodingType.UTF8;
         }
 
         /// <summary>
@@ -158,7 +158,7 @@ namespace cYRlxwZ {
                 char c;
                 bool invalid = false;
                 switch (_encodingType) {
-                    case bikZfWZ.UTF8:
+                    case EncodingType.UTF8:
                         n = _buffer[i];
                         if (n < 128) {
                             c = (char)n;

@@ -17,7 +17,7 @@ namespace cYRlxwZ
 	/// Provides methods for converting various input into a shell string.
 	/// </summary>
 	/// <threadsafety static="true" instance="false"/>
-	internal class ShellInputConverter : AoOLsMZ
+	internal class ShellInputConverter : IInputConverter
 	{
 
 		/// <summary>

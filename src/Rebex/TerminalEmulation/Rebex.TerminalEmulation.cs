@@ -27,7 +27,7 @@ namespace Rebex.TerminalEmulation
 		private System.Windows.Forms.Timer _selectingTimer;
 		private MouseEventArgs _mouseMove;
 		// internal
-		private class ConsoleView : cYRlxwZ.CCwPSSZ, System.IDisposable
+		private class ConsoleView : cYRlxwZ.TerminalConsole, System.IDisposable
 		{
 			// properties
 			public TerminalFont CurrentFont
@@ -160,7 +160,7 @@ namespace Rebex.TerminalEmulation
 
 		// data members
 		private ConsoleView _console;
-		private cYRlxwZ.bvoOIb _processor;
+		private cYRlxwZ.TerminalProcessor _processor;
 		private TerminalScreen _buffer;
 		private TerminalOptions _options;
 		private volatile IntPtr _handle;
@@ -301,7 +301,7 @@ namespace Rebex.TerminalEmulation
 			if (_shift) {
 				return false;
 			}
-			return _processor != null && _processor.AMPJZe > 0;
+			return _processor != null && _processor.MouseMode > 0;
 		}
 		private bool _userInputEnabled = true;
 		private bool _autoAdjustTerminalSize = true;
@@ -310,7 +310,7 @@ namespace Rebex.TerminalEmulation
 		public TerminalControl()
 		{
 			_console = new ConsoleView(80, 25, this);
-			_processor = new cYRlxwZ.bvoOIb(_console);
+			_processor = new cYRlxwZ.TerminalProcessor(_console);
 			_buffer = new TerminalScreen(_console, _processor);
 			// default options
 			_options = _processor.BztIWu;
@@ -388,7 +388,7 @@ namespace Rebex.TerminalEmulation
 		private void UpdateCursor()
 		{
 			// arrow while mouse reporting is active, text cursor otherwise
-			if (_processor != null && _processor.AMPJZe > 0 && !_shift) {
+			if (_processor != null && _processor.MouseMode > 0 && !_shift) {
 				Cursor = Cursors.Arrow;
 			} else {
 				Cursor = Cursors.IBeam;
@@ -659,7 +659,7 @@ namespace Rebex.TerminalEmulation
 
 			// report mouse input data
 			if (IsMouseReportingActive()) {
-				ReportMouse(e, cYRlxwZ.AVlSWXZ.Pressed);
+				ReportMouse(e, cYRlxwZ.MouseAction.Pressed);
 				return;
 			}
 
@@ -735,7 +735,7 @@ namespace Rebex.TerminalEmulation
 			// mouse report?
 			} else if (!_pasting) {
 				if (IsMouseReportingActive()) {
-					ReportMouse(e, cYRlxwZ.AVlSWXZ.Motion);
+					ReportMouse(e, cYRlxwZ.MouseAction.Motion);
 				}
 			}
 		}
@@ -761,11 +761,11 @@ namespace Rebex.TerminalEmulation
 				_pasting = false;
 			// mouse report
 			} else if (IsMouseReportingActive()) {
-				ReportMouse(e, cYRlxwZ.AVlSWXZ.Released);
+				ReportMouse(e, cYRlxwZ.MouseAction.Released);
 			}
 		}
 		// generate escape sequence (also mouse report)
-		private void ReportMouse(MouseEventArgs e, cYRlxwZ.AVlSWXZ action)
+		private void ReportMouse(MouseEventArgs e, cYRlxwZ.MouseAction action)
 		{
 			// check for user input modifier
 			if (!_userInputEnabled) {
@@ -774,12 +774,12 @@ namespace Rebex.TerminalEmulation
 			int x, y;
 			GetCellPosition(e, out x, out y);
 			// valid event
-			if (y >= 0 || action != cYRlxwZ.AVlSWXZ.Released) {
+			if (y >= 0 || action != cYRlxwZ.MouseAction.Released) {
 				if (y < 0) {
 					y = 0;
 				}
-				cYRlxwZ.AEsAAB button;
-				button = (cYRlxwZ.AEsAAB) (((int) e.Button >> 20) & 0x07);
+				cYRlxwZ.MouseButtons button;
+				button = (cYRlxwZ.MouseButtons) (((int) e.Button >> 20) & 0x07);
 				_processor.cNxQE(x, y, button, action, _shift, _alt, _control);
 			}
 		}
@@ -875,9 +875,9 @@ namespace Rebex.TerminalEmulation
 		/// </summary>
 		private void ProcessReceivedData()
 		{
-			bool wasConnected = _processor.AMPJZe > 0;
+			bool wasConnected = _processor.MouseMode > 0;
 			_processor.cDtmAOZ();
-			if (wasConnected != _processor.AMPJZe > 0) {
+			if (wasConnected != _processor.MouseMode > 0) {
 				UpdateCursor();
 			}
 			_receiveSignal.Set();
@@ -1417,7 +1417,7 @@ namespace Rebex.TerminalEmulation
 				throw new ArgumentNullException("output");
 			}
 			CheckDisposed();
-			_console.CeZLgNZ(output, format, options, _console.CurrentFont, cYRlxwZ.bBvoEXZ.Buffer);
+			_console.CeZLgNZ(output, format, options, _console.CurrentFont, cYRlxwZ.CaptureBuffer.Buffer);
 		}
 		/// <summary>Saves captured terminal data to a file.</summary>
 		/// <param name="path">Destination file path.</param>

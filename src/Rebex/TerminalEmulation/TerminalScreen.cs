@@ -7,10 +7,10 @@ namespace Rebex.TerminalEmulation
 	/// </summary>
 	public sealed class TerminalScreen
 	{
-		private readonly cYRlxwZ.CCwPSSZ _console;
-		private readonly cYRlxwZ.bvoOIb _processor;
+		private readonly cYRlxwZ.TerminalConsole _console;
+		private readonly cYRlxwZ.TerminalProcessor _processor;
 
-		internal TerminalScreen(cYRlxwZ.CCwPSSZ console, cYRlxwZ.bvoOIb processor)
+		internal TerminalScreen(cYRlxwZ.TerminalConsole console, cYRlxwZ.TerminalProcessor processor)
 		{
 			_console = console;
 			_processor = processor;

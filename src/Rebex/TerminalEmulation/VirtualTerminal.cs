@@ -40,7 +40,7 @@ namespace Rebex.TerminalEmulation
 		}
 
 
-		private class WindowConsole : cYRlxwZ.CCwPSSZ
+		private class WindowConsole : cYRlxwZ.TerminalConsole
 		{
 			private VirtualTerminal _window;
 
@@ -91,7 +91,7 @@ namespace Rebex.TerminalEmulation
 
 			_console = new WindowConsole(columns, rows, this);
 			_console.birdcm = historyMaxLength;
-			_processor = new cYRlxwZ.bvoOIb(_console);
+			_processor = new cYRlxwZ.TerminalProcessor(_console);
 			_buffer = new TerminalScreen(_console, _processor);
 			_options = _processor.BztIWu;
 			_console.AguntyZ(_options);
@@ -659,7 +659,7 @@ namespace Rebex.TerminalEmulation
 
 			this.ThrowIfDisposed();
 
-			_console.CeZLgNZ(output, format, options, _font, cYRlxwZ.bBvoEXZ.Buffer);
+			_console.CeZLgNZ(output, format, options, _font, cYRlxwZ.CaptureBuffer.Buffer);
 		}
 
 
@@ -715,8 +715,8 @@ namespace Rebex.TerminalEmulation
 		#region Class data
 
 		private bool _disposed;
-		private readonly cYRlxwZ.bvoOIb _processor;
-		private readonly cYRlxwZ.CCwPSSZ _console;
+		private readonly cYRlxwZ.TerminalProcessor _processor;
+		private readonly cYRlxwZ.TerminalConsole _console;
 		private readonly TerminalScreen _buffer;
 		private ShellChannel _channel;
 		private TerminalFont _font;

@@ -38,13 +38,13 @@ namespace cYRlxwZ
 		public CellAttributes Attributes;
 	}
 
-	internal partial class CCwPSSZ : bEktWr
+	internal partial class TerminalConsole : IConsole
 	{
 		// screen rows of the current buffer, and the normal and alternate buffers
 		private Cell[][] _screen;
 		private Cell[][] _normal;
 		private Cell[][] _alternate;
-		private AkrgKKZ _bufferMode;
+		private BufferMode _bufferMode;
 
 		// lines scrolled off the top of the normal buffer, oldest first
 		private readonly List<Cell[]> _history = new List<Cell[]>();
@@ -76,7 +76,7 @@ namespace cYRlxwZ
 		private TerminalOptions _options;
 
 		// update nesting
-		private AQWjGGZ _updateLevel = AQWjGGZ.None;
+		private BufferingLevel _updateLevel = BufferingLevel.None;
 		private int _updateDepth;
 		private bool _disposed;
 
@@ -84,7 +84,7 @@ namespace cYRlxwZ
 		private Rectangle _dirty = Rectangle.Empty;
 		private bool _historyChanged;
 
-		public CCwPSSZ(int width, int height)
+		public TerminalConsole(int width, int height)
 		{
 			_columns = width;
 			_rows = height;
@@ -148,15 +148,15 @@ namespace cYRlxwZ
 		{
 			// keep the cursor's line on the screen: the lines above it go to the history
 			int shift = Math.Max(0, _cursorRow - rows + 1);
-			if (_bufferMode == AkrgKKZ.Normal)
+			if (_bufferMode == BufferMode.Normal)
 			{
 				for (int i = 0; i < shift; i++)
 					AddHistory(_normal[i]);
 			}
 
 			_normal = Resize(_normal, shift, rows, columns);
-			_alternate = Resize(_alternate, _bufferMode == AkrgKKZ.Alternate ? shift : 0, rows, columns);
-			_screen = _bufferMode == AkrgKKZ.Normal ? _normal : _alternate;
+			_alternate = Resize(_alternate, _bufferMode == BufferMode.Alternate ? shift : 0, rows, columns);
+			_screen = _bufferMode == BufferMode.Normal ? _normal : _alternate;
 			for (int i = 0; i < _history.Count; i++)
 				_history[i] = ResizeLine(_history[i], columns);
 
@@ -286,7 +286,7 @@ namespace cYRlxwZ
 		// whether an update paints only at its end
 		private bool Batching
 		{
-			get { return _updateDepth > 0 && _updateLevel != AQWjGGZ.None; }
+			get { return _updateDepth > 0 && _updateLevel != BufferingLevel.None; }
 		}
 
 		// repaints screen cells now or at the end of the update
@@ -411,7 +411,7 @@ namespace cYRlxwZ
 
 		#endregion
 
-		#region bEktWr
+		#region IConsole
 
 		// cursor column
 		public int cYRlxwZbEktWrcrWEavZ
@@ -446,28 +446,28 @@ namespace cYRlxwZ
 		}
 
 		// intensity of the current attribute
-		public CbfEIqZ cYRlxwZbEktWrBEvWUUZ
+		public ConsoleIntensity cYRlxwZbEktWrBEvWUUZ
 		{
 			get
 			{
 				if ((_attribute.Attributes & CellAttributes.Bold) != 0)
-					return CbfEIqZ.Bold;
+					return ConsoleIntensity.Bold;
 				if ((_attribute.Attributes & CellAttributes.Faint) != 0)
-					return CbfEIqZ.Faint;
-				return CbfEIqZ.Normal;
+					return ConsoleIntensity.Faint;
+				return ConsoleIntensity.Normal;
 			}
 			set
 			{
-				SetAttribute(CellAttributes.Bold, value == CbfEIqZ.Bold);
-				SetAttribute(CellAttributes.Faint, value == CbfEIqZ.Faint);
+				SetAttribute(CellAttributes.Bold, value == ConsoleIntensity.Bold);
+				SetAttribute(CellAttributes.Faint, value == ConsoleIntensity.Faint);
 			}
 		}
 
 		// blinking of the current attribute
-		public BHHTRVZ cYRlxwZbEktWrbnGJBwZ
+		public ConsoleBlink cYRlxwZbEktWrbnGJBwZ
 		{
-			get { return (_attribute.Attributes & CellAttributes.Blink) != 0 ? BHHTRVZ.Slow : BHHTRVZ.None; }
-			set { SetAttribute(CellAttributes.Blink, value != BHHTRVZ.None); }
+			get { return (_attribute.Attributes & CellAttributes.Blink) != 0 ? ConsoleBlink.Slow : ConsoleBlink.None; }
+			set { SetAttribute(CellAttributes.Blink, value != ConsoleBlink.None); }
 		}
 
 		// inverse of the current attribute
@@ -688,10 +688,10 @@ namespace cYRlxwZ
 		}
 
 		// switches between the normal and the alternate buffer
-		public void NgllG(AkrgKKZ mode, bool clear)
+		public void NgllG(BufferMode mode, bool clear)
 		{
 			_bufferMode = mode;
-			_screen = mode == AkrgKKZ.Normal ? _normal : _alternate;
+			_screen = mode == BufferMode.Normal ? _normal : _alternate;
 			_wrapPending = false;
 			if (clear)
 				AydqFdZ(0, 0, _columns - 1, _rows - 1);
@@ -699,7 +699,7 @@ namespace cYRlxwZ
 		}
 
 		// begins an update
-		public void bNVhrT(AQWjGGZ level)
+		public void bNVhrT(BufferingLevel level)
 		{
 			if (_updateDepth == 0)
 				_updateLevel = level;

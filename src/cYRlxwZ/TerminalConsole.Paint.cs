@@ -1,7 +1,7 @@
 /*
  * Painting and saving of the console: cells drawn with System.Drawing in the palette's colors,
  * and the screen written as text, ANSI, HTML or an image. Rows here are rows of the view (see
- * CCwPSSZ.cs): the screen is view rows _scrollBack to _scrollBack + _rows - 1, and the whole
+ * TerminalConsole.cs): the screen is view rows _scrollBack to _scrollBack + _rows - 1, and the whole
  * history lies above it from view row _scrollBack - _history.Count on.
  */
 using System;
@@ -14,7 +14,7 @@ using Rebex.TerminalEmulation;
 
 namespace cYRlxwZ
 {
-	internal partial class CCwPSSZ
+	internal partial class TerminalConsole
 	{
 		// paints the given cells of the view
 		public void DaDvz(Graphics g, TerminalFont font, int x, int y, int width, int height)
@@ -23,7 +23,7 @@ namespace cYRlxwZ
 		}
 
 		// saves the screen
-		public void CeZLgNZ(Stream output, TerminalCaptureFormat format, TerminalCaptureOptions options, TerminalFont font, bBvoEXZ buffer)
+		public void CeZLgNZ(Stream output, TerminalCaptureFormat format, TerminalCaptureOptions options, TerminalFont font, CaptureBuffer buffer)
 		{
 			bool cursor = _cursorVisible && (options & TerminalCaptureOptions.DoNotHideCursor) != 0;
 			ImageFormat image;

@@ -6,7 +6,7 @@ namespace cYRlxwZ
 	/// <summary>
 	/// Interface for converting keys and text into escape sequences.
 	/// </summary>
-	internal interface AoOLsMZ
+	internal interface IInputConverter
 	{
     /// <summary>
     /// Gets or sets the virtual terminal options.

@@ -6,15 +6,15 @@ using Rebex.TerminalEmulation;
 
 namespace cYRlxwZ
 {
-	internal class bvoOIb
+	internal class TerminalProcessor
 	{
 		private readonly ShellConnection _channel;
 
-		private readonly bEktWr _console;
+		private readonly IConsole _console;
 
-		private readonly rNDuBZ _decoder;
+		private readonly ITerminalDecoder _decoder;
 
-		private readonly AoOLsMZ _encoder;
+		private readonly IInputConverter _encoder;
 
 		private readonly StringBuilder _builder;
 
@@ -25,7 +25,7 @@ namespace cYRlxwZ
 		private StringBuilder _appendData;
 
 		// Terminal buffering policy
-		private AQWjGGZ _buffering;
+		private BufferingLevel _buffering;
 
 		// Terminal options
 		private TerminalOptions _options;
@@ -122,7 +122,7 @@ namespace cYRlxwZ
 		}
 
 		/// <exclude/>
-		internal bvoOIb(bEktWr console)
+		internal TerminalProcessor(IConsole console)
 		{
 			_console = console;
 
@@ -130,10 +130,10 @@ namespace cYRlxwZ
 			_builder = new StringBuilder();
 			_rawData = new StringBuilder();
 			_strippedData = new StringBuilder();
-			_decoder = new CQhyIi(this, console);
+			_decoder = new TerminalDecoder(this, console);
 			_encoder = new ShellInputConverter();
 
-			_buffering = AQWjGGZ.Auto;
+			_buffering = BufferingLevel.Auto;
 
 			BztIWu = new TerminalOptions();
 		}
@@ -166,9 +166,9 @@ namespace cYRlxwZ
 		}
 
 		// returns the right buffering policy
-		private AQWjGGZ GetBuffering(int length)
+		private BufferingLevel GetBuffering(int length)
 		{
-			if (_buffering != AQWjGGZ.Auto)
+			if (_buffering != BufferingLevel.Auto)
 			{
 				return _buffering;
 			}
@@ -177,22 +177,22 @@ namespace cYRlxwZ
 			{
 				case 0:
 				case 1:
-					return AQWjGGZ.None;
+					return BufferingLevel.None;
 
 				case 2:
 				case 3:
 				case 4:
-					return AQWjGGZ.Low;
+					return BufferingLevel.Low;
 
 				default:
-					return AQWjGGZ.Normal;
+					return BufferingLevel.Normal;
 			}
 		}
 
 		// decodes data from a string
 		public void ByklbC(StringBuilder data)
 		{
-			AQWjGGZ buffering = GetBuffering(data.Length);
+			BufferingLevel buffering = GetBuffering(data.Length);
 			_console.bNVhrT(buffering);
 
 			_decoder.BQYVja(data);
@@ -235,7 +235,7 @@ namespace cYRlxwZ
 					_console.cFHaqSZ(0);
 				}
 
-				AQWjGGZ buff = GetBuffering(num2);
+				BufferingLevel buff = GetBuffering(num2);
 				_console.bNVhrT(buff);
 
 				result = true;
@@ -307,7 +307,7 @@ namespace cYRlxwZ
 		}
 
 		// gets the current terminal mode
-		public AMPJZe AMPJZe
+		public MouseMode MouseMode
 		{
 			get
 			{
@@ -339,7 +339,7 @@ namespace cYRlxwZ
 
 			if (local_echo && _options.LocalEcho)
 			{
-				_console.bNVhrT(AQWjGGZ.None);
+				_console.bNVhrT(BufferingLevel.None);
 				try
 				{
 					_decoder.BQYVja(new StringBuilder(data));
@@ -358,18 +358,18 @@ namespace cYRlxwZ
 		private int _lastMouseX = -1;
 		private int _lastMouseY = -1;
 
-		public void cNxQE(int column, int row, AEsAAB buttons, AVlSWXZ action, bool shift, bool meta, bool control)
+		public void cNxQE(int column, int row, MouseButtons buttons, MouseAction action, bool shift, bool meta, bool control)
 		{
-			if ((buttons & AEsAAB.All) == 0 ||
+			if ((buttons & MouseButtons.All) == 0 ||
 				_decoder.cYRlxwZrNDuBZAMPJZe == 0 ||
-				_decoder.cYRlxwZrNDuBZAMPJZe == AMPJZe.Hilite)
+				_decoder.cYRlxwZrNDuBZAMPJZe == MouseMode.Hilite)
 			{
 				return;
 			}
 
-			if ((action & AVlSWXZ.Motion) > 0)
+			if ((action & MouseAction.Motion) > 0)
 			{
-				if ((_decoder.cYRlxwZrNDuBZAMPJZe & (AMPJZe.Hilite | AMPJZe.ButtonEvent | AMPJZe.AnyEvent)) == 0)
+				if ((_decoder.cYRlxwZrNDuBZAMPJZe & (MouseMode.Hilite | MouseMode.ButtonEvent | MouseMode.AnyEvent)) == 0)
 				{
 					return;
 				}
@@ -405,12 +405,12 @@ namespace cYRlxwZ
 				num |= 16;
 			}
 
-			if (action == AVlSWXZ.Motion)
+			if (action == MouseAction.Motion)
 			{
 				num += 32;
 			}
 
-			if (action == AVlSWXZ.Released)
+			if (action == MouseAction.Released)
 			{
 				_mouseData[3] = (byte)(num | 3);
 				_channel.Send(_mouseData);
@@ -419,17 +419,17 @@ namespace cYRlxwZ
 				return;
 			}
 
-			if (IsButtonReported(action, buttons, AEsAAB.Left))
+			if (IsButtonReported(action, buttons, MouseButtons.Left))
 			{
 				_mouseData[3] = (byte)num;
 				_channel.Send(_mouseData);
 			}
-			else if (IsButtonReported(action, buttons, AEsAAB.Middle))
+			else if (IsButtonReported(action, buttons, MouseButtons.Middle))
 			{
 				_mouseData[3] = (byte)(num | 1);
 				_channel.Send(_mouseData);
 			}
-			else if (IsButtonReported(action, buttons, AEsAAB.Right))
+			else if (IsButtonReported(action, buttons, MouseButtons.Right))
 			{
 				_mouseData[3] = (byte)(num | 2);
 				_channel.Send(_mouseData);
@@ -438,11 +438,11 @@ namespace cYRlxwZ
 			_pressedButtons |= buttons;
 		}
 
-		private AEsAAB _pressedButtons;
+		private MouseButtons _pressedButtons;
 
-		private bool IsButtonReported(AVlSWXZ action, AEsAAB buttons, AEsAAB button)
+		private bool IsButtonReported(MouseAction action, MouseButtons buttons, MouseButtons button)
 		{
-			if (action == AVlSWXZ.Motion)
+			if (action == MouseAction.Motion)
 			{
 				return ((buttons & button) > 0);
 			}

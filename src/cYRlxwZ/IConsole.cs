@@ -2,7 +2,7 @@ using Rebex.TerminalEmulation;
 
 namespace cYRlxwZ
 {
-	internal interface bEktWr
+	internal interface IConsole
 	{
 		int cYRlxwZbEktWrcrWEavZ { get; set; }
 
@@ -10,9 +10,9 @@ namespace cYRlxwZ
 
 		Rebex.TerminalEmulation.ConsoleUnderline cYRlxwZbEktWrcxVSkt { get; set; }
 
-		CbfEIqZ cYRlxwZbEktWrBEvWUUZ { get; set; }
+		ConsoleIntensity cYRlxwZbEktWrBEvWUUZ { get; set; }
 
-		BHHTRVZ cYRlxwZbEktWrbnGJBwZ { get; set; }
+		ConsoleBlink cYRlxwZbEktWrbnGJBwZ { get; set; }
 
 		bool cYRlxwZbEktWrcQKssf { get; set; }
 
@@ -42,9 +42,9 @@ namespace cYRlxwZ
 
 		void APypHG(bool enabled);
 
-		void NgllG(AkrgKKZ mode, bool clear);
+		void NgllG(BufferMode mode, bool clear);
 
-		void bNVhrT(AQWjGGZ level);
+		void bNVhrT(BufferingLevel level);
 
 		void biAeXvZ();
 

@@ -9,7 +9,7 @@ using Rebex.TerminalEmulation;
 
 namespace cYRlxwZ
 {
-	internal class CQhyIi : rNDuBZ
+	internal class TerminalDecoder : ITerminalDecoder
 	{
 		// parser states
 		private enum State
@@ -26,15 +26,15 @@ namespace cYRlxwZ
 		{
 			public int Column, Row, Foreground, Background;
 			public ConsoleUnderline Underline;
-			public CbfEIqZ Intensity;
-			public BHHTRVZ Blink;
+			public ConsoleIntensity Intensity;
+			public ConsoleBlink Blink;
 			public bool Inverse, Italic;
 		}
 
 		private const char ESC = '\x1b';
 
-		private readonly bvoOIb _processor;
-		private readonly bEktWr _console;
+		private readonly TerminalProcessor _processor;
+		private readonly IConsole _console;
 		private TerminalOptions _options;
 
 		private State _state;
@@ -62,7 +62,7 @@ namespace cYRlxwZ
 		private SavedCursor _savedAlternate;
 		private bool _insert;
 		private bool _vt52;
-		private AMPJZe _mouse;
+		private MouseMode _mouse;
 
 		// the wrap mode given back when the remote turns wrapping on again
 		private AutoWrapMode _wrap = AutoWrapMode.On;
@@ -70,7 +70,7 @@ namespace cYRlxwZ
 		// columns asked for by CSI n $ |, applied with the rows of CSI n * |
 		private int _columns;
 
-		public CQhyIi(bvoOIb processor, bEktWr console)
+		public TerminalDecoder(TerminalProcessor processor, IConsole console)
 		{
 			_processor = processor;
 			_console = console;
@@ -83,7 +83,7 @@ namespace cYRlxwZ
 			set { _options = value; }
 		}
 
-		public AMPJZe cYRlxwZrNDuBZAMPJZe
+		public MouseMode cYRlxwZrNDuBZAMPJZe
 		{
 			get { return _mouse; }
 		}
@@ -440,10 +440,10 @@ namespace cYRlxwZ
 				case 'G':
 					// Wyse attribute: 2 blink, 4 reverse, 8 underline, 0x40 dim
 					int a = arguments[0];
-					_console.cYRlxwZbEktWrbnGJBwZ = (a & 2) != 0 ? BHHTRVZ.Slow : BHHTRVZ.None;
+					_console.cYRlxwZbEktWrbnGJBwZ = (a & 2) != 0 ? ConsoleBlink.Slow : ConsoleBlink.None;
 					_console.cYRlxwZbEktWrcQKssf = (a & 4) != 0;
 					_console.cYRlxwZbEktWrcxVSkt = (a & 8) != 0 ? ConsoleUnderline.Single : ConsoleUnderline.None;
-					_console.cYRlxwZbEktWrBEvWUUZ = (a & 0x40) != 0 ? CbfEIqZ.Faint : CbfEIqZ.Normal;
+					_console.cYRlxwZbEktWrBEvWUUZ = (a & 0x40) != 0 ? ConsoleIntensity.Faint : ConsoleIntensity.Normal;
 					break;
 
 				case '`':
@@ -628,7 +628,7 @@ namespace cYRlxwZ
 				case 1:
 				case 2:
 				case 22:
-					_console.cYRlxwZbEktWrBEvWUUZ = p == 22 ? CbfEIqZ.Normal : (CbfEIqZ)p;
+					_console.cYRlxwZbEktWrBEvWUUZ = p == 22 ? ConsoleIntensity.Normal : (ConsoleIntensity)p;
 					break;
 				case 3:
 				case 23:
@@ -642,7 +642,7 @@ namespace cYRlxwZ
 				case 5:
 				case 6:
 				case 25:
-					_console.cYRlxwZbEktWrbnGJBwZ = p == 5 ? BHHTRVZ.Slow : p == 6 ? BHHTRVZ.Rapid : BHHTRVZ.None;
+					_console.cYRlxwZbEktWrbnGJBwZ = p == 5 ? ConsoleBlink.Slow : p == 6 ? ConsoleBlink.Rapid : ConsoleBlink.None;
 					break;
 				case 7:
 				case 27:
@@ -701,7 +701,7 @@ namespace cYRlxwZ
 					break;
 				case 47:
 				case 1047:
-					_console.NgllG(set ? AkrgKKZ.Alternate : AkrgKKZ.Normal, set && mode == 1047);
+					_console.NgllG(set ? BufferMode.Alternate : BufferMode.Normal, set && mode == 1047);
 					break;
 				case 1048:
 					if (set)
@@ -713,11 +713,11 @@ namespace cYRlxwZ
 					if (set)
 					{
 						Save(ref _savedAlternate);
-						_console.NgllG(AkrgKKZ.Alternate, true);
+						_console.NgllG(BufferMode.Alternate, true);
 					}
 					else
 					{
-						_console.NgllG(AkrgKKZ.Normal, false);
+						_console.NgllG(BufferMode.Normal, false);
 						Restore(_savedAlternate);
 					}
 					break;
@@ -725,7 +725,7 @@ namespace cYRlxwZ
 				case 1001:
 				case 1002:
 				case 1003:
-					AMPJZe flag = (AMPJZe)(1 << (mode - 1000));
+					MouseMode flag = (MouseMode)(1 << (mode - 1000));
 					_mouse = set ? _mouse | flag : _mouse & ~flag;
 					break;
 			}
@@ -737,7 +737,7 @@ namespace cYRlxwZ
 			_options.CIQyEW = false;
 			Vt52(false);
 			Mode(7, true);
-			_console.NgllG(AkrgKKZ.Normal, false);
+			_console.NgllG(BufferMode.Normal, false);
 			_console.APypHG(true);
 			_console.bfwNkVZ(0, Rows - 1);
 			ResetAttribute();
@@ -757,8 +757,8 @@ namespace cYRlxwZ
 		private void ResetAttribute()
 		{
 			_console.cYRlxwZbEktWrcxVSkt = ConsoleUnderline.None;
-			_console.cYRlxwZbEktWrBEvWUUZ = CbfEIqZ.Normal;
-			_console.cYRlxwZbEktWrbnGJBwZ = BHHTRVZ.None;
+			_console.cYRlxwZbEktWrBEvWUUZ = ConsoleIntensity.Normal;
+			_console.cYRlxwZbEktWrbnGJBwZ = ConsoleBlink.None;
 			_console.cYRlxwZbEktWrcQKssf = false;
 			_console.cYRlxwZbEktWrlCvNnZ = false;
 			_console.bQTEOi(-1, -1);

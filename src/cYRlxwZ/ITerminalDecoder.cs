@@ -6,7 +6,7 @@ namespace cYRlxwZ
 	/// <summary>
 	/// Interface for parsing escape sequences and exposing the resulting keyboard and mouse state.
 	/// </summary>
-	internal interface rNDuBZ
+	internal interface ITerminalDecoder
 	{
     /// <summary>
     /// Gets or sets the virtual terminal options.
@@ -18,7 +18,7 @@ namespace cYRlxwZ
 		/// <summary>
 		/// Gets the mouse tracking mode.
 		/// </summary>
-		AMPJZe cYRlxwZrNDuBZAMPJZe { get; }
+		MouseMode cYRlxwZrNDuBZAMPJZe { get; }
 
 		/// <summary>
 		/// Gets a value indicating whether the decoder is inside an unfinished escape sequence.
