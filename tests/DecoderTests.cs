@@ -130,7 +130,7 @@ namespace Tests
 		{
 			TerminalConsole console = new TerminalConsole(10, 4);
 			TerminalProcessor processor = new TerminalProcessor(console);
-			console.AguntyZ(processor.BztIWu);
+			console.SetOptions(processor.BztIWu);
 			processor.ByklbC(new StringBuilder(input));
 			Cell cell = console.GetViewCell(0, 0);
 			Assert.Equal((CellAttributes)attributes, cell.Attributes);
@@ -147,7 +147,7 @@ namespace Tests
 		{
 			TerminalConsole console = new TerminalConsole(10, 4);
 			TerminalProcessor processor = new TerminalProcessor(console);
-			console.AguntyZ(processor.BztIWu);
+			console.SetOptions(processor.BztIWu);
 			processor.BztIWu.TerminalType = TerminalType.Wyse60;
 			processor.ByklbC(new StringBuilder(input));
 			Assert.Equal((CellAttributes)attributes, console.GetViewCell(0, 0).Attributes);
@@ -159,12 +159,12 @@ namespace Tests
 		public void HistoryKeepsLinesScrolledOff(int capacity)
 		{
 			TerminalConsole console = new TerminalConsole(10, 2);
-			console.birdcm = capacity;
+			console.HistoryMaxLength = capacity;
 			TerminalProcessor processor = new TerminalProcessor(console);
-			console.AguntyZ(processor.BztIWu);
+			console.SetOptions(processor.BztIWu);
 			processor.ByklbC(new StringBuilder("1\r\n2\r\n3\r\n4\r\n5"));
-			Assert.Equal(capacity, console.TXSAf);
-			console.cFHaqSZ(capacity);
+			Assert.Equal(capacity, console.HistoryLength);
+			console.SetScrollBack(capacity);
 			Assert.Equal((char)('4' - capacity), console.GetViewCell(0, 0).Char);
 		}
 

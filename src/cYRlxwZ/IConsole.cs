@@ -4,54 +4,54 @@ namespace cYRlxwZ
 {
 	internal interface IConsole
 	{
-		int cYRlxwZbEktWrcrWEavZ { get; set; }
+		int CursorColumn { get; set; }
 
-		int cYRlxwZbEktWrChsVEL { get; set; }
+		int CursorRow { get; set; }
 
-		Rebex.TerminalEmulation.ConsoleUnderline cYRlxwZbEktWrcxVSkt { get; set; }
+		Rebex.TerminalEmulation.ConsoleUnderline Underline { get; set; }
 
-		ConsoleIntensity cYRlxwZbEktWrBEvWUUZ { get; set; }
+		ConsoleIntensity Intensity { get; set; }
 
-		ConsoleBlink cYRlxwZbEktWrbnGJBwZ { get; set; }
+		ConsoleBlink Blink { get; set; }
 
-		bool cYRlxwZbEktWrcQKssf { get; set; }
+		bool Inverse { get; set; }
 
-		bool cYRlxwZbEktWrlCvNnZ { get; set; }
+		bool Italic { get; set; }
 
-		int cYRlxwZbEktWrBpXbGj { get; }
+		int Columns { get; }
 
-		int cYRlxwZbEktWrbyGiNX { get; }
+		int Rows { get; }
 
-		int cYRlxwZbEktWrbLWsjDZ { get; }
+		int Foreground { get; }
 
-		int cYRlxwZbEktWrAAnerBZ { get; }
+		int Background { get; }
 
-		int cYRlxwZbEktWrCqJPZM { get; }
+		int RegionTop { get; }
 
-		int cYRlxwZbEktWrbPYaKY { get; }
+		int RegionBottom { get; }
 
-		void lOKzt(int column, int row);
+		void MoveCursor(int column, int row);
 
-		void bfwNkVZ(int column, int row);
+		void SetRegion(int column, int row);
 
-		void ByklbC(string text);
+		void Write(string text);
 
-		void AydqFdZ(int left, int top, int right, int bottom);
+		void Erase(int left, int top, int right, int bottom);
 
-		void luCsnZ(int left, int top, int right, int bottom, int targetLeft, int targetTop);
+		void Move(int left, int top, int right, int bottom, int targetLeft, int targetTop);
 
-		void APypHG(bool enabled);
+		void ShowCursor(bool enabled);
 
-		void NgllG(BufferMode mode, bool clear);
+		void SwitchBuffer(BufferMode mode, bool clear);
 
-		void bNVhrT(BufferingLevel level);
+		void BeginUpdate(BufferingLevel level);
 
-		void biAeXvZ();
+		void EndUpdate();
 
-		void bQTEOi(int first, int second);
+		void SetColors(int first, int second);
 
-		void cFHaqSZ(int count);
+		void SetScrollBack(int count);
 
-		void cfYITP(int columns, int rows);
+		void RemoteResize(int columns, int rows);
 	}
 }

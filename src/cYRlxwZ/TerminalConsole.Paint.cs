@@ -17,13 +17,13 @@ namespace cYRlxwZ
 	internal partial class TerminalConsole
 	{
 		// paints the given cells of the view
-		public void DaDvz(Graphics g, TerminalFont font, int x, int y, int width, int height)
+		public void PaintView(Graphics g, TerminalFont font, int x, int y, int width, int height)
 		{
 			Paint(g, font, x, y, width, height, 0, _cursorVisible, true);
 		}
 
 		// saves the screen
-		public void CeZLgNZ(Stream output, TerminalCaptureFormat format, TerminalCaptureOptions options, TerminalFont font, CaptureBuffer buffer)
+		public void Save(Stream output, TerminalCaptureFormat format, TerminalCaptureOptions options, TerminalFont font, CaptureBuffer buffer)
 		{
 			bool cursor = _cursorVisible && (options & TerminalCaptureOptions.DoNotHideCursor) != 0;
 			ImageFormat image;

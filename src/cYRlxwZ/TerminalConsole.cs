@@ -98,38 +98,38 @@ namespace cYRlxwZ
 		#region sizes, history and view
 
 		// number of columns
-		public int BpXbGj
+		public int Columns
 		{
 			get { return _columns; }
 		}
 
 		// number of rows
-		public int byGiNX
+		public int Rows
 		{
 			get { return _rows; }
 		}
 
 		// history capacity in lines
-		public int birdcm
+		public int HistoryMaxLength
 		{
 			get { return _historyMax; }
 			set { _historyMax = Math.Max(0, value); }
 		}
 
 		// lines held in history
-		public int TXSAf
+		public int HistoryLength
 		{
 			get { return _history.Count; }
 		}
 
 		// lines the view is scrolled back
-		public int CapZRRZ
+		public int ScrollBack
 		{
 			get { return _scrollBack; }
 		}
 
 		// scrolls the view back the given number of lines
-		public void cFHaqSZ(int count)
+		public void SetScrollBack(int count)
 		{
 			count = Math.Min(Math.Max(count, 0), _history.Count);
 			if (count == _scrollBack)
@@ -138,13 +138,13 @@ namespace cYRlxwZ
 			_scrollBack = count;
 			if (!_disposed)
 			{
-				bQTvceZ();
-				AAjYIz(0, 0, _columns, _rows);
+				OnScrollChanged();
+				OnCellsChanged(0, 0, _columns, _rows);
 			}
 		}
 
 		// resizes the console, keeping what fits
-		public void cENdMd(int columns, int rows)
+		public void SetSize(int columns, int rows)
 		{
 			// keep the cursor's line on the screen: the lines above it go to the history
 			int shift = Math.Max(0, _cursorRow - rows + 1);
@@ -171,8 +171,8 @@ namespace cYRlxwZ
 
 			if (!_disposed)
 			{
-				bQTvceZ();
-				AAjYIz(0, 0, _columns, _rows);
+				OnScrollChanged();
+				OnCellsChanged(0, 0, _columns, _rows);
 			}
 		}
 
@@ -213,17 +213,17 @@ namespace cYRlxwZ
 			if (_updateDepth > 0)
 				_historyChanged = true;
 			else if (!_disposed)
-				bQTvceZ();
+				OnScrollChanged();
 		}
 
 		// takes the options
-		public void AguntyZ(TerminalOptions options)
+		public void SetOptions(TerminalOptions options)
 		{
 			_options = options;
 		}
 
 		// the palette; setting it repaints
-		public TerminalPalette nsVZRZ
+		public TerminalPalette Palette
 		{
 			get { return _palette; }
 			set
@@ -231,20 +231,20 @@ namespace cYRlxwZ
 				_palette = value;
 				if (!_disposed)
 				{
-					AAjYIz(0, 0, _columns, _rows);
-					cNTTMY();
+					OnCellsChanged(0, 0, _columns, _rows);
+					OnFlush();
 				}
 			}
 		}
 
 		// background color of the current attribute
-		public Color cxvPAA
+		public Color BackgroundColor
 		{
 			get { return _attribute.Background < 0 ? _palette[SchemeColorName.Background] : _palette[_attribute.Background]; }
 		}
 
 		// releases the console; no hook is called after it
-		public void czwXoOZ()
+		public void Release()
 		{
 			_disposed = true;
 		}
@@ -254,32 +254,32 @@ namespace cYRlxwZ
 		#region hooks
 
 		// the history or the scroll position changed
-		internal virtual void bQTvceZ()
+		internal virtual void OnScrollChanged()
 		{
 		}
 
 		// cells were cleared (view cells)
-		internal virtual void BjeZCe(int left, int top, int width, int height)
+		internal virtual void OnCellsCleared(int left, int top, int width, int height)
 		{
 		}
 
 		// flush
-		internal virtual void cNTTMY()
+		internal virtual void OnFlush()
 		{
 		}
 
 		// cells were moved (view cells)
-		internal virtual void AdlkelZ(int xFrom, int yFrom, int width, int height, int xTo, int yTo)
+		internal virtual void OnCellsMoved(int xFrom, int yFrom, int width, int height, int xTo, int yTo)
 		{
 		}
 
 		// cells were changed (view cells)
-		internal virtual void AAjYIz(int xFrom, int yFrom, int width, int height)
+		internal virtual void OnCellsChanged(int xFrom, int yFrom, int width, int height)
 		{
 		}
 
 		// the remote asks for a new size
-		public virtual void cfYITP(int columns, int rows)
+		public virtual void RemoteResize(int columns, int rows)
 		{
 		}
 
@@ -299,7 +299,7 @@ namespace cYRlxwZ
 			if (Batching)
 				_dirty = _dirty.IsEmpty ? r : Rectangle.Union(_dirty, r);
 			else
-				AAjYIz(left, top + _scrollBack, width, height);
+				OnCellsChanged(left, top + _scrollBack, width, height);
 		}
 
 		#endregion
@@ -307,25 +307,25 @@ namespace cYRlxwZ
 		#region selection
 
 		// sets the selection (start == end is no selection)
-		public void BztwJsZ(Point start, Point end, bool block)
+		public void Select(Point start, Point end, bool block)
 		{
 			_selectionStart = start;
 			_selectionEnd = end;
 			_selectionBlock = block;
 			if (!_disposed)
 			{
-				AAjYIz(0, 0, _columns, _rows);
-				cNTTMY();
+				OnCellsChanged(0, 0, _columns, _rows);
+				OnFlush();
 			}
 		}
 
 		// selects the word at a cell
-		public void BztwJsZ(Point at, bool block)
+		public void Select(Point at, bool block)
 		{
 			Cell[] line = GetLine(at.Y);
 			if (line == null || at.X < 0 || at.X >= line.Length || line[at.X].Char == ' ')
 			{
-				BztwJsZ(at, at, block);
+				Select(at, at, block);
 				return;
 			}
 
@@ -335,11 +335,11 @@ namespace cYRlxwZ
 				left--;
 			while (right < line.Length - 1 && line[right + 1].Char != ' ')
 				right++;
-			BztwJsZ(new Point(left, at.Y), new Point(right + 1, at.Y), block);
+			Select(new Point(left, at.Y), new Point(right + 1, at.Y), block);
 		}
 
 		// the selected text, or null
-		public string bYrwAwZ()
+		public string GetSelectedText()
 		{
 			if (_selectionStart == _selectionEnd)
 				return null;
@@ -414,21 +414,21 @@ namespace cYRlxwZ
 		#region IConsole
 
 		// cursor column
-		public int cYRlxwZbEktWrcrWEavZ
+		public int CursorColumn
 		{
 			get { return _cursorColumn; }
-			set { lOKzt(value, _cursorRow); }
+			set { MoveCursor(value, _cursorRow); }
 		}
 
 		// cursor row
-		public int cYRlxwZbEktWrChsVEL
+		public int CursorRow
 		{
 			get { return _cursorRow; }
-			set { lOKzt(_cursorColumn, value); }
+			set { MoveCursor(_cursorColumn, value); }
 		}
 
 		// underline of the current attribute
-		public ConsoleUnderline cYRlxwZbEktWrcxVSkt
+		public ConsoleUnderline Underline
 		{
 			get
 			{
@@ -446,7 +446,7 @@ namespace cYRlxwZ
 		}
 
 		// intensity of the current attribute
-		public ConsoleIntensity cYRlxwZbEktWrBEvWUUZ
+		public ConsoleIntensity Intensity
 		{
 			get
 			{
@@ -464,21 +464,21 @@ namespace cYRlxwZ
 		}
 
 		// blinking of the current attribute
-		public ConsoleBlink cYRlxwZbEktWrbnGJBwZ
+		public ConsoleBlink Blink
 		{
 			get { return (_attribute.Attributes & CellAttributes.Blink) != 0 ? ConsoleBlink.Slow : ConsoleBlink.None; }
 			set { SetAttribute(CellAttributes.Blink, value != ConsoleBlink.None); }
 		}
 
 		// inverse of the current attribute
-		public bool cYRlxwZbEktWrcQKssf
+		public bool Inverse
 		{
 			get { return (_attribute.Attributes & CellAttributes.Inverse) != 0; }
 			set { SetAttribute(CellAttributes.Inverse, value); }
 		}
 
 		// italic of the current attribute
-		public bool cYRlxwZbEktWrlCvNnZ
+		public bool Italic
 		{
 			get { return (_attribute.Attributes & CellAttributes.Italic) != 0; }
 			set { SetAttribute(CellAttributes.Italic, value); }
@@ -492,49 +492,39 @@ namespace cYRlxwZ
 				_attribute.Attributes &= ~flag;
 		}
 
-		public int cYRlxwZbEktWrBpXbGj
-		{
-			get { return _columns; }
-		}
-
-		public int cYRlxwZbEktWrbyGiNX
-		{
-			get { return _rows; }
-		}
-
 		// current foreground color index (-1 = scheme default)
-		public int cYRlxwZbEktWrbLWsjDZ
+		public int Foreground
 		{
 			get { return _attribute.Foreground; }
 		}
 
 		// current background color index (-1 = scheme default)
-		public int cYRlxwZbEktWrAAnerBZ
+		public int Background
 		{
 			get { return _attribute.Background; }
 		}
 
 		// scroll region top row
-		public int cYRlxwZbEktWrCqJPZM
+		public int RegionTop
 		{
 			get { return _regionTop; }
 		}
 
 		// scroll region bottom row
-		public int cYRlxwZbEktWrbPYaKY
+		public int RegionBottom
 		{
 			get { return _regionBottom; }
 		}
 
 		// sets the current foreground and background color indexes
-		public void bQTEOi(int first, int second)
+		public void SetColors(int first, int second)
 		{
 			_attribute.Foreground = (sbyte)first;
 			_attribute.Background = (sbyte)second;
 		}
 
 		// sets the scroll region: column = top row, row = bottom row
-		public void bfwNkVZ(int column, int row)
+		public void SetRegion(int column, int row)
 		{
 			int top = Math.Min(Math.Max(column, 0), _rows - 1);
 			int bottom = Math.Min(Math.Max(row, 0), _rows - 1);
@@ -548,7 +538,7 @@ namespace cYRlxwZ
 		}
 
 		// moves the cursor to a cell (clamped)
-		public void lOKzt(int column, int row)
+		public void MoveCursor(int column, int row)
 		{
 			CursorChanged();
 			_cursorColumn = Math.Min(Math.Max(column, 0), _columns - 1);
@@ -564,7 +554,7 @@ namespace cYRlxwZ
 		}
 
 		// writes text at the cursor, wrapping per the AutoWrapMode
-		public void ByklbC(string text)
+		public void Write(string text)
 		{
 			AutoWrapMode wrap = _options.AutoWrapMode;
 			int start = _cursorColumn;
@@ -606,8 +596,8 @@ namespace cYRlxwZ
 			_cursorColumn = 0;
 			if (_cursorRow == _regionBottom)
 			{
-				luCsnZ(0, _regionTop + 1, _columns - 1, _regionBottom, 0, _regionTop);
-				AydqFdZ(0, _regionBottom, _columns - 1, _regionBottom);
+				Move(0, _regionTop + 1, _columns - 1, _regionBottom, 0, _regionTop);
+				Erase(0, _regionBottom, _columns - 1, _regionBottom);
 			}
 			else if (_cursorRow < _rows - 1)
 			{
@@ -616,7 +606,7 @@ namespace cYRlxwZ
 		}
 
 		// erases cells (inclusive) to the current background
-		public void AydqFdZ(int left, int top, int right, int bottom)
+		public void Erase(int left, int top, int right, int bottom)
 		{
 			left = Math.Max(left, 0);
 			top = Math.Max(top, 0);
@@ -633,13 +623,13 @@ namespace cYRlxwZ
 			}
 
 			if (!Batching && !_disposed && _scrollBack == 0)
-				BjeZCe(left, top, right - left + 1, bottom - top + 1);
+				OnCellsCleared(left, top, right - left + 1, bottom - top + 1);
 			else
 				Changed(left, top, right - left + 1, bottom - top + 1);
 		}
 
 		// moves a block of cells (inclusive) so that its top left cell lands at the target
-		public void luCsnZ(int left, int top, int right, int bottom, int targetLeft, int targetTop)
+		public void Move(int left, int top, int right, int bottom, int targetLeft, int targetTop)
 		{
 			left = Math.Max(left, 0);
 			top = Math.Max(top, 0);
@@ -673,12 +663,12 @@ namespace cYRlxwZ
 			}
 			else if (!_disposed)
 			{
-				AdlkelZ(left, top, width, height, targetLeft, targetTop);
+				OnCellsMoved(left, top, width, height, targetLeft, targetTop);
 			}
 		}
 
 		// shows or hides the cursor
-		public void APypHG(bool enabled)
+		public void ShowCursor(bool enabled)
 		{
 			if (_cursorVisible == enabled)
 				return;
@@ -688,18 +678,18 @@ namespace cYRlxwZ
 		}
 
 		// switches between the normal and the alternate buffer
-		public void NgllG(BufferMode mode, bool clear)
+		public void SwitchBuffer(BufferMode mode, bool clear)
 		{
 			_bufferMode = mode;
 			_screen = mode == BufferMode.Normal ? _normal : _alternate;
 			_wrapPending = false;
 			if (clear)
-				AydqFdZ(0, 0, _columns - 1, _rows - 1);
+				Erase(0, 0, _columns - 1, _rows - 1);
 			Changed(0, 0, _columns, _rows);
 		}
 
 		// begins an update
-		public void bNVhrT(BufferingLevel level)
+		public void BeginUpdate(BufferingLevel level)
 		{
 			if (_updateDepth == 0)
 				_updateLevel = level;
@@ -707,7 +697,7 @@ namespace cYRlxwZ
 		}
 
 		// ends an update and paints what it changed
-		public void biAeXvZ()
+		public void EndUpdate()
 		{
 			if (_updateDepth > 0)
 				_updateDepth--;
@@ -717,15 +707,15 @@ namespace cYRlxwZ
 			if (_historyChanged)
 			{
 				_historyChanged = false;
-				bQTvceZ();
+				OnScrollChanged();
 			}
 			if (!_dirty.IsEmpty)
 			{
 				Rectangle r = _dirty;
 				_dirty = Rectangle.Empty;
-				AAjYIz(r.X, r.Y + _scrollBack, r.Width, r.Height);
+				OnCellsChanged(r.X, r.Y + _scrollBack, r.Width, r.Height);
 			}
-			cNTTMY();
+			OnFlush();
 		}
 
 		#endregion

@@ -98,10 +98,10 @@ namespace cYRlxwZ
 			get { return string.Format(CultureInfo.InvariantCulture, "\x1b[{0}$|\x1b[{1}*|", Columns, Rows); }
 		}
 
-		private int Columns { get { return _console.cYRlxwZbEktWrBpXbGj; } }
-		private int Rows { get { return _console.cYRlxwZbEktWrbyGiNX; } }
-		private int Column { get { return _console.cYRlxwZbEktWrcrWEavZ; } }
-		private int Row { get { return _console.cYRlxwZbEktWrChsVEL; } }
+		private int Columns { get { return _console.Columns; } }
+		private int Rows { get { return _console.Rows; } }
+		private int Column { get { return _console.CursorColumn; } }
+		private int Row { get { return _console.CursorRow; } }
 		private bool Wyse { get { return _options.TerminalType == TerminalType.Wyse60; } }
 
 		/// <summary>
@@ -150,7 +150,7 @@ namespace cYRlxwZ
 				InsertChars(_text.Length);
 
 			_lastChar = _text[_text.Length - 1];
-			_console.ByklbC(_text.ToString());
+			_console.Write(_text.ToString());
 			_text.Length = 0;
 		}
 
@@ -403,10 +403,10 @@ namespace cYRlxwZ
 					EraseDisplay(0);
 					break;
 				case 'E':
-					ScrollDown(Row, _console.cYRlxwZbEktWrbPYaKY, 1);
+					ScrollDown(Row, _console.RegionBottom, 1);
 					break;
 				case 'R':
-					ScrollUp(Row, _console.cYRlxwZbEktWrbPYaKY, 1);
+					ScrollUp(Row, _console.RegionBottom, 1);
 					break;
 				case 'Q':
 					InsertChars(1);
@@ -440,15 +440,15 @@ namespace cYRlxwZ
 				case 'G':
 					// Wyse attribute: 2 blink, 4 reverse, 8 underline, 0x40 dim
 					int a = arguments[0];
-					_console.cYRlxwZbEktWrbnGJBwZ = (a & 2) != 0 ? ConsoleBlink.Slow : ConsoleBlink.None;
-					_console.cYRlxwZbEktWrcQKssf = (a & 4) != 0;
-					_console.cYRlxwZbEktWrcxVSkt = (a & 8) != 0 ? ConsoleUnderline.Single : ConsoleUnderline.None;
-					_console.cYRlxwZbEktWrBEvWUUZ = (a & 0x40) != 0 ? ConsoleIntensity.Faint : ConsoleIntensity.Normal;
+					_console.Blink = (a & 2) != 0 ? ConsoleBlink.Slow : ConsoleBlink.None;
+					_console.Inverse = (a & 4) != 0;
+					_console.Underline = (a & 8) != 0 ? ConsoleUnderline.Single : ConsoleUnderline.None;
+					_console.Intensity = (a & 0x40) != 0 ? ConsoleIntensity.Faint : ConsoleIntensity.Normal;
 					break;
 
 				case '`':
 					if (arguments[0] == '0' || arguments[0] == '1')
-						_console.APypHG(arguments[0] == '1');
+						_console.ShowCursor(arguments[0] == '1');
 					break;
 			}
 		}
@@ -465,8 +465,8 @@ namespace cYRlxwZ
 			int n = Arg(0, 1);
 			int column = Column;
 			int row = Row;
-			int top = _console.cYRlxwZbEktWrCqJPZM;
-			int bottom = _console.cYRlxwZbEktWrbPYaKY;
+			int top = _console.RegionTop;
+			int bottom = _console.RegionBottom;
 
 			if (c == '|' && _intermediate == '$')
 			{
@@ -476,7 +476,7 @@ namespace cYRlxwZ
 
 			if (c == '|' && _intermediate == '*')
 			{
-				_console.cfYITP(_columns > 0 ? _columns : Columns, Arg(0, Rows));
+				_console.RemoteResize(_columns > 0 ? _columns : Columns, Arg(0, Rows));
 				_columns = 0;
 				return;
 			}
@@ -578,7 +578,7 @@ namespace cYRlxwZ
 					bottom = Math.Min(Arg(1, Rows), Rows) - 1;
 					if (top < bottom)
 					{
-						_console.bfwNkVZ(top, bottom);
+						_console.SetRegion(top, bottom);
 						MoveTo(0, 0);
 					}
 					break;
@@ -611,7 +611,7 @@ namespace cYRlxwZ
 					break;
 				case 't':
 					if (Arg(0, 0) == 8)
-						_console.cfYITP(Arg(2, Columns), Arg(1, Rows));
+						_console.RemoteResize(Arg(2, Columns), Arg(1, Rows));
 					break;
 			}
 		}
@@ -628,45 +628,45 @@ namespace cYRlxwZ
 				case 1:
 				case 2:
 				case 22:
-					_console.cYRlxwZbEktWrBEvWUUZ = p == 22 ? ConsoleIntensity.Normal : (ConsoleIntensity)p;
+					_console.Intensity = p == 22 ? ConsoleIntensity.Normal : (ConsoleIntensity)p;
 					break;
 				case 3:
 				case 23:
-					_console.cYRlxwZbEktWrlCvNnZ = p == 3;
+					_console.Italic = p == 3;
 					break;
 				case 4:
 				case 21:
 				case 24:
-					_console.cYRlxwZbEktWrcxVSkt = p == 4 ? ConsoleUnderline.Single : p == 21 ? ConsoleUnderline.Double : ConsoleUnderline.None;
+					_console.Underline = p == 4 ? ConsoleUnderline.Single : p == 21 ? ConsoleUnderline.Double : ConsoleUnderline.None;
 					break;
 				case 5:
 				case 6:
 				case 25:
-					_console.cYRlxwZbEktWrbnGJBwZ = p == 5 ? ConsoleBlink.Slow : p == 6 ? ConsoleBlink.Rapid : ConsoleBlink.None;
+					_console.Blink = p == 5 ? ConsoleBlink.Slow : p == 6 ? ConsoleBlink.Rapid : ConsoleBlink.None;
 					break;
 				case 7:
 				case 27:
-					_console.cYRlxwZbEktWrcQKssf = p == 7;
+					_console.Inverse = p == 7;
 					break;
 				case 38:
 				case 48:
 					// extended colors: their arguments are consumed
 					return index + (Arg(index + 1, 0) == 5 ? 2 : Arg(index + 1, 0) == 2 ? 4 : 1);
 				case 39:
-					_console.bQTEOi(-1, _console.cYRlxwZbEktWrAAnerBZ);
+					_console.SetColors(-1, _console.Background);
 					break;
 				case 49:
-					_console.bQTEOi(_console.cYRlxwZbEktWrbLWsjDZ, -1);
+					_console.SetColors(_console.Foreground, -1);
 					break;
 				default:
 					if (p >= 30 && p <= 37)
-						_console.bQTEOi(p - 30, _console.cYRlxwZbEktWrAAnerBZ);
+						_console.SetColors(p - 30, _console.Background);
 					else if (p >= 90 && p <= 97)
-						_console.bQTEOi(p - 82, _console.cYRlxwZbEktWrAAnerBZ);
+						_console.SetColors(p - 82, _console.Background);
 					else if (p >= 40 && p <= 47)
-						_console.bQTEOi(_console.cYRlxwZbEktWrbLWsjDZ, p - 40);
+						_console.SetColors(_console.Foreground, p - 40);
 					else if (p >= 100 && p <= 107)
-						_console.bQTEOi(_console.cYRlxwZbEktWrbLWsjDZ, p - 92);
+						_console.SetColors(_console.Foreground, p - 92);
 					break;
 			}
 			return index;
@@ -697,11 +697,11 @@ namespace cYRlxwZ
 					}
 					break;
 				case 25:
-					_console.APypHG(set);
+					_console.ShowCursor(set);
 					break;
 				case 47:
 				case 1047:
-					_console.NgllG(set ? BufferMode.Alternate : BufferMode.Normal, set && mode == 1047);
+					_console.SwitchBuffer(set ? BufferMode.Alternate : BufferMode.Normal, set && mode == 1047);
 					break;
 				case 1048:
 					if (set)
@@ -713,11 +713,11 @@ namespace cYRlxwZ
 					if (set)
 					{
 						Save(ref _savedAlternate);
-						_console.NgllG(BufferMode.Alternate, true);
+						_console.SwitchBuffer(BufferMode.Alternate, true);
 					}
 					else
 					{
-						_console.NgllG(BufferMode.Normal, false);
+						_console.SwitchBuffer(BufferMode.Normal, false);
 						Restore(_savedAlternate);
 					}
 					break;
@@ -737,9 +737,9 @@ namespace cYRlxwZ
 			_options.CIQyEW = false;
 			Vt52(false);
 			Mode(7, true);
-			_console.NgllG(BufferMode.Normal, false);
-			_console.APypHG(true);
-			_console.bfwNkVZ(0, Rows - 1);
+			_console.SwitchBuffer(BufferMode.Normal, false);
+			_console.ShowCursor(true);
+			_console.SetRegion(0, Rows - 1);
 			ResetAttribute();
 			_insert = false;
 			_mouse = 0;
@@ -756,12 +756,12 @@ namespace cYRlxwZ
 
 		private void ResetAttribute()
 		{
-			_console.cYRlxwZbEktWrcxVSkt = ConsoleUnderline.None;
-			_console.cYRlxwZbEktWrBEvWUUZ = ConsoleIntensity.Normal;
-			_console.cYRlxwZbEktWrbnGJBwZ = ConsoleBlink.None;
-			_console.cYRlxwZbEktWrcQKssf = false;
-			_console.cYRlxwZbEktWrlCvNnZ = false;
-			_console.bQTEOi(-1, -1);
+			_console.Underline = ConsoleUnderline.None;
+			_console.Intensity = ConsoleIntensity.Normal;
+			_console.Blink = ConsoleBlink.None;
+			_console.Inverse = false;
+			_console.Italic = false;
+			_console.SetColors(-1, -1);
 		}
 
 		private void ResetTabs()
@@ -779,29 +779,29 @@ namespace cYRlxwZ
 		{
 			saved.Column = Column;
 			saved.Row = Row;
-			saved.Foreground = _console.cYRlxwZbEktWrbLWsjDZ;
-			saved.Background = _console.cYRlxwZbEktWrAAnerBZ;
-			saved.Underline = _console.cYRlxwZbEktWrcxVSkt;
-			saved.Intensity = _console.cYRlxwZbEktWrBEvWUUZ;
-			saved.Blink = _console.cYRlxwZbEktWrbnGJBwZ;
-			saved.Inverse = _console.cYRlxwZbEktWrcQKssf;
-			saved.Italic = _console.cYRlxwZbEktWrlCvNnZ;
+			saved.Foreground = _console.Foreground;
+			saved.Background = _console.Background;
+			saved.Underline = _console.Underline;
+			saved.Intensity = _console.Intensity;
+			saved.Blink = _console.Blink;
+			saved.Inverse = _console.Inverse;
+			saved.Italic = _console.Italic;
 		}
 
 		private void Restore(SavedCursor saved)
 		{
-			_console.bQTEOi(saved.Foreground, saved.Background);
-			_console.cYRlxwZbEktWrcxVSkt = saved.Underline;
-			_console.cYRlxwZbEktWrBEvWUUZ = saved.Intensity;
-			_console.cYRlxwZbEktWrbnGJBwZ = saved.Blink;
-			_console.cYRlxwZbEktWrcQKssf = saved.Inverse;
-			_console.cYRlxwZbEktWrlCvNnZ = saved.Italic;
+			_console.SetColors(saved.Foreground, saved.Background);
+			_console.Underline = saved.Underline;
+			_console.Intensity = saved.Intensity;
+			_console.Blink = saved.Blink;
+			_console.Inverse = saved.Inverse;
+			_console.Italic = saved.Italic;
 			MoveTo(saved.Column, saved.Row);
 		}
 
 		private void MoveTo(int column, int row)
 		{
-			_console.lOKzt(column, row);
+			_console.MoveCursor(column, row);
 		}
 
 		private void Tab(int count)
@@ -831,8 +831,8 @@ namespace cYRlxwZ
 		private void LineFeed()
 		{
 			int row = Row;
-			if (row == _console.cYRlxwZbEktWrbPYaKY)
-				ScrollUp(_console.cYRlxwZbEktWrCqJPZM, row, 1);
+			if (row == _console.RegionBottom)
+				ScrollUp(_console.RegionTop, row, 1);
 			else
 				MoveTo(Column, row + 1);
 		}
@@ -840,8 +840,8 @@ namespace cYRlxwZ
 		private void ReverseIndex()
 		{
 			int row = Row;
-			if (row == _console.cYRlxwZbEktWrCqJPZM)
-				ScrollDown(row, _console.cYRlxwZbEktWrbPYaKY, 1);
+			if (row == _console.RegionTop)
+				ScrollDown(row, _console.RegionBottom, 1);
 			else
 				MoveTo(Column, row - 1);
 		}
@@ -928,13 +928,13 @@ namespace cYRlxwZ
 		// moves a block of cells, corners inclusive; the console skips an empty block
 		private void Move(int left, int top, int right, int bottom, int x, int y)
 		{
-			_console.luCsnZ(left, top, right, bottom, x, y);
+			_console.Move(left, top, right, bottom, x, y);
 		}
 
 		// erases a block of cells, corners inclusive; the console skips an empty block
 		private void Erase(int left, int top, int right, int bottom)
 		{
-			_console.AydqFdZ(left, top, right, bottom);
+			_console.Erase(left, top, right, bottom);
 		}
 	}
 }

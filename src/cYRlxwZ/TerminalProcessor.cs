@@ -140,11 +140,11 @@ namespace cYRlxwZ
 
 		public void BvBNOD()
 		{
-			_channel.ResizeShell(_console.cYRlxwZbEktWrBpXbGj, _console.cYRlxwZbEktWrbyGiNX);
+			_channel.ResizeShell(_console.Columns, _console.Rows);
 
 			if (_recorder != null)
 			{
-				_recorder.Write("\x1b[{0}$|\x1b[{1}*|", _console.cYRlxwZbEktWrBpXbGj, _console.cYRlxwZbEktWrbyGiNX);
+				_recorder.Write("\x1b[{0}$|\x1b[{1}*|", _console.Columns, _console.Rows);
 			}
 		}
 
@@ -193,11 +193,11 @@ namespace cYRlxwZ
 		public void ByklbC(StringBuilder data)
 		{
 			BufferingLevel buffering = GetBuffering(data.Length);
-			_console.bNVhrT(buffering);
+			_console.BeginUpdate(buffering);
 
 			_decoder.BQYVja(data);
 
-			_console.biAeXvZ();
+			_console.EndUpdate();
 		}
 
 		// decodes data from the channel
@@ -232,11 +232,11 @@ namespace cYRlxwZ
 
 				if (_scrollbackResetOnDisplayActivity)
 				{
-					_console.cFHaqSZ(0);
+					_console.SetScrollBack(0);
 				}
 
 				BufferingLevel buff = GetBuffering(num2);
-				_console.bNVhrT(buff);
+				_console.BeginUpdate(buff);
 
 				result = true;
 
@@ -261,7 +261,7 @@ namespace cYRlxwZ
 				}
 				finally
 				{
-					_console.biAeXvZ();
+					_console.EndUpdate();
 
 					if (_rawData.Length > 0)
 					{
@@ -339,14 +339,14 @@ namespace cYRlxwZ
 
 			if (local_echo && _options.LocalEcho)
 			{
-				_console.bNVhrT(BufferingLevel.None);
+				_console.BeginUpdate(BufferingLevel.None);
 				try
 				{
 					_decoder.BQYVja(new StringBuilder(data));
 				}
 				finally
 				{
-					_console.biAeXvZ();
+					_console.EndUpdate();
 				}
 			}
 

@@ -61,11 +61,11 @@ namespace Rebex.TerminalEmulation
 				_cellHeight = _font.Height;
 				_window = window;
 			}
-			internal override void bQTvceZ()
+			internal override void OnScrollChanged()
 			{
 				_window.UpdateScrollBar();
 			}
-			internal override void BjeZCe(int left, int top, int width, int height)
+			internal override void OnCellsCleared(int left, int top, int width, int height)
 			{
 				if (_window == null) {
 					return;
@@ -77,17 +77,17 @@ namespace Rebex.TerminalEmulation
 				height *= _cellHeight;
 				// background color
 				if (_background == null) {
-					_background = new SolidBrush(cxvPAA);
-				} else if (_background.Color != cxvPAA) {
+					_background = new SolidBrush(BackgroundColor);
+				} else if (_background.Color != BackgroundColor) {
 					_background.Dispose();
-					_background = new SolidBrush(cxvPAA);
+					_background = new SolidBrush(BackgroundColor);
 				}
 				Graphics g = _window.CreateGraphics();
 				g.FillRectangle(_background, left, top, width, height);
 				g.Dispose();
 			}
 			
-			internal override void cNTTMY()
+			internal override void OnFlush()
 			{
 				if (_window == null) {
 					return;
@@ -95,7 +95,7 @@ namespace Rebex.TerminalEmulation
 				_window.Update();
 			}
 			
-			internal override void AdlkelZ(int xFrom, int yFrom, int width, int height, int xTo, int yTo)
+			internal override void OnCellsMoved(int xFrom, int yFrom, int width, int height, int xTo, int yTo)
 			{
 				if (_window == null) {
 					return;
@@ -128,7 +128,7 @@ namespace Rebex.TerminalEmulation
 				_window.Update();
 			}
 			
-			internal override void AAjYIz(int xFrom, int yFrom, int width, int height)
+			internal override void OnCellsChanged(int xFrom, int yFrom, int width, int height)
 			{
 				if (_window == null) {
 					return;
@@ -143,7 +143,7 @@ namespace Rebex.TerminalEmulation
 			}
 
 			// be notified when user wants to resize window
-			public override void cfYITP(int columns, int rows)
+			public override void RemoteResize(int columns, int rows)
 			{
 				_window.OnRemoteResize(new RemoteResizeEventArgs(columns, rows));
 			}
@@ -153,7 +153,7 @@ namespace Rebex.TerminalEmulation
 				if (_background != null) {
 					_background.Dispose();
 				}
-				czwXoOZ();
+				Release();
 				GC.SuppressFinalize(this);
 			}
 		}
@@ -315,12 +315,12 @@ namespace Rebex.TerminalEmulation
 			// default options
 			_options = _processor.BztIWu;
 			_scrollbackResetOnDisplayActivity = _processor.BgttrG;
-			_console.AguntyZ(_options);
+			_console.SetOptions(_options);
 			// "scroll bar"
 			_scrollBar = new VScrollBar();
 			_scrollBarVisible = true;
-			int w = _console.BpXbGj * _console.CellWidth;
-			int h = _console.byGiNX * _console.CellHeight;
+			int w = _console.Columns * _console.CellWidth;
+			int h = _console.Rows * _console.CellHeight;
 			Size = new Size(w + _scrollBar.Width, h);
 			_scrollBar.Bounds = new Rectangle(w, 0, _scrollBar.Width, h);
 			_scrollBar.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Right;
@@ -359,9 +359,9 @@ namespace Rebex.TerminalEmulation
 		private void OnScrollBarValueChanged(object sender, EventArgs e)
 		{
 			if (!_ignoreScrollBarChange) {
-				int ay = _console.TXSAf;
-				int pos = Math.Min(Math.Max(0, ay - _scrollBar.Value), _console.TXSAf);
-				_console.cFHaqSZ(pos);
+				int ay = _console.HistoryLength;
+				int pos = Math.Min(Math.Max(0, ay - _scrollBar.Value), _console.HistoryLength);
+				_console.SetScrollBack(pos);
 			}
 		}
 		
@@ -375,12 +375,12 @@ namespace Rebex.TerminalEmulation
 
 			_ignoreScrollBarChange = true;
 
-			int scrollback = _console.TXSAf;
+			int scrollback = _console.HistoryLength;
 			_scrollBar.Minimum = 0;
-			_scrollBar.Maximum = scrollback + (_console.byGiNX - 1);
-			_scrollBar.LargeChange = _console.byGiNX;
+			_scrollBar.Maximum = scrollback + (_console.Rows - 1);
+			_scrollBar.LargeChange = _console.Rows;
 			_scrollBar.SmallChange = 1;
-			_scrollBar.Value = scrollback - _console.CapZRRZ;
+			_scrollBar.Value = scrollback - _console.ScrollBack;
 			_ignoreScrollBarChange = false;
 		}
 		
@@ -641,8 +641,8 @@ namespace Rebex.TerminalEmulation
 		{
 			x = e.X / _console.CellWidth;
 			y = e.Y / _console.CellHeight;
-			x = Math.Min(Math.Max(x, 0), _console.BpXbGj - 1);
-			y = Math.Min(Math.Max(y, 0), _console.byGiNX - 1) - _console.CapZRRZ;
+			x = Math.Min(Math.Max(x, 0), _console.Columns - 1);
+			y = Math.Min(Math.Max(y, 0), _console.Rows - 1) - _console.ScrollBack;
 		}
 		/// <summary>Raises the <see cref="Control.MouseDown"/> event.</summary>
 		protected override void OnMouseDown(MouseEventArgs e)
@@ -671,7 +671,7 @@ namespace Rebex.TerminalEmulation
 					GetCellPosition(e, out x, out y);
 					_selectionStart = new Point(x, y);
 					_selectionModeNow = (_control ^ _selectionMode == TextSelectionMode.Block) ? TextSelectionMode.Block : TextSelectionMode.Standard;
-					_console.BztwJsZ(_selectionStart, _selectionStart, _selectionModeNow == TextSelectionMode.Block);
+					_console.Select(_selectionStart, _selectionStart, _selectionModeNow == TextSelectionMode.Block);
 					_selecting = true;
 					_selectingTimer = new System.Windows.Forms.Timer();
 					_selectingTimer.Interval = 50;
@@ -687,16 +687,16 @@ namespace Rebex.TerminalEmulation
 		// selecting timer tick (scrolls window)
 		private void OnSelectingTimerTick(object sender, EventArgs e)
 		{
-			int pos = _console.CapZRRZ;
+			int pos = _console.ScrollBack;
 			// scroll up
 			if (_mouseMove.Y < 0) {
-				_console.cFHaqSZ(pos + 1);
+				_console.SetScrollBack(pos + 1);
 			//scroll down
 			} else if (_mouseMove.Y >= Height) {
-				_console.cFHaqSZ(pos - 1);
+				_console.SetScrollBack(pos - 1);
 			}
 			// changed?
-			if (pos != _console.CapZRRZ) {
+			if (pos != _console.ScrollBack) {
 				OnMouseMove(_mouseMove);
 			}
 		}
@@ -707,7 +707,7 @@ namespace Rebex.TerminalEmulation
 			if (_selecting && ((e.Button & MouseButtons.Left) == MouseButtons.Left)) {
 				int x, y;
 				GetCellPosition(e, out x, out y);
-				_console.BztwJsZ(new Point(x, y), _selectionModeNow == TextSelectionMode.Block);
+				_console.Select(new Point(x, y), _selectionModeNow == TextSelectionMode.Block);
 			}
 		}
 		/// <summary>Raises the <see cref="Control.MouseMove"/> event.</summary>
@@ -723,13 +723,13 @@ namespace Rebex.TerminalEmulation
 				if (_selectionModeNow == TextSelectionMode.Block) {
 					Point s = new Point(Math.Min(x, _selectionStart.X), Math.Min(y, _selectionStart.Y));
 					Point ex = new Point(Math.Max(x, _selectionStart.X), Math.Max(y, _selectionStart.Y));
-					_console.BztwJsZ(s, ex, true);
+					_console.Select(s, ex, true);
 				} else {
 					// selection mode: line (like gnome-terminal and window console hosted apps)
 					if ((y < _selectionStart.Y) || (y == _selectionStart.Y && x < _selectionStart.X)) {
-						_console.BztwJsZ(new Point(x, y), _selectionStart, false);
+						_console.Select(new Point(x, y), _selectionStart, false);
 					} else {
-						_console.BztwJsZ(_selectionStart, new Point(x, y), false);
+						_console.Select(_selectionStart, new Point(x, y), false);
 					}
 				}
 			// mouse report?
@@ -747,7 +747,7 @@ namespace Rebex.TerminalEmulation
 			if (_selecting) {
 				if ((e.Button & MouseButtons.Left) == MouseButtons.Left) {
 					// write selection to clipboard
-					string text = _console.bYrwAwZ();
+					string text = _console.GetSelectedText();
 					if (text != null) {
 						Clipboard.SetText(text, TextDataFormat.UnicodeText);
 					}
@@ -788,7 +788,7 @@ namespace Rebex.TerminalEmulation
 		protected override void OnMouseWheel(MouseEventArgs e)
 		{
 			base.OnMouseWheel(e);
-			_console.cFHaqSZ(_console.CapZRRZ + (e.Delta / 120));
+			_console.SetScrollBack(_console.ScrollBack + (e.Delta / 120));
 		}
 		[SecurityPermission(SecurityAction.LinkDemand, Flags=SecurityPermissionFlag.UnmanagedCode)]
 		private void Update(Graphics g, int left, int top, int right, int bottom)
@@ -797,7 +797,7 @@ namespace Rebex.TerminalEmulation
 			int ty = top / _console.CellHeight;
 			int rx = (right - 1) / _console.CellWidth + 1 - lx;
 			int by = (bottom - 1) / _console.CellHeight + 1 - ty;
-			_console.DaDvz(g, _console.CurrentFont, lx, ty, rx, by);
+			_console.PaintView(g, _console.CurrentFont, lx, ty, rx, by);
 		}
 		// some metrics and layout
 		private void GetFittingSize(out int columns, out int rows)
@@ -829,7 +829,7 @@ namespace Rebex.TerminalEmulation
 			int columns;
 			int rows;
 			GetFittingSize(out columns, out rows);
-			if (columns != _console.BpXbGj || rows != _console.byGiNX)
+			if (columns != _console.Columns || rows != _console.Rows)
 			{
 				_timer.Enabled=true;
 			}
@@ -855,8 +855,8 @@ namespace Rebex.TerminalEmulation
 			int columns;
 			int rows;
 			GetFittingSize(out columns, out rows);
-			if (columns != _console.BpXbGj || rows != _console.byGiNX) {
-				_console.cENdMd(columns, rows);
+			if (columns != _console.Columns || rows != _console.Rows) {
+				_console.SetSize(columns, rows);
 				Refresh();
 				_processor.BvBNOD();
 			}
@@ -1073,13 +1073,13 @@ namespace Rebex.TerminalEmulation
 		[Browsable (false), DesignerSerializationVisibility (DesignerSerializationVisibility.Hidden)]
 		public TerminalPalette Palette
 		{
-			get { return _console.nsVZRZ; }
+			get { return _console.Palette; }
 			set {
 				if (value == null) {
 					throw new ArgumentNullException("value");
 				}
 				CheckDisposed();
-				_console.nsVZRZ = value;
+				_console.Palette = value;
 			}
 		}
 		/// <summary>Gets or sets the terminal options.</summary>
@@ -1097,7 +1097,7 @@ namespace Rebex.TerminalEmulation
 				}
 				_options = value.bYZZsaZ();
 				_processor.BztIWu = _options;
-				_console.AguntyZ(_options);
+				_console.SetOptions(_options);
 			}
 		}
 		/// <summary>Gets or sets the recorder text stream.</summary>
@@ -1142,7 +1142,7 @@ namespace Rebex.TerminalEmulation
 			{
 				throw new TerminalException(TerminalExceptionStatus.OperationFailure, "The terminal is already bound to a channel.");
 			}
-			_channel = factory.CreateShellChannel(_options, _console.BpXbGj, _console.byGiNX);
+			_channel = factory.CreateShellChannel(_options, _console.Columns, _console.Rows);
 			_processor.hUsHJZ(_channel);
 			if (_automaticProcessing)
 			{
@@ -1417,7 +1417,7 @@ namespace Rebex.TerminalEmulation
 				throw new ArgumentNullException("output");
 			}
 			CheckDisposed();
-			_console.CeZLgNZ(output, format, options, _console.CurrentFont, cYRlxwZ.CaptureBuffer.Buffer);
+			_console.Save(output, format, options, _console.CurrentFont, cYRlxwZ.CaptureBuffer.Buffer);
 		}
 		/// <summary>Saves captured terminal data to a file.</summary>
 		/// <param name="path">Destination file path.</param>
@@ -1456,7 +1456,7 @@ namespace Rebex.TerminalEmulation
 		/// <returns>Selected text. If no text is selected null is returned.</returns>
 		public string GetSelectedText()
 		{
-			return _console.bYrwAwZ();
+			return _console.GetSelectedText();
 		}
 		public void SetSelection(int startColumn, int startRow, int endColumn, int endRow)
 		{
@@ -1468,15 +1468,15 @@ namespace Rebex.TerminalEmulation
 			{
 				Point sp = new Point(Math.Min(startColumn, endColumn), Math.Min(startRow, endRow));
 				Point ep = new Point(Math.Max(startColumn, endColumn), Math.Max(startRow, endRow));
-				_console.BztwJsZ(sp, ep, true);
+				_console.Select(sp, ep, true);
 			}
 			else if (endRow < startRow || (endRow == startRow && endColumn < startColumn))
 			{
-				_console.BztwJsZ(new Point(endColumn, endRow), new Point(startColumn, startRow), false);
+				_console.Select(new Point(endColumn, endRow), new Point(startColumn, startRow), false);
 			}
 			else
 			{
-				_console.BztwJsZ(new Point(startColumn, startRow), new Point(endColumn, endRow), false);
+				_console.Select(new Point(startColumn, startRow), new Point(endColumn, endRow), false);
 			}
 		}
 		public void ResetSelection()

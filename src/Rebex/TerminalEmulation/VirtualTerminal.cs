@@ -54,7 +54,7 @@ namespace Rebex.TerminalEmulation
 		}
 
 
-		public override void cfYITP(int width, int height)
+		public override void RemoteResize(int width, int height)
 		{
 			_window.OnRemoteResize(new RemoteResizeEventArgs(width, height));
 		}
@@ -90,11 +90,11 @@ namespace Rebex.TerminalEmulation
 				historyMaxLength = 1000;
 
 			_console = new WindowConsole(columns, rows, this);
-			_console.birdcm = historyMaxLength;
+			_console.HistoryMaxLength = historyMaxLength;
 			_processor = new cYRlxwZ.TerminalProcessor(_console);
 			_buffer = new TerminalScreen(_console, _processor);
 			_options = _processor.BztIWu;
-			_console.AguntyZ(_options);
+			_console.SetOptions(_options);
 			_font = TerminalFont.AXrNaEZ;
 		}
 
@@ -167,7 +167,7 @@ namespace Rebex.TerminalEmulation
       if (!_disposed)
       {
         _disposed = true;
-        _console.czwXoOZ();
+        _console.Release();
 
         if (_channel != null)
         {
@@ -228,7 +228,7 @@ namespace Rebex.TerminalEmulation
 		/// <exception cref="ArgumentNullException">The <paramref name="value" /> is <c>null</c>.</exception>
 		public TerminalPalette Palette
 		{
-			get { return _console.nsVZRZ; }
+			get { return _console.Palette; }
 			set
 			{
 				if (value == null)
@@ -236,7 +236,7 @@ namespace Rebex.TerminalEmulation
 
 				this.ThrowIfDisposed();
 
-				_console.nsVZRZ = value;
+				_console.Palette = value;
 			}
 		}
 
@@ -261,7 +261,7 @@ namespace Rebex.TerminalEmulation
 
 				_options = value.bYZZsaZ();
 				_processor.BztIWu = _options;
-				_console.AguntyZ(_options);
+				_console.SetOptions(_options);
 			}
 		}
 
@@ -305,7 +305,7 @@ namespace Rebex.TerminalEmulation
 				throw new ArgumentOutOfRangeException("rows", rows, "Argument is out of range of valid values.");
 
 			this.ThrowIfDisposed();
-			_console.cENdMd(columns, rows);
+			_console.SetSize(columns, rows);
 			_processor.BvBNOD();
 		}
 
@@ -326,7 +326,7 @@ namespace Rebex.TerminalEmulation
 			if (_channel != null)
 				throw new TerminalException(TerminalExceptionStatus.OperationFailure, "The terminal is already bound to a channel.");
 
-			_channel = factory.CreateShellChannel(_options, _console.BpXbGj, _console.byGiNX);
+			_channel = factory.CreateShellChannel(_options, _console.Columns, _console.Rows);
 			_processor.hUsHJZ(_channel);
 		}
 
@@ -659,7 +659,7 @@ namespace Rebex.TerminalEmulation
 
 			this.ThrowIfDisposed();
 
-			_console.CeZLgNZ(output, format, options, _font, cYRlxwZ.CaptureBuffer.Buffer);
+			_console.Save(output, format, options, _font, cYRlxwZ.CaptureBuffer.Buffer);
 		}
 
 
