@@ -130,8 +130,8 @@ namespace Tests
 		{
 			TerminalConsole console = new TerminalConsole(10, 4);
 			TerminalProcessor processor = new TerminalProcessor(console);
-			console.SetOptions(processor.BztIWu);
-			processor.ByklbC(new StringBuilder(input));
+			console.SetOptions(processor.Options);
+			processor.Decode(new StringBuilder(input));
 			Cell cell = console.GetViewCell(0, 0);
 			Assert.Equal((CellAttributes)attributes, cell.Attributes);
 			Assert.Equal(foreground, cell.Foreground);
@@ -147,9 +147,9 @@ namespace Tests
 		{
 			TerminalConsole console = new TerminalConsole(10, 4);
 			TerminalProcessor processor = new TerminalProcessor(console);
-			console.SetOptions(processor.BztIWu);
-			processor.BztIWu.TerminalType = TerminalType.Wyse60;
-			processor.ByklbC(new StringBuilder(input));
+			console.SetOptions(processor.Options);
+			processor.Options.TerminalType = TerminalType.Wyse60;
+			processor.Decode(new StringBuilder(input));
 			Assert.Equal((CellAttributes)attributes, console.GetViewCell(0, 0).Attributes);
 		}
 
@@ -161,8 +161,8 @@ namespace Tests
 			TerminalConsole console = new TerminalConsole(10, 2);
 			console.HistoryMaxLength = capacity;
 			TerminalProcessor processor = new TerminalProcessor(console);
-			console.SetOptions(processor.BztIWu);
-			processor.ByklbC(new StringBuilder("1\r\n2\r\n3\r\n4\r\n5"));
+			console.SetOptions(processor.Options);
+			processor.Decode(new StringBuilder("1\r\n2\r\n3\r\n4\r\n5"));
 			Assert.Equal(capacity, console.HistoryLength);
 			console.SetScrollBack(capacity);
 			Assert.Equal((char)('4' - capacity), console.GetViewCell(0, 0).Char);
@@ -176,7 +176,7 @@ namespace Tests
 		public void SetsMouseMode(string input, int mode)
 		{
 			TerminalProcessor processor = new TerminalProcessor(new TerminalConsole(10, 4));
-			processor.ByklbC(new StringBuilder(input));
+			processor.Decode(new StringBuilder(input));
 			Assert.Equal((MouseMode)mode, processor.MouseMode);
 		}
 

@@ -12,30 +12,30 @@ namespace cYRlxwZ
     /// Gets or sets the virtual terminal options.
     /// </summary>
     /// <value>The virtual terminal options.</value>
-    Rebex.TerminalEmulation.TerminalOptions cYRlxwZrNDuBZBztIWu { get; set; }
+    Rebex.TerminalEmulation.TerminalOptions Options { get; set; }
 
 
 		/// <summary>
 		/// Gets the mouse tracking mode.
 		/// </summary>
-		MouseMode cYRlxwZrNDuBZAMPJZe { get; }
+		MouseMode MouseMode { get; }
 
 		/// <summary>
 		/// Gets a value indicating whether the decoder is inside an unfinished escape sequence.
 		/// </summary>
 		/// <value><c>true</c> if an escape sequence has begun and not ended; otherwise, <c>false</c>.</value>
-		bool cYRlxwZrNDuBZBNEWX { get; }
+		bool InEscapeSequence { get; }
 
 		/// <summary>
 		/// Gets the sequences that bring a replaying terminal to the current screen size.
 		/// </summary>
 		/// <value>The columns and rows sequences, as recorded on a resize.</value>
-		string cYRlxwZrNDuBZuVauQ { get; }
+		string SizeSequences { get; }
 
     /// <summary>
     /// Parses escape sequence from string buffer.
     /// </summary>
     /// <param name="message">The buffer where escape sequence is stored. This buffer is cleared before use.</param>
-    void BQYVja(StringBuilder message);
+    void Decode(StringBuilder message);
 	}
 }

@@ -77,23 +77,23 @@ namespace cYRlxwZ
 			ResetTabs();
 		}
 
-		public TerminalOptions cYRlxwZrNDuBZBztIWu
+		public TerminalOptions Options
 		{
 			get { return _options; }
 			set { _options = value; }
 		}
 
-		public MouseMode cYRlxwZrNDuBZAMPJZe
+		public MouseMode MouseMode
 		{
 			get { return _mouse; }
 		}
 
-		public bool cYRlxwZrNDuBZBNEWX
+		public bool InEscapeSequence
 		{
 			get { return _state != State.Ground; }
 		}
 
-		public string cYRlxwZrNDuBZuVauQ
+		public string SizeSequences
 		{
 			get { return string.Format(CultureInfo.InvariantCulture, "\x1b[{0}$|\x1b[{1}*|", Columns, Rows); }
 		}
@@ -108,10 +108,10 @@ namespace cYRlxwZ
 		/// Decodes received text onto the console.
 		/// </summary>
 		/// <param name="message">The received text.</param>
-		public void BQYVja(StringBuilder message)
+		public void Decode(StringBuilder message)
 		{
 			string data = message.ToString();
-			_processor.bufYseZ(data);
+			_processor.AppendRawData(data);
 
 			for (int i = 0; i < data.Length; i++)
 			{
@@ -130,7 +130,7 @@ namespace cYRlxwZ
 			Flush();
 			if (_stripped.Length > 0)
 			{
-				_processor.AShxyIZ(_stripped.ToString());
+				_processor.AppendStrippedData(_stripped.ToString());
 				_stripped.Length = 0;
 			}
 		}
@@ -772,7 +772,7 @@ namespace cYRlxwZ
 
 		private void Answer(string answer)
 		{
-			_processor.CGjFew(answer, false);
+			_processor.Send(answer, false);
 		}
 
 		private void Save(ref SavedCursor saved)

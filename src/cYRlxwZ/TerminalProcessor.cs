@@ -37,10 +37,10 @@ namespace cYRlxwZ
 
 		private bool _firstCheckpoint;
 
-		private DataReceivedEventHandler DataReceived;
+		private DataReceivedEventHandler _dataReceived;
 
 		// gets or sets terminal options
-		public TerminalOptions BztIWu
+		public TerminalOptions Options
 		{
 			get
 			{
@@ -49,7 +49,7 @@ namespace cYRlxwZ
 			set
 			{
 				_options = value;
-				_decoder.cYRlxwZrNDuBZBztIWu = value;
+				_decoder.Options = value;
 				_encoder.Options = value;
 				_channel.SetOptions(value);
 			}
@@ -57,7 +57,7 @@ namespace cYRlxwZ
 
 		private bool _scrollbackResetOnDisplayActivity = true;
 
-		public bool BgttrG
+		public bool ScrollbackResetOnDisplayActivity
 		{
 			get
 			{
@@ -70,13 +70,13 @@ namespace cYRlxwZ
 		}
 
 		// sets the builder that receives the plain text data
-		public void AqsdVr(StringBuilder target)
+		public void SetPlainTextTarget(StringBuilder target)
 		{
 			_appendData = target;
 		}
 
 		// gets or sets terminal recorder
-		public TextWriter ApXIqi
+		public TextWriter Recorder
 		{
 			get
 			{
@@ -91,14 +91,14 @@ namespace cYRlxwZ
 
 					if (value != null)
 					{
-						_recorder.Write(_decoder.cYRlxwZrNDuBZuVauQ);
+						_recorder.Write(_decoder.SizeSequences);
 					}
 				}
 			}
 		}
 
 		// attaches a channel to the terminal
-		public void hUsHJZ(ShellChannel channel)
+		public void SetChannel(ShellChannel channel)
 		{
 			_channel.SetChannel(channel);
 
@@ -109,15 +109,15 @@ namespace cYRlxwZ
 		}
 
 		// occurs when data has been received
-		public event DataReceivedEventHandler BcEjoV
+		public event DataReceivedEventHandler DataReceived
 		{
 			add
 			{
-				DataReceived += value;
+				_dataReceived += value;
 			}
 			remove
 			{
-				DataReceived -= value;
+				_dataReceived -= value;
 			}
 		}
 
@@ -135,10 +135,10 @@ namespace cYRlxwZ
 
 			_buffering = BufferingLevel.Auto;
 
-			BztIWu = new TerminalOptions();
+			Options = new TerminalOptions();
 		}
 
-		public void BvBNOD()
+		public void ResizeShell()
 		{
 			_channel.ResizeShell(_console.Columns, _console.Rows);
 
@@ -149,7 +149,7 @@ namespace cYRlxwZ
 		}
 
 		// waits until a packet is available or the timeout elapses
-		public int bTCxwf(int timeout)
+		public int Poll(int timeout)
 		{
 			int num = Environment.TickCount;
 
@@ -190,18 +190,18 @@ namespace cYRlxwZ
 		}
 
 		// decodes data from a string
-		public void ByklbC(StringBuilder data)
+		public void Decode(StringBuilder data)
 		{
 			BufferingLevel buffering = GetBuffering(data.Length);
 			_console.BeginUpdate(buffering);
 
-			_decoder.BQYVja(data);
+			_decoder.Decode(data);
 
 			_console.EndUpdate();
 		}
 
 		// decodes data from the channel
-		public bool cDtmAOZ()
+		public bool DecodeReceived()
 		{
 			bool result = false;
 
@@ -217,7 +217,7 @@ namespace cYRlxwZ
 					{
 						int ticks = tickCount - _lastCheckpoint;
 
-						if (ticks >= 40 && !_decoder.cYRlxwZrNDuBZBNEWX)
+						if (ticks >= 40 && !_decoder.InEscapeSequence)
 						{
 							_recorder.Write("\x1b[37;" + ticks + "]");
 							_lastCheckpoint = tickCount;
@@ -252,7 +252,7 @@ namespace cYRlxwZ
 							}
 
 							num += _builder.Length;
-							_decoder.BQYVja(_builder);
+							_decoder.Decode(_builder);
 							_builder.Length = 0;
 						}
 					}
@@ -278,29 +278,29 @@ namespace cYRlxwZ
 
 		private void OnDataReceived()
 		{
-			if (DataReceived != null)
+			if (_dataReceived != null)
 			{
-				DataReceived(this, new DataReceivedEventArgs(_rawData.ToString(), _strippedData.ToString()));
+				_dataReceived(this, new DataReceivedEventArgs(_rawData.ToString(), _strippedData.ToString()));
 			}
 		}
 
 		// appends data to received raw data
-		public void bufYseZ(string data)
+		public void AppendRawData(string data)
 		{
-			if (DataReceived != null)
+			if (_dataReceived != null)
 			{
 				_rawData.Append(data);
 			}
 		}
 
 		// appends data to received plaintext data
-		public void AShxyIZ(string data)
+		public void AppendStrippedData(string data)
 		{
 			if (_appendData != null)
 			{
 				_appendData.Append(data);
 			}
-			if (DataReceived != null)
+			if (_dataReceived != null)
 			{
 				_strippedData.Append(data);
 			}
@@ -311,25 +311,25 @@ namespace cYRlxwZ
 		{
 			get
 			{
-				return _decoder.cYRlxwZrNDuBZAMPJZe;
+				return _decoder.MouseMode;
 			}
 		}
 
 		// sends a key
-		public void bHuXPKZ(ConsoleKeyInfo key)
+		public void SendKey(ConsoleKeyInfo key)
 		{
 			string data = _encoder.InsertKey(key);
-			CGjFew(data, true);
+			Send(data, true);
 		}
 
 		// sends a key
-		public void CffYXZ(string key)
+		public void SendText(string key)
 		{
 			string data = _encoder.InsertText(key);
-			CGjFew(data, true);
+			Send(data, true);
 		}
 
-		public void CGjFew(string data, bool local_echo)
+		public void Send(string data, bool local_echo)
 		{
 			// don't accept null and empty strings
 			if (data == null || data.Length == 0)
@@ -342,7 +342,7 @@ namespace cYRlxwZ
 				_console.BeginUpdate(BufferingLevel.None);
 				try
 				{
-					_decoder.BQYVja(new StringBuilder(data));
+					_decoder.Decode(new StringBuilder(data));
 				}
 				finally
 				{
@@ -358,18 +358,18 @@ namespace cYRlxwZ
 		private int _lastMouseX = -1;
 		private int _lastMouseY = -1;
 
-		public void cNxQE(int column, int row, MouseButtons buttons, MouseAction action, bool shift, bool meta, bool control)
+		public void ReportMouse(int column, int row, MouseButtons buttons, MouseAction action, bool shift, bool meta, bool control)
 		{
 			if ((buttons & MouseButtons.All) == 0 ||
-				_decoder.cYRlxwZrNDuBZAMPJZe == 0 ||
-				_decoder.cYRlxwZrNDuBZAMPJZe == MouseMode.Hilite)
+				_decoder.MouseMode == 0 ||
+				_decoder.MouseMode == MouseMode.Hilite)
 			{
 				return;
 			}
 
 			if ((action & MouseAction.Motion) > 0)
 			{
-				if ((_decoder.cYRlxwZrNDuBZAMPJZe & (MouseMode.Hilite | MouseMode.ButtonEvent | MouseMode.AnyEvent)) == 0)
+				if ((_decoder.MouseMode & (MouseMode.Hilite | MouseMode.ButtonEvent | MouseMode.AnyEvent)) == 0)
 				{
 					return;
 				}

@@ -225,8 +225,8 @@ namespace Rebex.TerminalEmulation
 		/// <summary>Occurs when data is received.</summary>
 		public event DataReceivedEventHandler DataReceived
 		{
-			add { _processor.BcEjoV += value; }
-			remove { _processor.BcEjoV -= value; }
+			add { _processor.DataReceived += value; }
+			remove { _processor.DataReceived -= value; }
 		}
 		/// <summary>Occurs when the connection is closed by the remote server.</summary>
 		public event EventHandler Disconnected
@@ -313,8 +313,8 @@ namespace Rebex.TerminalEmulation
 			_processor = new cYRlxwZ.TerminalProcessor(_console);
 			_buffer = new TerminalScreen(_console, _processor);
 			// default options
-			_options = _processor.BztIWu;
-			_scrollbackResetOnDisplayActivity = _processor.BgttrG;
+			_options = _processor.Options;
+			_scrollbackResetOnDisplayActivity = _processor.ScrollbackResetOnDisplayActivity;
 			_console.SetOptions(_options);
 			// "scroll bar"
 			_scrollBar = new VScrollBar();
@@ -407,7 +407,7 @@ namespace Rebex.TerminalEmulation
 				_console.Dispose();
 				_receiveSignal.Close();
 				if (_channel != null) {
-					_processor.hUsHJZ(null);
+					_processor.SetChannel(null);
 					_channel.Close();
 					_channel = null;
 				}
@@ -537,7 +537,7 @@ namespace Rebex.TerminalEmulation
 				text = Clipboard.GetText();
 			}
 			if (text != null) {
-				_processor.CffYXZ(text);
+				_processor.SendText(text);
 			}
 		}
 
@@ -556,7 +556,7 @@ namespace Rebex.TerminalEmulation
 			// key code
 			char c = e.KeyChar;
 			if (_key != 0) {
-				_processor.bHuXPKZ(new ConsoleKeyInfo(c, (ConsoleKey) _key, _shift, _alt, _control));
+				_processor.SendKey(new ConsoleKeyInfo(c, (ConsoleKey) _key, _shift, _alt, _control));
 			}
 			// ok
 			e.Handled = true;
@@ -608,7 +608,7 @@ namespace Rebex.TerminalEmulation
 			if (!skip) {
 				if (((_key >= 33 && _key <= 47)
 					|| (_key >= 112 && _key <= 135))) {
-					_processor.bHuXPKZ(new ConsoleKeyInfo(char.MinValue, (ConsoleKey) _key, _shift, _alt, _control));
+					_processor.SendKey(new ConsoleKeyInfo(char.MinValue, (ConsoleKey) _key, _shift, _alt, _control));
 				} else if (_key > 255) {
 					_key = 0;
 				}
@@ -780,7 +780,7 @@ namespace Rebex.TerminalEmulation
 				}
 				cYRlxwZ.MouseButtons button;
 				button = (cYRlxwZ.MouseButtons) (((int) e.Button >> 20) & 0x07);
-				_processor.cNxQE(x, y, button, action, _shift, _alt, _control);
+				_processor.ReportMouse(x, y, button, action, _shift, _alt, _control);
 			}
 		}
 
@@ -858,7 +858,7 @@ namespace Rebex.TerminalEmulation
 			if (columns != _console.Columns || rows != _console.Rows) {
 				_console.SetSize(columns, rows);
 				Refresh();
-				_processor.BvBNOD();
+				_processor.ResizeShell();
 			}
 		}
 		// finds the top level window (parent of a hosted terminal control)
@@ -876,7 +876,7 @@ namespace Rebex.TerminalEmulation
 		private void ProcessReceivedData()
 		{
 			bool wasConnected = _processor.MouseMode > 0;
-			_processor.cDtmAOZ();
+			_processor.DecodeReceived();
 			if (wasConnected != _processor.MouseMode > 0) {
 				UpdateCursor();
 			}
@@ -888,7 +888,7 @@ namespace Rebex.TerminalEmulation
 		private void HandleDisconnected()
 		{
 			_channel = null;
-			_processor.hUsHJZ(null);
+			_processor.SetChannel(null);
 			OnDisconnected(EventArgs.Empty);
 		}
 		private void ReceiveLoop()
@@ -900,7 +900,7 @@ namespace Rebex.TerminalEmulation
 					int r;
 					try
 					{
-						r = _processor.bTCxwf(100);
+						r = _processor.Poll(100);
 					}
 					catch (ObjectDisposedException)
 					{
@@ -998,7 +998,7 @@ namespace Rebex.TerminalEmulation
 			get { return _scrollbackResetOnDisplayActivity; }
 			set {
 				_scrollbackResetOnDisplayActivity = value;
-				_processor.BgttrG = value;
+				_processor.ScrollbackResetOnDisplayActivity = value;
 			}
 		}
 		
@@ -1086,7 +1086,7 @@ namespace Rebex.TerminalEmulation
 		[Description("Gets or sets terminal options."), DesignerSerializationVisibility (DesignerSerializationVisibility.Hidden)]
 		public TerminalOptions Options
 		{
-			get { return _processor.BztIWu; }
+			get { return _processor.Options; }
 			set {
 				if (value == null) {
 					throw new ArgumentNullException("value");
@@ -1096,7 +1096,7 @@ namespace Rebex.TerminalEmulation
 					return;
 				}
 				_options = value.bYZZsaZ();
-				_processor.BztIWu = _options;
+				_processor.Options = _options;
 				_console.SetOptions(_options);
 			}
 		}
@@ -1104,8 +1104,8 @@ namespace Rebex.TerminalEmulation
 		[Browsable (false)]
 		public TextWriter Recorder
 		{
-			get { return _processor.ApXIqi; }
-			set { _processor.ApXIqi = value; }
+			get { return _processor.Recorder; }
+			set { _processor.Recorder = value; }
 		}
 		/// <summary>Sets a new screen buffer size.</summary>
 		/// <remarks>This function also resize the control.</remarks>
@@ -1143,7 +1143,7 @@ namespace Rebex.TerminalEmulation
 				throw new TerminalException(TerminalExceptionStatus.OperationFailure, "The terminal is already bound to a channel.");
 			}
 			_channel = factory.CreateShellChannel(_options, _console.Columns, _console.Rows);
-			_processor.hUsHJZ(_channel);
+			_processor.SetChannel(_channel);
 			if (_automaticProcessing)
 			{
 				_receiver = new Thread(ReceiveLoop);
@@ -1158,7 +1158,7 @@ namespace Rebex.TerminalEmulation
 
 			if (_channel != null)
 			{
-				_processor.hUsHJZ(null);
+				_processor.SetChannel(null);
 				_channel.Close();
 				_channel = null;
 				while (_receiver != null)
@@ -1238,12 +1238,12 @@ namespace Rebex.TerminalEmulation
 			}
 			StringBuilder sb = new StringBuilder();
 			int endTime = Environment.TickCount + maximumWaitTime;
-			_processor.AqsdVr(sb);
+			_processor.SetPlainTextTarget(sb);
 			bool ok = false;
 			do
 			{
 				int futureTime = endTime - Environment.TickCount;
-				int r = _processor.bTCxwf(futureTime);
+				int r = _processor.Poll(futureTime);
 				if (r > 0)
 				{
 					ProcessReceivedData();
@@ -1259,7 +1259,7 @@ namespace Rebex.TerminalEmulation
 				ok = sb.ToString().EndsWith(response);
 			}
 			while (!ok);
-			_processor.AqsdVr(null);
+			_processor.SetPlainTextTarget(null);
 			return ok;
 		}
 		/// <summary>Waits for available data but no more than specified wait time.</summary>
@@ -1275,16 +1275,16 @@ namespace Rebex.TerminalEmulation
 			{
 				return TerminalState.Disconnected;
 			}
-			int r = _processor.bTCxwf(maximumWaitTime);
+			int r = _processor.Poll(maximumWaitTime);
 			if (r > 0)
 			{
-				_processor.cDtmAOZ();
+				_processor.DecodeReceived();
 				return TerminalState.DataReceived;
 			}
 			else if (r < 0)
 			{
 				_channel = null;
-				_processor.hUsHJZ(null);
+				_processor.SetChannel(null);
 				return TerminalState.Disconnected;
 			}
 			Thread.Sleep(10);
@@ -1329,7 +1329,7 @@ namespace Rebex.TerminalEmulation
 			{
 				throw new TerminalException(TerminalExceptionStatus.OperationFailure, "Cannot send data because the underlying channel is not connected.");
 			}
-			_processor.bHuXPKZ(key);
+			_processor.SendKey(key);
 		}
 		/// <summary>Sends a function key with given modifiers.</summary>
 		/// <param name="key">Function key.</param>
@@ -1361,7 +1361,7 @@ namespace Rebex.TerminalEmulation
 			{
 				throw new TerminalException(TerminalExceptionStatus.OperationFailure, "Cannot send data because the underlying channel is not connected.");
 			}
-			_processor.CffYXZ(text);
+			_processor.SendText(text);
 		}
 		/// <summary>Sends a sequence of bytes.</summary>
 		/// <param name="data">The data to send.</param>

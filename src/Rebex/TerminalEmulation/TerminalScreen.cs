@@ -23,7 +23,7 @@ namespace Rebex.TerminalEmulation
 		/// <param name="text">The text to write.</param>
 		public void WriteToTerminal(string text)
 		{
-			_processor.ByklbC(new StringBuilder(text));
+			_processor.Decode(new StringBuilder(text));
 		}
 
 		/// <summary>

@@ -93,7 +93,7 @@ namespace Rebex.TerminalEmulation
 			_console.HistoryMaxLength = historyMaxLength;
 			_processor = new cYRlxwZ.TerminalProcessor(_console);
 			_buffer = new TerminalScreen(_console, _processor);
-			_options = _processor.BztIWu;
+			_options = _processor.Options;
 			_console.SetOptions(_options);
 			_font = TerminalFont.AXrNaEZ;
 		}
@@ -127,8 +127,8 @@ namespace Rebex.TerminalEmulation
 		/// </remarks>
 		public event DataReceivedEventHandler DataReceived
 		{
-			add { _processor.BcEjoV += value; }
-			remove { _processor.BcEjoV -= value; }
+			add { _processor.DataReceived += value; }
+			remove { _processor.DataReceived -= value; }
 		}
 
 
@@ -171,7 +171,7 @@ namespace Rebex.TerminalEmulation
 
         if (_channel != null)
         {
-          _processor.hUsHJZ(null);
+          _processor.SetChannel(null);
           _channel.Close();
           _channel = null;
         }
@@ -260,7 +260,7 @@ namespace Rebex.TerminalEmulation
 					return;
 
 				_options = value.bYZZsaZ();
-				_processor.BztIWu = _options;
+				_processor.Options = _options;
 				_console.SetOptions(_options);
 			}
 		}
@@ -281,8 +281,8 @@ namespace Rebex.TerminalEmulation
 		/// </remarks>
 		public TextWriter Recorder
 		{
-			get { return _processor.ApXIqi; }
-			set { _processor.ApXIqi = value; }
+			get { return _processor.Recorder; }
+			set { _processor.Recorder = value; }
 		}
 
 
@@ -306,7 +306,7 @@ namespace Rebex.TerminalEmulation
 
 			this.ThrowIfDisposed();
 			_console.SetSize(columns, rows);
-			_processor.BvBNOD();
+			_processor.ResizeShell();
 		}
 
 
@@ -327,7 +327,7 @@ namespace Rebex.TerminalEmulation
 				throw new TerminalException(TerminalExceptionStatus.OperationFailure, "The terminal is already bound to a channel.");
 
 			_channel = factory.CreateShellChannel(_options, _console.Columns, _console.Rows);
-			_processor.hUsHJZ(_channel);
+			_processor.SetChannel(_channel);
 		}
 
 
@@ -340,7 +340,7 @@ namespace Rebex.TerminalEmulation
 
 			if (_channel != null)
 			{
-				_processor.hUsHJZ(null);
+				_processor.SetChannel(null);
 				_channel.Close();
 				_channel = null;
 			}
@@ -383,30 +383,30 @@ namespace Rebex.TerminalEmulation
 			StringBuilder stringBuilder = new StringBuilder();
 			int deadline = Environment.TickCount + maximumWaitTime;
 
-			_processor.AqsdVr(stringBuilder);
+			_processor.SetPlainTextTarget(stringBuilder);
 
 			do
 			{
 				int timeout = deadline - Environment.TickCount;
 				int bytesReceived;
 
-				bytesReceived = _processor.bTCxwf(timeout);
+				bytesReceived = _processor.Poll(timeout);
 				if (bytesReceived <= 0)
 				{
           if (bytesReceived < 0)
           {
             _channel = null;
-            _processor.hUsHJZ(null);
+            _processor.SetChannel(null);
           }
-					_processor.AqsdVr(null);
+					_processor.SetPlainTextTarget(null);
 					return false;
 				}
-				_processor.cDtmAOZ();
-			} while (_processor.bTCxwf(0) > 0 || !((stringBuilder.Length >= response.Length) && stringBuilder.ToString(stringBuilder.Length - response.Length, response.Length).Equals(response)));
+				_processor.DecodeReceived();
+			} while (_processor.Poll(0) > 0 || !((stringBuilder.Length >= response.Length) && stringBuilder.ToString(stringBuilder.Length - response.Length, response.Length).Equals(response)));
 
 			result = true;
 
-			_processor.AqsdVr(null);
+			_processor.SetPlainTextTarget(null);
 			return result;
 		}
 
@@ -427,17 +427,17 @@ namespace Rebex.TerminalEmulation
 			if (_channel == null)
 				return TerminalState.Disconnected;
 
-			bytesReceived = _processor.bTCxwf(maximumWaitTime);
+			bytesReceived = _processor.Poll(maximumWaitTime);
 			if (bytesReceived > 0)
 			{
-				_processor.cDtmAOZ();
+				_processor.DecodeReceived();
 				return TerminalState.DataReceived;
 			}
 
 			if (bytesReceived < 0)
 			{
 				_channel = null;
-				_processor.hUsHJZ(null);
+				_processor.SetChannel(null);
 				return TerminalState.Disconnected;
 			}
 
@@ -500,7 +500,7 @@ namespace Rebex.TerminalEmulation
 			if (!_channel.Connected)
 				throw new TerminalException(TerminalExceptionStatus.OperationFailure, "Cannot send data because the underlying channel is not connected.");
 
-			_processor.bHuXPKZ(key);
+			_processor.SendKey(key);
 		}
 
 
@@ -582,7 +582,7 @@ namespace Rebex.TerminalEmulation
 			if (!_channel.Connected)
 				throw new TerminalException(TerminalExceptionStatus.OperationFailure, "Cannot send data because the underlying channel is not connected.");
 
-			_processor.CffYXZ(text);
+			_processor.SendText(text);
 		}
 
 
