@@ -203,8 +203,8 @@ namespace Tests
 		{
 			VirtualTerminal vt = new VirtualTerminal(10, 4);
 			vt.Screen.WriteToTerminal(input);
-			Assert.Equal(applicationCursorKeys, vt.Options.CIQyEW);
-			Assert.Equal(vt52, vt.Options.bmnuQGZ);
+			Assert.Equal(applicationCursorKeys, vt.Options.ApplicationCursorKeys);
+			Assert.Equal(vt52, vt.Options.VT52Mode);
 		}
 	}
 }

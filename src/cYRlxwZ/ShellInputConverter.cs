@@ -107,7 +107,7 @@ namespace cYRlxwZ
 
 			// Both line-ending characters become this one string, so a CR, a lone LF and a CRLF
 			// pair each produce exactly one copy of it.
-			string crlf = _options.HzBxJ();
+			string crlf = _options.GetNewLineString();
 			string backspace = _options.ForceNondestructiveBackspace ? BS_STRING : DEL_STRING;
 
 			StringBuilder sb = new StringBuilder();
@@ -153,7 +153,7 @@ namespace cYRlxwZ
 			// the generic rules below apply.
 			if (_options.TerminalType == TerminalType.Wyse60)
 			{
-				string translated = _options.AEmSrDZ(key.Key, key.Modifiers);
+				string translated = _options.GetWyse60Key(key.Key, key.Modifiers);
 				if (translated != null)
 					return translated;
 			}
@@ -164,7 +164,7 @@ namespace cYRlxwZ
 			switch (key.Key)
 			{
 				case ConsoleKey.Enter:
-					return _options.HzBxJ();
+					return _options.GetNewLineString();
 
 				case ConsoleKey.Tab:
 					// Shift+Tab sends ESC [ Z; Tab with no modifiers or with other modifiers sends
@@ -182,8 +182,8 @@ namespace cYRlxwZ
 						return BS_STRING;
 
 				case ConsoleKey.UpArrow:
-					// With neither flag set, Up becomes ESC [ A; with CIQyEW it is ESC O A, and
-					// with bmnuQGZ it is ESC A.
+					// With neither flag set, Up becomes ESC [ A; with ApplicationCursorKeys it is ESC O A, and
+					// with VT52Mode it is ESC A.
 					return EscapeSequenceIntroducer + 'A';
 
 				case ConsoleKey.DownArrow:
@@ -225,10 +225,10 @@ namespace cYRlxwZ
 		{
 			get
 			{
-				// bmnuQGZ wins when both flags are set, because it is tested first.
-				if (_options.bmnuQGZ)
+				// VT52Mode wins when both flags are set, because it is tested first.
+				if (_options.VT52Mode)
 					return ESC_STRING;
-				else if (_options.CIQyEW)
+				else if (_options.ApplicationCursorKeys)
 					return SS3_STRING;
 				else
 					return CSI_STRING;
@@ -259,10 +259,10 @@ namespace cYRlxwZ
 			// table applies.
 			char id = '\x00';
 
-			// The stages run in order and the first match returns: CqpwFh (Home and End only),
-			// then bmnuQGZ, then the FunctionKeysMode tables. Keys a stage doesn't handle drop
+			// The stages run in order and the first match returns: RxvtHomeEndKeys (Home and End only),
+			// then VT52Mode, then the FunctionKeysMode tables. Keys a stage doesn't handle drop
 			// through to the next stage.
-			if (_options.CqpwFh == true)
+			if (_options.RxvtHomeEndKeys == true)
 			{
 				switch (key.Key)
 				{
@@ -277,7 +277,7 @@ namespace cYRlxwZ
 
 			};
 
-			if (_options.bmnuQGZ == true)
+			if (_options.VT52Mode == true)
 			{
 				switch (key.Key)
 				{
@@ -584,7 +584,7 @@ namespace cYRlxwZ
 				// ESC 9 for F1 to F9. Here F1 to F12 become a letter from P on, e.g. Shift+F1 (now
 				// F11) gives Z; commonOffset is still 0.
 				if (_options.FunctionKeysMode == FunctionKeysMode.VT100Plus ||
-					_options.bmnuQGZ)
+					_options.VT52Mode)
 				{
 					// If key is F1-F12, send SS3 + char on VT100+ terminals,
 					// otherwise send ESC + char.

@@ -118,7 +118,7 @@ namespace cYRlxwZ
 						string s = text.ToString();
 						if (s.Trim().Length > 0)
 						{
-							Font f = font.bhfWdKZ;
+							Font f = font.Font;
 							if ((cell.Attributes & CellAttributes.Italic) != 0)
 								f = italic ?? (italic = new Font(f, f.Style | FontStyle.Italic));
 							g.DrawString(s, f, brush, px, py, StringFormat.GenericTypographic);

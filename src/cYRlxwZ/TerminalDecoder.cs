@@ -678,7 +678,7 @@ namespace cYRlxwZ
 			switch (mode)
 			{
 				case 1:
-					_options.CIQyEW = set;
+					_options.ApplicationCursorKeys = set;
 					break;
 				case 2:
 					if (!set)
@@ -734,7 +734,7 @@ namespace cYRlxwZ
 		// full reset
 		private void Reset()
 		{
-			_options.CIQyEW = false;
+			_options.ApplicationCursorKeys = false;
 			Vt52(false);
 			Mode(7, true);
 			_console.SwitchBuffer(BufferMode.Normal, false);
@@ -751,7 +751,7 @@ namespace cYRlxwZ
 		private void Vt52(bool on)
 		{
 			_vt52 = on;
-			_options.bmnuQGZ = on;
+			_options.VT52Mode = on;
 		}
 
 		private void ResetAttribute()

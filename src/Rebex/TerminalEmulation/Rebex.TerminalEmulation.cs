@@ -56,7 +56,7 @@ namespace Rebex.TerminalEmulation
 			private SolidBrush _background;
 			public ConsoleView(int width, int height, TerminalControl window) : base(width, height)
 			{
-				_font = TerminalFont.AXrNaEZ;
+				_font = TerminalFont.Default;
 				_cellWidth = _font.Width;
 				_cellHeight = _font.Height;
 				_window = window;
@@ -1059,11 +1059,11 @@ namespace Rebex.TerminalEmulation
 		public override Font Font
 		{
 			get {
-				return _console.CurrentFont.bhfWdKZ;
+				return _console.CurrentFont.Font;
 			}
 			set {
 				if (value == null) {
-					TerminalFont = TerminalFont.AXrNaEZ;
+					TerminalFont = TerminalFont.Default;
 				} else {
 					TerminalFont = new TerminalFont(value);
 				}
@@ -1095,7 +1095,7 @@ namespace Rebex.TerminalEmulation
 				if (value == _options) {
 					return;
 				}
-				_options = value.bYZZsaZ();
+				_options = value.Clone();
 				_processor.Options = _options;
 				_console.SetOptions(_options);
 			}

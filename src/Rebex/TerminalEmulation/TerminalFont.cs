@@ -47,13 +47,13 @@ namespace Rebex.TerminalEmulation
 		}
 
 		// the font
-		internal Font bhfWdKZ
+		internal Font Font
 		{
 			get { return _font; }
 		}
 
 		// the default monospaced font
-		internal static TerminalFont AXrNaEZ
+		internal static TerminalFont Default
 		{
 			get
 			{

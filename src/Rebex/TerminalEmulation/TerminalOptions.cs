@@ -124,13 +124,13 @@ namespace Rebex.TerminalEmulation
 		}
 
 		// the Enter string
-		internal string HzBxJ()
+		internal string GetNewLineString()
 		{
 			return _newLineSequence == NewLineSequence.CRLF ? "\r\n" : "\r";
 		}
 
 		// Wyse60 codes of the keys that InsertKey does not handle itself
-		internal string AEmSrDZ(ConsoleKey key, ConsoleModifiers modifiers)
+		internal string GetWyse60Key(ConsoleKey key, ConsoleModifiers modifiers)
 		{
 			switch (key)
 			{
@@ -148,27 +148,27 @@ namespace Rebex.TerminalEmulation
 		}
 
 		// VT52 mode
-		internal bool bmnuQGZ
+		internal bool VT52Mode
 		{
 			get { return _vt52 || _functionKeysMode == FunctionKeysMode.VT52; }
 			set { _vt52 = value; }
 		}
 
 		// application cursor keys
-		internal bool CIQyEW
+		internal bool ApplicationCursorKeys
 		{
 			get { return _applicationCursorKeys || _cursorKeyMode == CursorKeyMode.Application; }
 			set { _applicationCursorKeys = value; }
 		}
 
 		// Rxvt Home and End keys
-		internal bool CqpwFh
+		internal bool RxvtHomeEndKeys
 		{
 			get { return _homeEndKeysMode == HomeEndKeysMode.Rxvt; }
 		}
 
 		// a copy
-		internal TerminalOptions bYZZsaZ()
+		internal TerminalOptions Clone()
 		{
 			return (TerminalOptions)MemberwiseClone();
 		}

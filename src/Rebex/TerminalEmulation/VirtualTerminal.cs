@@ -95,7 +95,7 @@ namespace Rebex.TerminalEmulation
 			_buffer = new TerminalScreen(_console, _processor);
 			_options = _processor.Options;
 			_console.SetOptions(_options);
-			_font = TerminalFont.AXrNaEZ;
+			_font = TerminalFont.Default;
 		}
 
 
@@ -259,7 +259,7 @@ namespace Rebex.TerminalEmulation
 				if ((object)value == (object)_options)
 					return;
 
-				_options = value.bYZZsaZ();
+				_options = value.Clone();
 				_processor.Options = _options;
 				_console.SetOptions(_options);
 			}
