@@ -8,7 +8,7 @@ namespace cYRlxwZ
 
 		int CursorRow { get; set; }
 
-		Rebex.TerminalEmulation.ConsoleUnderline Underline { get; set; }
+		ConsoleUnderline Underline { get; set; }
 
 		ConsoleIntensity Intensity { get; set; }
 
@@ -32,7 +32,7 @@ namespace cYRlxwZ
 
 		void MoveCursor(int column, int row);
 
-		void SetRegion(int column, int row);
+		void SetRegion(int top, int bottom);
 
 		void Write(string text);
 
@@ -48,7 +48,7 @@ namespace cYRlxwZ
 
 		void EndUpdate();
 
-		void SetColors(int first, int second);
+		void SetColors(int foreground, int background);
 
 		void SetScrollBack(int count);
 

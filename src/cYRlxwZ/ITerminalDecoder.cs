@@ -12,7 +12,7 @@ namespace cYRlxwZ
     /// Gets or sets the virtual terminal options.
     /// </summary>
     /// <value>The virtual terminal options.</value>
-    Rebex.TerminalEmulation.TerminalOptions Options { get; set; }
+    TerminalOptions Options { get; set; }
 
 
 		/// <summary>

@@ -517,17 +517,17 @@ namespace cYRlxwZ
 		}
 
 		// sets the current foreground and background color indexes
-		public void SetColors(int first, int second)
+		public void SetColors(int foreground, int background)
 		{
-			_attribute.Foreground = (sbyte)first;
-			_attribute.Background = (sbyte)second;
+			_attribute.Foreground = (sbyte)foreground;
+			_attribute.Background = (sbyte)background;
 		}
 
-		// sets the scroll region: column = top row, row = bottom row
-		public void SetRegion(int column, int row)
+		// sets the scroll region (rows, inclusive)
+		public void SetRegion(int top, int bottom)
 		{
-			int top = Math.Min(Math.Max(column, 0), _rows - 1);
-			int bottom = Math.Min(Math.Max(row, 0), _rows - 1);
+			top = Math.Min(Math.Max(top, 0), _rows - 1);
+			bottom = Math.Min(Math.Max(bottom, 0), _rows - 1);
 			if (top >= bottom)
 			{
 				top = 0;
