@@ -151,12 +151,12 @@ namespace cYRlxwZ
 		// waits until a packet is available or the timeout elapses
 		public int Poll(int timeout)
 		{
-			int num = Environment.TickCount;
+			int start = Environment.TickCount;
 
 			while (true)
 			{
 				int available = _channel.CanReceive();
-				if (available != 0 || Environment.TickCount - num >= timeout)
+				if (available != 0 || Environment.TickCount - start >= timeout)
 				{
 					return available;
 				}
@@ -206,10 +206,10 @@ namespace cYRlxwZ
 			bool result = false;
 
 			int tickCount = Environment.TickCount;
-			int num = 0;
+			int received = 0;
 
-			int num2 = _channel.CanReceive();
-			if (num2 > 0)
+			int available = _channel.CanReceive();
+			if (available > 0)
 			{
 				if (_recorder != null)
 				{
@@ -235,7 +235,7 @@ namespace cYRlxwZ
 					_console.SetScrollBack(0);
 				}
 
-				BufferingLevel buff = GetBuffering(num2);
+				BufferingLevel buff = GetBuffering(available);
 				_console.BeginUpdate(buff);
 
 				result = true;
@@ -251,13 +251,13 @@ namespace cYRlxwZ
 								_recorder.Write(_builder.ToString());
 							}
 
-							num += _builder.Length;
+							received += _builder.Length;
 							_decoder.Decode(_builder);
 							_builder.Length = 0;
 						}
 					}
 					// set limits in case the bandwidth surpasses our processing capability
-					while (num <= 8192 && Environment.TickCount - tickCount <= 1000 && _channel.CanReceive() > 0);
+					while (received <= 8192 && Environment.TickCount - tickCount <= 1000 && _channel.CanReceive() > 0);
 				}
 				finally
 				{
@@ -322,10 +322,10 @@ namespace cYRlxwZ
 			Send(data, true);
 		}
 
-		// sends a key
-		public void SendText(string key)
+		// sends text
+		public void SendText(string text)
 		{
-			string data = _encoder.InsertText(key);
+			string data = _encoder.InsertText(text);
 			Send(data, true);
 		}
 
@@ -390,29 +390,29 @@ namespace cYRlxwZ
 			_mouseData[4] = (byte)column;
 			_mouseData[5] = (byte)row;
 
-			int num = 32;
+			int code = 32;
 
 			if (shift)
 			{
-				num |= 4;
+				code |= 4;
 			}
 			if (meta)
 			{
-				num |= 8;
+				code |= 8;
 			}
 			if (control)
 			{
-				num |= 16;
+				code |= 16;
 			}
 
 			if (action == MouseAction.Motion)
 			{
-				num += 32;
+				code += 32;
 			}
 
 			if (action == MouseAction.Released)
 			{
-				_mouseData[3] = (byte)(num | 3);
+				_mouseData[3] = (byte)(code | 3);
 				_channel.Send(_mouseData);
 				_pressedButtons = (_pressedButtons & ~buttons);
 				_lastMouseX = _lastMouseY = -1;
@@ -421,17 +421,17 @@ namespace cYRlxwZ
 
 			if (IsButtonReported(action, buttons, MouseButtons.Left))
 			{
-				_mouseData[3] = (byte)num;
+				_mouseData[3] = (byte)code;
 				_channel.Send(_mouseData);
 			}
 			else if (IsButtonReported(action, buttons, MouseButtons.Middle))
 			{
-				_mouseData[3] = (byte)(num | 1);
+				_mouseData[3] = (byte)(code | 1);
 				_channel.Send(_mouseData);
 			}
 			else if (IsButtonReported(action, buttons, MouseButtons.Right))
 			{
-				_mouseData[3] = (byte)(num | 2);
+				_mouseData[3] = (byte)(code | 2);
 				_channel.Send(_mouseData);
 			}
 
