@@ -359,8 +359,7 @@ namespace Rebex.TerminalEmulation
 		private void OnScrollBarValueChanged(object sender, EventArgs e)
 		{
 			if (!_ignoreScrollBarChange) {
-				int ay = _console.HistoryLength;
-				int pos = Math.Min(Math.Max(0, ay - _scrollBar.Value), _console.HistoryLength);
+				int pos = Math.Min(Math.Max(0, _console.HistoryLength - _scrollBar.Value), _console.HistoryLength);
 				_console.SetScrollBack(pos);
 			}
 		}
@@ -443,7 +442,7 @@ namespace Rebex.TerminalEmulation
 			if (_handle == IntPtr.Zero) {
 				_handle = Handle;
 			}
-			bool dummyResult = true;
+			bool handled = true;
 			switch (m.Msg) {
 				case WM_PAINT: {
 					// cache current update region
@@ -453,7 +452,7 @@ namespace Rebex.TerminalEmulation
 						_region = null;
 					}
 					// resume standard processing
-					dummyResult = false;
+					handled = false;
 					break;
 				}
 				case WM_USER_DISCONNECTED: {
@@ -479,12 +478,11 @@ namespace Rebex.TerminalEmulation
 						if (!event_args.Handled) {
 							// check for closed stream (not an error)
 							SocketException sockEx;
-							for (; ; ) {
-								sockEx = (ex as SocketException);
+							do {
+								sockEx = ex as SocketException;
 								ex = ex.InnerException;
-								if (!(ex != null && sockEx == null)) break;
-							}
-							if (sockEx == null || sockEx.ErrorCode != 10054) {
+							} while (ex != null && sockEx == null);
+							if (sockEx == null || sockEx.ErrorCode != (int)SocketError.ConnectionReset) {
 								throw tex;
 							}
 						}
@@ -498,10 +496,10 @@ namespace Rebex.TerminalEmulation
 					// background erasing is suppressed
 					break;
 				default:
-					dummyResult = false;
+					handled = false;
 					break;
 			}
-			if (dummyResult) {
+			if (handled) {
 				m.Result = IntPtr.Zero;
 			} else {
 				base.WndProc (ref m);
@@ -606,8 +604,8 @@ namespace Rebex.TerminalEmulation
 			}
 			// handle function keys
 			if (!skip) {
-				if (((_key >= 33 && _key <= 47)
-					|| (_key >= 112 && _key <= 135))) {
+				if (((_key >= (int)Keys.PageUp && _key <= (int)Keys.Help)
+					|| (_key >= (int)Keys.F1 && _key <= (int)Keys.F24))) {
 					_processor.SendKey(new ConsoleKeyInfo(char.MinValue, (ConsoleKey) _key, _shift, _alt, _control));
 				} else if (_key > 255) {
 					_key = 0;
@@ -721,9 +719,9 @@ namespace Rebex.TerminalEmulation
 				int x, y;
 				GetCellPosition(e, out x, out y);
 				if (_selectionModeNow == TextSelectionMode.Block) {
-					Point s = new Point(Math.Min(x, _selectionStart.X), Math.Min(y, _selectionStart.Y));
-					Point ex = new Point(Math.Max(x, _selectionStart.X), Math.Max(y, _selectionStart.Y));
-					_console.Select(s, ex, true);
+					Point start = new Point(Math.Min(x, _selectionStart.X), Math.Min(y, _selectionStart.Y));
+					Point end = new Point(Math.Max(x, _selectionStart.X), Math.Max(y, _selectionStart.Y));
+					_console.Select(start, end, true);
 				} else {
 					// selection mode: line (like gnome-terminal and window console hosted apps)
 					if ((y < _selectionStart.Y) || (y == _selectionStart.Y && x < _selectionStart.X)) {
@@ -793,11 +791,11 @@ namespace Rebex.TerminalEmulation
 		[SecurityPermission(SecurityAction.LinkDemand, Flags=SecurityPermissionFlag.UnmanagedCode)]
 		private void Update(Graphics g, int left, int top, int right, int bottom)
 		{
-			int lx = left / _console.CellWidth;
-			int ty = top / _console.CellHeight;
-			int rx = (right - 1) / _console.CellWidth + 1 - lx;
-			int by = (bottom - 1) / _console.CellHeight + 1 - ty;
-			_console.PaintView(g, _console.CurrentFont, lx, ty, rx, by);
+			int x = left / _console.CellWidth;
+			int y = top / _console.CellHeight;
+			int width = (right - 1) / _console.CellWidth + 1 - x;
+			int height = (bottom - 1) / _console.CellHeight + 1 - y;
+			_console.PaintView(g, _console.CurrentFont, x, y, width, height);
 		}
 		// some metrics and layout
 		private void GetFittingSize(out int columns, out int rows)
@@ -875,9 +873,9 @@ namespace Rebex.TerminalEmulation
 		/// </summary>
 		private void ProcessReceivedData()
 		{
-			bool wasConnected = _processor.MouseMode > 0;
+			bool wasReporting = _processor.MouseMode > 0;
 			_processor.DecodeReceived();
-			if (wasConnected != _processor.MouseMode > 0) {
+			if (wasReporting != _processor.MouseMode > 0) {
 				UpdateCursor();
 			}
 			_receiveSignal.Set();

@@ -107,11 +107,9 @@ namespace Rebex.TerminalEmulation
 
 		private void OnRemoteResize(RemoteResizeEventArgs e)
 		{
-			RemoteResizeEventHandler l;
-
-			l = this.RemoteResize;
-			if (l != null)
-				l(this, e);
+			RemoteResizeEventHandler handler = this.RemoteResize;
+			if (handler != null)
+				handler(this, e);
 		}
 
 
@@ -256,7 +254,7 @@ namespace Rebex.TerminalEmulation
 
 				this.ThrowIfDisposed();
 
-				if ((object)value == (object)_options)
+				if (value == _options)
 					return;
 
 				_options = value.Clone();
@@ -367,8 +365,6 @@ namespace Rebex.TerminalEmulation
 		/// <exception cref="ArgumentNullException">The <paramref name="response" /> is <c>null</c>.</exception>
 		public bool Expect(string response, int maximumWaitTime)
 		{
-			bool result = false;
-
 			if (response == null)
 				throw new ArgumentNullException("response");
 
@@ -388,9 +384,7 @@ namespace Rebex.TerminalEmulation
 			do
 			{
 				int timeout = deadline - Environment.TickCount;
-				int bytesReceived;
-
-				bytesReceived = _processor.Poll(timeout);
+				int bytesReceived = _processor.Poll(timeout);
 				if (bytesReceived <= 0)
 				{
           if (bytesReceived < 0)
@@ -404,10 +398,8 @@ namespace Rebex.TerminalEmulation
 				_processor.DecodeReceived();
 			} while (_processor.Poll(0) > 0 || !((stringBuilder.Length >= response.Length) && stringBuilder.ToString(stringBuilder.Length - response.Length, response.Length).Equals(response)));
 
-			result = true;
-
 			_processor.SetPlainTextTarget(null);
-			return result;
+			return true;
 		}
 
 
