@@ -788,14 +788,14 @@ namespace Rebex.TerminalEmulation
 					}
 					else if (p.IsCUB)
 					{
-						int RemoveCount = p.CUBValue;
-						if (RemoveCount > sb.Length)
+						int removeCount = p.CUBValue;
+						if (removeCount > sb.Length)
 						{
 							sb.Length = 0;
 						}
 						else
 						{
-							sb.Length -= RemoveCount;
+							sb.Length -= removeCount;
 						}
 					}
 				}
@@ -840,7 +840,7 @@ namespace Rebex.TerminalEmulation
 			}
 		}
 
-		private bool DetectPrompt(PromptMatcher espaceSequencesDetector)
+		private bool DetectPrompt(PromptMatcher questionPromptMatcher)
 		{
 			// already found
 			if (_promptPosition >= 0)
@@ -933,7 +933,7 @@ namespace Rebex.TerminalEmulation
 						}
 					}
 				}
-				if (espaceSequencesDetector == null)
+				if (questionPromptMatcher == null)
 				{
 					// prompts can be superimposed only where escape sequences
 					// are expected, STDOUT only
@@ -970,7 +970,7 @@ namespace Rebex.TerminalEmulation
 			_ending = _ending.Replace("\r", "");
 			_ending = _ending.Replace("\n", "");
 
-			if (espaceSequencesDetector != null && espaceSequencesDetector.EndsWithPrompt(_ending))
+			if (questionPromptMatcher != null && questionPromptMatcher.EndsWithPrompt(_ending))
 			{
 				// known place for a superimposed prompt
 				_promptPosition = _received.Length;
@@ -1187,14 +1187,14 @@ namespace Rebex.TerminalEmulation
 			return ProcessResult(data, eol, false);
 		}
 
-		private string InputInner(bool eol, bool isLocked, params string[] questionPrompt)
+		private string InputInner(bool eol, bool acquireLock, params string[] questionPrompt)
 		{
 			if (_mode == ShellMode.Prompt && _prompt == null)
 			{
 				throw new InvalidOperationException("Cannot perform operation, please specify the Prompt property first.");
 			}
 
-			if (isLocked)
+			if (acquireLock)
 				Lock();
 			try
 			{
@@ -1203,7 +1203,7 @@ namespace Rebex.TerminalEmulation
 					return null;
 				}
 
-				PromptMatcher escapeSequences = PromptMatcher.Create(questionPrompt);
+				PromptMatcher questionPromptMatcher = PromptMatcher.Create(questionPrompt);
 
 				// used for reading of data
 				_lastReceived = Environment.TickCount;
@@ -1222,7 +1222,7 @@ namespace Rebex.TerminalEmulation
 						return null;
 					}
 
-					bool promptAvailable = DetectPrompt(escapeSequences);
+					bool promptAvailable = DetectPrompt(questionPromptMatcher);
 					if (promptAvailable && !_promptReal)
 					{
 						// avoid false detection of escape sequences - maybe there will be a real prompt in a little while
@@ -1307,7 +1307,7 @@ namespace Rebex.TerminalEmulation
 			}
 			finally
 			{
-				if (isLocked)
+				if (acquireLock)
 					Unlock();
 			}
 		}
