@@ -127,7 +127,7 @@ namespace cYRlxwZ
 					if (i == 0 || text[i - 1] != CR_CHAR)
 						sb.Append(crlf);
 				}
-				else if (c == '\x7F')
+				else if (c == DEL_CHAR)
 				{
 					// Every other character, control characters included, passes through
 					// unchanged.
@@ -207,7 +207,7 @@ namespace cYRlxwZ
 					// Wyse special support: ALT+ key produces ESC + key.
 					if (_options.TerminalType == TerminalType.Wyse60 &&
 						IsFlag(key.Modifiers, ConsoleModifiers.Alt) &&
-						key.KeyChar >= ' ' && key.KeyChar <= '\x7f')
+						key.KeyChar >= ' ' && key.KeyChar <= DEL_CHAR)
 					{
 						// Only printable ASCII and DEL qualify, so Alt combined with a control or
 						// non-ASCII character falls through to the plain KeyChar.
@@ -257,12 +257,12 @@ namespace cYRlxwZ
 		{
 			// NUL means no VT400 digit has been chosen yet; it decides below whether the fallback
 			// table applies.
-			char id = '\x00';
+			char id = NUL_CHAR;
 
 			// The stages run in order and the first match returns: RxvtHomeEndKeys (Home and End only),
 			// then VT52Mode, then the FunctionKeysMode tables. Keys a stage doesn't handle drop
 			// through to the next stage.
-			if (_options.RxvtHomeEndKeys == true)
+			if (_options.RxvtHomeEndKeys)
 			{
 				switch (key.Key)
 				{
@@ -277,7 +277,7 @@ namespace cYRlxwZ
 
 			};
 
-			if (_options.VT52Mode == true)
+			if (_options.VT52Mode)
 			{
 				switch (key.Key)
 				{
@@ -478,7 +478,7 @@ namespace cYRlxwZ
 				if (key.Key <= ConsoleKey.F12)
 				{
 					// Values from SCO 3.2cDK monocon terminfo file.
-					commonOffset = (int)key.Key - (int)ConsoleKey.F1;
+					commonOffset = key.Key - ConsoleKey.F1;
 
 					// Shift adds 12 and Ctrl adds 24, so the 48 table entries form four banks of
 					// 12: F3 gives index 2 (O), Shift+F3 gives 14 (a), and Ctrl+Shift+F12 gives
@@ -517,7 +517,7 @@ namespace cYRlxwZ
 				if (_options.FunctionKeysMode == FunctionKeysMode.Common && key.Key <= ConsoleKey.F4)
 				{
 					// Common terminals support SS3 mode for functions keys 1-4.
-					return SS3_STRING + (char)('P' + (int)key.Key - (int)ConsoleKey.F1) + modifiers;
+					return SS3_STRING + (char)('P' + key.Key - ConsoleKey.F1) + modifiers;
 				}
 			}
 			else if (_options.FunctionKeysMode == FunctionKeysMode.Wyse60 &&
