@@ -13,8 +13,7 @@ namespace cYRlxwZ
 		public GdiPatternBrush(int width, int height, byte[] bits)
 		{
 			_bitmap = NativeMethods.CreateBitmap(width, height, 1, 1, bits);
-			IntPtr hbrush = NativeMethods.CreatePatternBrush(_bitmap);
-			SetBrush(hbrush);
+			SetBrush(NativeMethods.CreatePatternBrush(_bitmap));
 		}
 
 		protected override void Dispose(bool disposing)

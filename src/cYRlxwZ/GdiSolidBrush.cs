@@ -10,11 +10,11 @@ namespace cYRlxwZ
 	{
 		private int _colorRef;
 
-		static int ToColorRef(Color e)
+		static int ToColorRef(Color color)
 		{
 			// Red goes in the low byte, green next, blue third, and alpha is dropped: blue (0, 0,
 			// 255) gives 0xFF0000.
-			return (e.R + (e.G<<8) + (e.B<<16));
+			return (color.R + (color.G<<8) + (color.B<<16));
 		}
 
 		public int ColorRef
@@ -25,8 +25,7 @@ namespace cYRlxwZ
 		public GdiSolidBrush(Color color)
 		{
 			_colorRef = ToColorRef(color);
-			IntPtr hbrush = NativeMethods.CreateSolidBrush(_colorRef);
-			SetBrush(hbrush);
+			SetBrush(NativeMethods.CreateSolidBrush(_colorRef));
 		}
 	}
 }

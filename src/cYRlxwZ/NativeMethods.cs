@@ -63,7 +63,7 @@ namespace cYRlxwZ
 		}
 
 		[DllImport("user32.dll")]
-		public static extern int ScrollWindowEx(IntPtr hWnd, int dx, int dy, IntPtr scroll, ref RECT clip, IntPtr update, IntPtr region, uint flags);
+		public static extern int ScrollWindowEx(IntPtr hWnd, int dx, int dy, IntPtr scroll, ref RECT clip, IntPtr update, IntPtr updateRect, uint flags);
 
 		[DllImport("user32.dll")]
 		public static extern int FillRect(IntPtr hdc, ref RECT rect, IntPtr hbr);
@@ -75,7 +75,7 @@ namespace cYRlxwZ
 		/// Accepts any GDI object handle; GdiBrush passes brushes and bitmaps here, TerminalControl its update region.
 		/// </summary>
 		[DllImport("gdi32.dll")]
-		public static extern int DeleteObject(IntPtr hdc);
+		public static extern int DeleteObject(IntPtr hObject);
 
 		/// <summary>
 		/// text is passed by reference to one char, so callers give the first element of a char

@@ -38,8 +38,7 @@ namespace cYRlxwZ
 			_prompts = new string[prompts.Length];
 			for (int i = 0; i < _prompts.Length; i++)
 			{
-				string x = prompts[i];
-				_prompts[i] = x;
+				_prompts[i] = prompts[i];
 			}
 		}
 

@@ -47,8 +47,8 @@ namespace cfDEPv
 
             // Compared by reference, so only the shared instances returned by Encoding.UTF8 and
             // Encoding.UTF7 match here, not separately constructed encoder objects.
-            if (Object.ReferenceEquals(e, System.Text.Encoding.UTF8)) return false;
-            if (Object.ReferenceEquals(e, System.Text.Encoding.UTF7)) return false;
+            if (Object.ReferenceEquals(e, Encoding.UTF8)) return false;
+            if (Object.ReferenceEquals(e, Encoding.UTF7)) return false;
             // multi-byte mapping tables
             if (String.Compare("shift_jis", e.WebName, true, CultureInfo.InvariantCulture) == 0) return false;
             // WebName is compared ignoring case with the invariant culture, so "BIG5" and "big5"
