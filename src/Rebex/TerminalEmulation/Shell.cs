@@ -746,9 +746,9 @@ namespace Rebex.TerminalEmulation
 		}
 
 		// Process keyboard escape sequences to get on-screen command.
-		private void ProcessString(Decoder p, StringBuilder sb, string s)
+		private void ProcessString(Decoder decoder, StringBuilder sb, string s)
 		{
-			p.Reset();
+			decoder.Reset();
 			sb.Length = 0;
 			if (s == null)
 				return;
@@ -772,23 +772,23 @@ namespace Rebex.TerminalEmulation
 					}
 				}
 
-				if (p.Eat(s[i]))
+				if (decoder.Eat(s[i]))
 				{
-					if (p.IsCUU)
+					if (decoder.IsCUU)
 					{
-						immediateRemove = _channel.Width * p.CUUValue;
+						immediateRemove = _channel.Width * decoder.CUUValue;
 						if (i + 1 < s.Length && (s[i + 1] == '\r' || s[i + 1] == '\b'))
 						{
 							i++;
 						}
 					}
-					else if (p.IsCUF)
+					else if (decoder.IsCUF)
 					{
-						sb.Append(' ', p.CUFValue);
+						sb.Append(' ', decoder.CUFValue);
 					}
-					else if (p.IsCUB)
+					else if (decoder.IsCUB)
 					{
-						int removeCount = p.CUBValue;
+						int removeCount = decoder.CUBValue;
 						if (removeCount > sb.Length)
 						{
 							sb.Length = 0;
