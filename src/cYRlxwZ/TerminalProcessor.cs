@@ -306,7 +306,7 @@ namespace cYRlxwZ
 			}
 		}
 
-		// gets the current terminal mode
+		// gets the current mouse tracking mode
 		public MouseMode MouseMode
 		{
 			get
